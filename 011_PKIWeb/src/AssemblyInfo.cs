@@ -1,0 +1,9 @@
+using System;
+
+namespace PKIWeb {
+    class AssemblyInfoAttribute : System.Attribute {
+        public AssemblyInfoAttribute(string str) {
+
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace VersionBuildGenerator
+{
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str) : base()
+        {
+        }
+    }
+}
