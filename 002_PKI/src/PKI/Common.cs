@@ -12,9 +12,9 @@ using System.Reflection;
 using System.Threading;
 using PKIWeb;
 
-namespace PKIWeb
+namespace IDTechSDK
 {
-    public class Common
+    public partial class Common
     {
         private static readonly int[] CrcTable = new int[]
         {

@@ -1,4 +1,4 @@
-namespace PKIWeb
+namespace IDTechSDK
 {
     public enum KEY_VARIANT_TYPE
     {

@@ -1,4 +1,4 @@
-namespace PKIWeb
+namespace IDTechSDK
 {
     class DeviceProfile
     {

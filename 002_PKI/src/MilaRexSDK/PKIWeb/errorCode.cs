@@ -3,7 +3,7 @@ using System.IO;
 
 
 using System.Threading;
-namespace PKIWeb {
+namespace IDTechSDK {
     public class errorCode {
 
         public static string getEMVAppErrorState(CEMV_APP_ERROR_STATE code)
