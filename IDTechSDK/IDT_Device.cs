@@ -89,6 +89,15 @@ namespace IDTechSDK
         {
             return Profile.closeDevice(type, _connectionType, ip);
         }
+        static int serialPort;
+        public static int getSerialPort() { return serialPort; }
+        /// <summary>Opens the device again on serial port `port` with baud setting `baud` (after a baud change).</summary>
+        public static bool useSerialPort(IDT_DEVICE_Types type, DEVICE_PROTOCOL_Types protocol, int port, int baud)
+        {
+            serialPort = port;
+            setDeviceType(type, DEVICE_INTERFACE_Types.COM_PORT, protocol);
+            return Profile.getComm(type, DEVICE_INTERFACE_Types.COM_PORT) != null;
+        }
         public static bool simplePing(string ip) { return IDTechComm.ping(ip); }
         public static bool setbypassCheck(bool on, string ip) { bypassCheck = on; return true; }
         public static bool setsoftwareControlBeeper(bool on, string ip = "") { softwareControlBeeper = on; return true; }

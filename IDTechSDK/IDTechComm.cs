@@ -113,10 +113,9 @@ namespace IDTechSDK
         {
             while (!closed)
             {
-                listening.Wait();
                 if (!events.TryTake(out byte[] data, 100))
                 {
-                    if (waitingForData && DateTime.Now >= listenDeadline)
+                    if (listening.IsSet && waitingForData && DateTime.Now >= listenDeadline)
                     {
                         c_waitForAdditionalData(false);
                         msrTimeoutCallback?.Invoke();
@@ -124,6 +123,7 @@ namespace IDTechSDK
                     }
                     continue;
                 }
+                listening.Wait();
                 c_waitForAdditionalData(false);
                 try { dataHandler?.Invoke(deviceType, data, this); }
                 catch (Exception) { }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using EvveRix;
+using IDTechSDK.Stubs;
 
 namespace IDTechSDK.Example
 {
@@ -11,7 +12,32 @@ namespace IDTechSDK.Example
         static int Main(string[] args)
         {
             Job1_AudioJackWaves();
+
+            // The stand-in reader, with the identity this run gives it.
+            var rnd = new Random();
+            using (var reader = new ReaderStandIn("VP33" + rnd.Next(100000, 999999), "VP3300 FW v1.01." + rnd.Next(100, 999), "VP3300"))
+            {
+                IDTechComm.readerPort = reader.Port;
+                IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_VP3300, DEVICE_INTERFACE_Types.TCP, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, "127.0.0.1");
+                IDT_Device.callback = (sender, type, state, data, cardData, rt, ip) =>
+                    Console.WriteLine("  callback " + sender + " " + state + " " + rt + (data == null ? "" : " " + BitConverter.ToString(data)));
+                Console.WriteLine("Stand-in reader on 127.0.0.1:" + reader.Port + ", serial " + reader.SerialNumber);
+
+                Job2_DeviceIdentity();
+
+                Profile.closeAllDevices();
+            }
             return 0;
+        }
+
+        static void Job2_DeviceIdentity()
+        {
+            string serial = "";
+            RETURN_CODE rt = VP3300_config.IDTech_config.config_getSerialNumber(ref serial, "");
+            Console.WriteLine("Job 2: VP3300 config_getSerialNumber -> " + rt + ", serial \"" + serial + "\"");
+            // Mistake: an address where no reader answers.
+            rt = VP3300_config.IDTech_config.config_getSerialNumber(ref serial, "127.0.0.2");
+            Console.WriteLine("Job 2: config_getSerialNumber at an address with no reader -> " + rt);
         }
 
         static void Job1_AudioJackWaves()

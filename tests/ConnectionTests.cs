@@ -27,7 +27,14 @@ namespace IDTechSDK.Tests
         readonly ReaderFixture fx;
         public ConnectionTests(ReaderFixture fx) { this.fx = fx; fx.Use(); }
 
-        //JOB2
+        [Fact]
+        public void Job2_SerialNumberIsReadFromTheReader()
+        {
+            string serial = "";
+            Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, VP3300_config.IDTech_config.config_getSerialNumber(ref serial, ""));
+            Assert.Equal(fx.Reader.SerialNumber, serial);
+            Assert.Equal(RETURN_CODE.DEVICE_COMM_ERR, VP3300_config.IDTech_config.config_getSerialNumber(ref serial, "127.0.0.2"));
+        }
 
         [Fact]
         public void ReplyReplacesTheBufferWithOneOfItsExactLength()

@@ -135,7 +135,7 @@ namespace IDTechSDK.Stubs
             {
                 int n = P2Header.Length;
                 int len = bytes[n + 2] << 8 | bytes[n + 3];
-                if (bytes.Length != n + 6 + len || Crc16(bytes, bytes.Length - 2) != (bytes[bytes.Length - 2] << 8 | bytes[bytes.Length - 1]))
+                if (bytes.Length != n + 6 + len || Crc16(bytes, bytes.Length - 2) != (bytes[bytes.Length - 1] << 8 | bytes[bytes.Length - 2]))
                     return null; // a damaged frame is ignored
                 c.IsP2 = true; c.Cmd = bytes[n]; c.Sub = bytes[n + 1];
                 c.Data = bytes.Skip(n + 4).Take(len).ToArray();
@@ -161,14 +161,14 @@ namespace IDTechSDK.Stubs
         {
             byte[] f = Cat(P2Header, new[] { cmd, status }, BE16(data.Length), data, new byte[2]);
             int crc = Crc16(f, f.Length - 2);
-            f[f.Length - 2] = (byte)(crc >> 8); f[f.Length - 1] = (byte)crc;
+            f[f.Length - 2] = (byte)crc; f[f.Length - 1] = (byte)(crc >> 8);
             return f;
         }
 
-        /// <summary>CRC-16/CCITT (0x1021, start 0xFFFF) over the first n bytes, as the frames carry it.</summary>
+        /// <summary>CRC-16/CCITT (0x1021, start 0) over the first n bytes; frames carry it low byte first.</summary>
         public static int Crc16(byte[] b, int n)
         {
-            int crc = 0xFFFF;
+            int crc = 0;
             for (int i = 0; i < n; i++)
             {
                 crc ^= b[i] << 8;
