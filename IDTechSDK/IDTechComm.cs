@@ -25,6 +25,8 @@ namespace IDTechSDK
         public static int commandTimeoutValue = 5000;
         public static bool calcNextITP, calcNextNGA, inRALRINOR, emvTerminate;
         public static byte[] _lastResponse = new byte[0];
+        // Picked values (no file shows them): the delays, CTRLID_LINKERROR (NAK), ESCAPE (ASCII ESC), the CMD_* timeouts;
+        // ACK is ASCII ACK, which No_lcd reads as 6.
         public const int SDK_DELAY = 100;
         public const int BUFFER_DLEAY = 50;
         public const int RETURN_CODE_TIMEOUT = (int)RETURN_CODE.RETURN_CODE_TIMEOUT;
@@ -35,7 +37,7 @@ namespace IDTechSDK
         public const int CMD_FW_commandTimeout = 60000, CMD_MAC_commandTimeout = 10000, CMD_EMV_commandTimeout = 60000;
 
         /// <summary>Where the listener hands unsolicited reader data (swipes, EMV/CTLS results, notifications).
-        /// The SDK wires it to VP3300_parse.IDTech_parse.processReceivedData.</summary>
+        /// It belongs wired to VP3300_parse.IDTech_parse.processReceivedData(type, data) once that file is in the build.</summary>
         public static Action<IDT_DEVICE_Types, byte[], IDTechComm> dataHandler;
 
         IDT_DEVICE_Types deviceType;
@@ -237,7 +239,7 @@ namespace IDTechSDK
             dataHandler(deviceType, data, this);
             return true;
         }
-        public void writeARResponsePacket() { }
+        public void writeARResponsePacket() { } // the packet's bytes appear nowhere in the code
 
         // Listener control
         public void pauseListen(bool flag = false) { listening.Reset(); }
@@ -291,7 +293,8 @@ namespace IDTechSDK
         public DEVICE_INTERFACE_Types getDeviceConnection() { return connection; }
         public DEVICE_PROTOCOL_Types getDeviceProtocol() { return protocol; }
         public string getIP() { return IP; }
-        public RETURN_CODE changeInterface(bool flag) { return RETURN_CODE.RETURN_CODE_DO_SUCCESS; }
+        /// <summary>Switches the reader to (true) or from (false) its alternate interface.</summary>
+        public RETURN_CODE changeInterface(bool alternate) { isAlternate = alternate ? 1 : 0; return RETURN_CODE.RETURN_CODE_DO_SUCCESS; }
 
         public void addButtonToDict(string name, buttonCallback cb) { lock (buttons) buttons[name] = cb; }
         public void removeButtonFromDict(string name) { lock (buttons) buttons.Remove(name); }
