@@ -7,7 +7,8 @@ namespace IDTechSDK.Example
 {
     // The host application's part: it starts the stand-ins, sets the device, registers the
     // callback and runs each job through the SDK's engines, printing what they computed.
-    class Program
+    // Each group of jobs stands in its own file (Jobs.*.cs) as part of this class.
+    partial class Program
     {
         static int Main(string[] args)
         {
