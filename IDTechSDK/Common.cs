@@ -97,15 +97,17 @@ namespace IDTechSDK
             return m.Success ? m.Value : "";
         }
 
-        // true when version v1 is earlier than v2, comparing the dotted numbers part by part
+        // true when version v1 is earlier than v2, comparing the dotted numbers part by part; a part that one side
+        // lacks or writes as '~' ("FW_01.50.~") matches any number
         public static bool version1Earlier2(string v1, string v2)
         {
             string[] a = extractVersionString(v1).Split('.');
             string[] b = extractVersionString(v2).Split('.');
-            for (int i = 0; i < Math.Max(a.Length, b.Length); i++)
+            for (int i = 0; i < Math.Min(a.Length, b.Length); i++)
             {
-                int x = i < a.Length && a[i].Length > 0 ? int.Parse(a[i]) : 0;
-                int y = i < b.Length && b[i].Length > 0 ? int.Parse(b[i]) : 0;
+                if (a[i].Length == 0 || b[i].Length == 0)
+                    break;
+                int x = int.Parse(a[i]), y = int.Parse(b[i]);
                 if (x != y)
                     return x < y;
             }

@@ -54,11 +54,12 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void BcdConvertsBothWays()
+        public void BcdAndVersionCompare()
         {
             Assert.Equal(59, Common.BcdToDec(0x59));
             Assert.Equal(0x47, Common.DecToBcd(47));
             Assert.True(Common.version1Earlier2("FW v1.01.009", "FW v1.1.10"));
+            Assert.False(Common.version1Earlier2("FW_01.50.003", "FW_01.50.~"));      // '~' matches any number
         }
     }
 }
