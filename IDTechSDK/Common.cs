@@ -11,7 +11,7 @@ namespace IDTechSDK
     {
         // ---- reader command frame -------------------------------------------------------------
         // "ViVOtech2\0" | command | sub-command | data length (2, MSB first) | data | CRC16 (CCITT, LSB first, as grsiP1Command)
-        public static readonly byte[] grsiP2Header = Encoding.ASCII.GetBytes("ViVOtech2\0");
+        private static readonly byte[] grsiP2Header = Encoding.ASCII.GetBytes("ViVOtech2\0");
         public const int grsiP2Min_Len = 16;            // a frame without data
         public const int grsiP23300_Min_Len = 16;
 
