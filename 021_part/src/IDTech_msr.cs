@@ -6,7 +6,7 @@ using System.Diagnostics;
 
 namespace VP3300_msr
 {
-    class IDTech_msr
+    partial class IDTech_msr
     {
         #region class wide fields
 

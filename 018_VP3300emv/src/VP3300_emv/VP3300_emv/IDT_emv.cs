@@ -1113,7 +1113,7 @@ namespace VP3300_emv
             {
                 if (data != null)
                 {
-                    new IDTech_parse().processReceivedData(IDT_DEVICE_Types.UNIPAY_I, data, IDTechComm.currentComm(""));
+                    VP3300_parse.IDTech_parse.processReceivedData(IDT_DEVICE_Types.UNIPAY_I, data);
                     Array.Clear(data, 0, data.Length);
                 }
                 if (data != null)

@@ -4,7 +4,7 @@ using IDTechSDK;
 
 namespace VP3300_device
 {
-    internal class IDTech_device
+    internal partial class IDTech_device
     {
         public static IDTechSDK.RETURN_CODE device_sendDataCommand_ext(string cmd, bool calcLRC, ref byte[] response, int timeout, bool noResponse)
         {
