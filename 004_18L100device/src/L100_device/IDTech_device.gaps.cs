@@ -43,7 +43,7 @@ namespace L100_device
 
         private static void device_startRALRINOR_Symmetric()
         {
-            VP3300_device.IDTech_device.device_SymmetricRALRINOR();
+            VP3300_device.IDTech_device.device_startRALRINOR_Symmetric();
         }
 
         // as the VP3300 engine's updateFirmware (AltaVel IDTech_device.cs): the firmware task runs the IDG packet update

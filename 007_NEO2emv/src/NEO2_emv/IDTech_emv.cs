@@ -1997,7 +1997,7 @@ namespace NEO2_emv
             command = Common.grsiP2Command((byte)0xE5, (byte)0x02, Common.getByteArray(String.Format("{0}{1}{2}", forceOnline, cTimeout, Common.getHexStringFromBytes(updatedTLV))));
 
 			if (Profile.getComm(IDT_DEVICE_Types.guraPalPortableDevice, DEVICE_INTERFACE_Types.bluetoothBLEConnectionDevice) != null)
-            if (Profile.getComm(IDT_DEVICE_Types.guraPalPortableDevice, DEVICE_INTERFACE_Types.bluetoothBLEConnectionDevice).isAlternate == true)
+            if (Profile.getComm(IDT_DEVICE_Types.guraPalPortableDevice, DEVICE_INTERFACE_Types.bluetoothBLEConnectionDevice).isAlternate == 1)
             {
                 String asdf = Common.getHexStringFromBytes(updatedTLV) + "9F410400000014";
                 updatedTLV = Common.getByteArray(asdf);

@@ -370,7 +370,7 @@ namespace VP3300_device {
         }
 
 
-        private static void device_startRALRINOR_Symmetric()
+        internal static void device_startRALRINOR_Symmetric()
         {
             try {
 

@@ -1,0 +1,12 @@
+namespace IDTechSDK
+{
+    // Certificate request and signing request of the NEO2 web-service engine (010 IDTech_ws.cs: ws_requestCSR, ws_signCSR).
+    public class RequestCSR
+    {
+    }
+
+    public class SigningRequest
+    {
+        public string errorMessage;
+    }
+}
