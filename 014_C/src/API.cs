@@ -511,10 +511,10 @@ namespace PrinoLor
         {
             try
             {
-                string rkiurl = "https://uat.keyinjection.example/ralrinor/webservice/rkipki/PKIRKI.asmx"; //for both RALRINOR system using this
+                string rkiurl = PKIWeb.SiteGlobal.RALRINORServiceURL; //for both RALRINOR system using this
                 if (IsTest == true)
                 {
-                    rkiurl = "https://uat.keyinjection.example/ralrinor/webservice/rkipki/PKIRKI.asmx"; // Set to the RALRINOR Web Service URL
+                    rkiurl = PKIWeb.SiteGlobal.RALRINORServiceURL; // Set to the RALRINOR Web Service URL
                 }
                 HttpWebRequest webReq = (HttpWebRequest)WebRequest.Create(@rkiurl);
                 webReq.ContentType = "application/x-www-form-urlencoded";

@@ -102,7 +102,7 @@ namespace SelnoLor {
                 if (cmdComplete.Length < 5)
                     return (IDTechSDK.RETURN_CODE)2001;
 
-                retKR = IDTechSDK.IDTechComm.sendCommand(cmdComplete, out unencryptedResult, true, 192, "");
+                retKR = IDTechSDK.IDTechComm.sendCommand(cmdComplete, ref unencryptedResult, true, 192, "");
 
                 if (retKR != 0)
                     return retKR;
@@ -123,7 +123,7 @@ namespace SelnoLor {
             }
             else
             {
-                retKR = IDTechSDK.IDT_Device.SharedController.device_sendVivoCommandP2_ext(IDTechSDK.Common.getByteArray("B9")[0], IDTechSDK.Common.getByteArray("04")[0], cmdComplete, out response, buffersize, false);
+                retKR = IDTechSDK.IDT_Device.SharedController.device_sendVivoCommandP2_ext(IDTechSDK.Common.getByteArray("B9")[0], IDTechSDK.Common.getByteArray("04")[0], cmdComplete, ref response, buffersize, false);
             }
             return retKR;
         }
@@ -152,7 +152,7 @@ namespace SelnoLor {
             {
                 buffersize = 2048;
                 tempKek1 = IDTechSDK.Common.getByteArray(nonce_rkms);
-                retKR = IDTechSDK.IDT_Device.SharedController.device_sendVivoCommandP2_ext(IDTechSDK.Common.getByteArray("B9")[0], IDTechSDK.Common.getByteArray("05")[0], tempKek1, out outputencrypted, buffersize, false);
+                retKR = IDTechSDK.IDT_Device.SharedController.device_sendVivoCommandP2_ext(IDTechSDK.Common.getByteArray("B9")[0], IDTechSDK.Common.getByteArray("05")[0], tempKek1, ref outputencrypted, buffersize, false);
 
                 hexString = IDTechSDK.Common.getHexStringFromBytes(outputencrypted).ToUpper();
                 responselog = "Response Received:";
@@ -188,9 +188,9 @@ namespace SelnoLor {
             }
             else
             {
-                bool bb = ralrinor.cmdStringKeyRequest(nonce_rkms, out hexString);
+                bool bb = ralrinor.cmdStringKeyRequest(nonce_rkms, ref hexString);
                 tempKek1 = IDTechSDK.Common.getByteArray(hexString);
-                retKR = IDTechSDK.IDTechComm.sendCommand(tempKek1, out outputencrypted, true, 192, "");
+                retKR = IDTechSDK.IDTechComm.sendCommand(tempKek1, ref outputencrypted, true, 192, "");
                 IDTechSDK.Common.getHexStringFromBytes(outputencrypted);
 
                 if(retKR != IDTechSDK.RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -270,7 +270,7 @@ namespace SelnoLor {
             {
                 buffersize = 2048;
                 tempKek1 = IDTechSDK.Common.getByteArray(nonce_rkms);
-                retKR = IDTechSDK.IDT_Device.SharedController.device_sendVivoCommandP2_ext(IDTechSDK.Common.getByteArray("B9")[0], IDTechSDK.Common.getByteArray("05")[0], tempKek1, out outputencrypted, buffersize, false);
+                retKR = IDTechSDK.IDT_Device.SharedController.device_sendVivoCommandP2_ext(IDTechSDK.Common.getByteArray("B9")[0], IDTechSDK.Common.getByteArray("05")[0], tempKek1, ref outputencrypted, buffersize, false);
 
                 hexString = IDTechSDK.Common.getHexStringFromBytes(outputencrypted).ToUpper();
                 responselog = "Response Received:";
@@ -306,9 +306,9 @@ namespace SelnoLor {
             }
             else
             {
-                bool bb = ralrinor.cmdStringKeyRequest(nonce_rkms, out hexString);
+                bool bb = ralrinor.cmdStringKeyRequest(nonce_rkms, ref hexString);
                 tempKek1 = IDTechSDK.Common.getByteArray(hexString);
-                retKR = IDTechSDK.IDTechComm.sendCommand(tempKek1, out outputencrypted, true, 192, "");
+                retKR = IDTechSDK.IDTechComm.sendCommand(tempKek1, ref outputencrypted, true, 192, "");
 
                 string  testhexString = IDTechSDK.Common.getHexStringFromBytes(outputencrypted);
                 strCommand  = testhexString.ToUpper();
@@ -392,11 +392,11 @@ namespace SelnoLor {
             responselog = "";
             if (deviceProtocol == IDTechSDK.DEVICE_PROTOCOL_Types.IDTECH_VIVOPAY)
             {
-                if (ralrinor.cmdStringSetKeyIDG(rkmsKN, rkmsAP, rkmsKB, rkmsKA, rmksNonce, rkmsSC, out commandstring, out responselog))
+                if (ralrinor.cmdStringSetKeyIDG(rkmsKN, rkmsAP, rkmsKB, rkmsKA, rmksNonce, rkmsSC, ref commandstring, ref responselog))
                 {
                     tempKek1 = IDTechSDK.Common.getByteArray(commandstring);
 
-                    retValue = IDTechSDK.IDT_Device.SharedController.device_sendVivoCommandP2_ext(IDTechSDK.Common.getByteArray("B9")[0], IDTechSDK.Common.getByteArray("11")[0], tempKek1, out response, buffersize, false);
+                    retValue = IDTechSDK.IDT_Device.SharedController.device_sendVivoCommandP2_ext(IDTechSDK.Common.getByteArray("B9")[0], IDTechSDK.Common.getByteArray("11")[0], tempKek1, ref response, buffersize, false);
                     if (retValue == 0)
                     {
                         responselog = "SET_KEY_SUCCESS.";
@@ -411,7 +411,7 @@ namespace SelnoLor {
             }
             else
             {
-                if (ralrinor.cmdStringSetKey(rkmsKN, rkmsAP, rkmsKB, rkmsKA, rmksNonce, rkmsSC, out commandstring))
+                if (ralrinor.cmdStringSetKey(rkmsKN, rkmsAP, rkmsKB, rkmsKA, rmksNonce, rkmsSC, ref commandstring))
                 {
                     if (!string.IsNullOrEmpty(commandstring))
                     {
@@ -466,10 +466,10 @@ namespace SelnoLor {
             if (deviceProtocol == IDTechSDK.DEVICE_PROTOCOL_Types.IDTECH_VIVOPAY)
             {
 
-                if (ralrinor.cmdStringKeyVerificationIDG(rmksNonce, out strCommand, out responselog) == false)
+                if (ralrinor.cmdStringKeyVerificationIDG(rmksNonce, ref strCommand, ref responselog) == false)
                     return (IDTechSDK.RETURN_CODE)1;
                 encrypted = IDTechSDK.Common.getByteArray(strCommand);
-                retValue = IDTechSDK.IDT_Device.SharedController.device_sendVivoCommandP2_ext(IDTechSDK.Common.getByteArray("B9")[0], IDTechSDK.Common.getByteArray("07")[0], encrypted, out response, buffersize, false);
+                retValue = IDTechSDK.IDT_Device.SharedController.device_sendVivoCommandP2_ext(IDTechSDK.Common.getByteArray("B9")[0], IDTechSDK.Common.getByteArray("07")[0], encrypted, ref response, buffersize, false);
 
                 hexString = IDTechSDK.Common.getHexStringFromBytes(response).ToUpper();
                 responselog = "Response Received:";
@@ -528,7 +528,7 @@ namespace SelnoLor {
             }
             else
             {
-                if (!ralrinor.cmdStringKeyVerification(rmksNonce, out strCommand))
+                if (!ralrinor.cmdStringKeyVerification(rmksNonce, ref strCommand))
                 {
                     responselog = "COMMAND_BUILD_FAILURE.";
                     return (IDTechSDK.RETURN_CODE)5;
@@ -544,7 +544,7 @@ namespace SelnoLor {
                         hexString = IDTechSDK.Common.getHexStringFromBytes(response);
                         outputlog = outputlog + hexString + "\r\n";
 
-                        if (ralrinor.parseKeyVerification(response, out pedkKvKaNonce, out pedkKACRC, out PEDKKA))
+                        if (ralrinor.parseKeyVerification(response, ref pedkKvKaNonce, ref pedkKACRC, ref PEDKKA))
                         {
                             pedkKV = IDTechSDK.Common.getHexStringFromBytes(pedkKvKaNonce);
                             outputlog = outputlog + "RALRINOR_KeyVerification\r\npedkKV = " + pedkKV.ToUpper() + "\r\n";
@@ -577,7 +577,7 @@ namespace SelnoLor {
         /// <returns>true is successful and device returns a response else false</returns>
         private static bool RunCommand(string hexString, ref byte[] response, string commandName,ref string responselog)
         {
-            if (IDTechSDK.IDT_SpectrumPro.SharedController.device_sendDataCommand_ext(hexString, true, out response, 512, true) == 0)
+            if (IDTechSDK.IDT_SpectrumPro.SharedController.device_sendDataCommand_ext(hexString, true, ref response, 512, true) == 0)
             {
                 responselog = commandName + " SUCCESS.\r\n";
 
@@ -775,7 +775,7 @@ namespace SelnoLor {
             if (deviceProtocol == "IDTECH_SPECTRUMPRO_USB")
             {
                 RALRINORUtility.RALRINOR ralrinor = new RALRINORUtility.RALRINOR();
-                if (ralrinor.cmdStringKeyRequest(rkmsNonce, out strCommand))
+                if (ralrinor.cmdStringKeyRequest(rkmsNonce, ref strCommand))
                 {
                     return (IDTechSDK.RETURN_CODE)0;
                 }
@@ -796,7 +796,7 @@ namespace SelnoLor {
             byte[] tempKekIdtech;
             strCommand = "";
             RALRINORUtility.RALRINOR ralrinor = new RALRINORUtility.RALRINOR();
-            if (ralrinor.cmdStringKeyRequestWithFunctionID(rkmsNonce, functionID, out strCommand))
+            if (ralrinor.cmdStringKeyRequestWithFunctionID(rkmsNonce, functionID, ref strCommand))
             {
                 return (IDTechSDK.RETURN_CODE)0;
             }
@@ -821,7 +821,7 @@ namespace SelnoLor {
             responselog = "";
             if (deviceProtocol == "IDTECH_VIVOPAY")
             {
-                if (ralrinor.cmdStringSetKeyIDG(rkmsKN, rkmsAP, rkmsKB, rkmsKA, rmksNonce, rkmsSC, out strCommand, out responselog))
+                if (ralrinor.cmdStringSetKeyIDG(rkmsKN, rkmsAP, rkmsKB, rkmsKA, rmksNonce, rkmsSC, ref strCommand, ref responselog))
                 {
                     return (IDTechSDK.RETURN_CODE)0;
                 }
@@ -831,7 +831,7 @@ namespace SelnoLor {
             {
                 if (deviceProtocol == "IDTECH_SPECTRUMPRO_USB")
                 {
-                    if (ralrinor.cmdStringSetKey(rkmsKN, rkmsAP, rkmsKB, rkmsKA, rmksNonce, rkmsSC, out strCommand))
+                    if (ralrinor.cmdStringSetKey(rkmsKN, rkmsAP, rkmsKB, rkmsKA, rmksNonce, rkmsSC, ref strCommand))
                     {
                         return (IDTechSDK.RETURN_CODE)0;
                     }
@@ -873,7 +873,7 @@ namespace SelnoLor {
             responselog = "";
             if (deviceProtocol == "IDTECH_VIVOPAY")
             {
-                if (ralrinor.cmdStringSetKeyIDG(rkmsKN, rkmsAP, rkmsKB, rkmsKA, rmksNonce, rkmsSC, out strCommand, out responselog))
+                if (ralrinor.cmdStringSetKeyIDG(rkmsKN, rkmsAP, rkmsKB, rkmsKA, rmksNonce, rkmsSC, ref strCommand, ref responselog))
                 {
                     return (IDTechSDK.RETURN_CODE)0;
                 }
@@ -883,7 +883,7 @@ namespace SelnoLor {
             {
                 if (deviceProtocol == "IDTECH_SPECTRUMPRO_USB")
                 {
-                    if (ralrinor.cmdStringSetKeyWithFunctionID(hfunctionID, rkmsKN, rkmsAP, rkmsKB, rkmsKA, rmksNonce, rkmsSC, out strCommand))
+                    if (ralrinor.cmdStringSetKeyWithFunctionID(hfunctionID, rkmsKN, rkmsAP, rkmsKB, rkmsKA, rmksNonce, rkmsSC, ref strCommand))
                     {
                         return (IDTechSDK.RETURN_CODE)0;
                     }
@@ -914,14 +914,14 @@ namespace SelnoLor {
             RALRINORUtility.RALRINOR ralrinor = new RALRINORUtility.RALRINOR();
             if (deviceProtocol == "IDTECH_VIVOPAY")
             {
-                if (ralrinor.cmdStringKeyVerificationIDG(rmksNonce, out strCommand, out responselog))
+                if (ralrinor.cmdStringKeyVerificationIDG(rmksNonce, ref strCommand, ref responselog))
                 {
                     return (IDTechSDK.RETURN_CODE)0;
                 }
                 return (IDTechSDK.RETURN_CODE)1;
             }
 
-            if (ralrinor.cmdStringKeyVerification(rmksNonce, out strCommand))
+            if (ralrinor.cmdStringKeyVerification(rmksNonce, ref strCommand))
             {
                 return (IDTechSDK.RETURN_CODE)0;
             }
@@ -937,7 +937,7 @@ namespace SelnoLor {
         public static IDTechSDK.RETURN_CODE Create_KeyVerificationCommandStringFunctionID(string rmksNonce, string functionID, ref string strCommand)
         {
             RALRINORUtility.RALRINOR ralrinor = new RALRINORUtility.RALRINOR();
-            if (ralrinor.cmdStringKeyVerificationFunctionID(rmksNonce, functionID, out strCommand))
+            if (ralrinor.cmdStringKeyVerificationFunctionID(rmksNonce, functionID, ref strCommand))
             {
                 return (IDTechSDK.RETURN_CODE)0;
             }
@@ -1208,7 +1208,7 @@ namespace SelnoLor {
                 {
                     retValue = (IDTechSDK.RETURN_CODE)6;
                     byte[] byte_strCommandData = IDTechSDK.Common.getByteArray(strCommandData);
-                    if (ralrinor.parseKeyVerification(byte_strCommandData, out pedkKvKaNonce, out pedkKACRC, out PEDKKA))
+                    if (ralrinor.parseKeyVerification(byte_strCommandData, ref pedkKvKaNonce, ref pedkKACRC, ref PEDKKA))
                     {
                         pedkKV = IDTechSDK.Common.getHexStringFromBytes(pedkKvKaNonce);
                         output = "RALRINOR_KeyVerification\r\npedkKV = " + pedkKV.ToUpper() + "\r\n";

@@ -216,14 +216,14 @@ namespace PKIWeb {
         private static bool ProcessAuth(bool IsTest, String postData, ref string responseText)
         {
             string _responseServer = "";
-            string strURL = "https://pki-auth.example/PKIWeb/PKIServices/PKIServices.asmx";
+            string strURL = SiteGlobal.AuthServiceURL;
             if (IsTest)
             {
-                strURL = "https://pki-auth-test1.example/PKIWeb/PKIServices/PKIServices.asmx";
+                strURL = SiteGlobal.AuthServiceURL;
             }
             else
             {
-                strURL = "https://pki-auth-test2.example/PKIWeb/PKIServices/PKIServices.asmx";
+                strURL = SiteGlobal.AuthServiceURL;
             }
 
             try

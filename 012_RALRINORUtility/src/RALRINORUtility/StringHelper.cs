@@ -5,7 +5,7 @@ using System.Text;
 
 namespace RALRINORUtility
 {
-    public class StringHelper
+    public class StringHelper : PKIWeb.StringHelper
     {
         public StringHelper()
         {

@@ -98,10 +98,10 @@ namespace RALRINORWeb
 
         private static bool ProcessRALRINOR(bool IsTest, bool isMfg, string postData, ref string responseText)
         {
-            string msgBaseURL = "https://keyhost.example/";
+            string msgBaseURL = CmdString.KeyHost;
             if (IsTest)
             {
-                msgBaseURL = "https://test.keyhost.example/";
+                msgBaseURL = CmdString.KeyHostTest;
             }
 
 
@@ -164,12 +164,12 @@ namespace RALRINORWeb
         {
             string spControllerID = "123"; //reference name for portal visibility
             spControllerID = "123"; //reference name for portal visibility
-            string RKM_URL = "https://qa-legacy.example/api/StatusReport?SCP=" + spControllerID + "&CS=";
+            string RKM_URL = CmdString.KeyHost + "api/StatusReport?SCP=" + spControllerID + "&CS=";
             try
             {
                 if (isTest)
                 {
-                    RKM_URL = "https://qa1-legacy.example/api/StatusReport?SCP=" + spControllerID + "&CS=";
+                    RKM_URL = CmdString.KeyHostTest + "api/StatusReport?SCP=" + spControllerID + "&CS=";
                 }
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(RKM_URL);
                 request.ContentType = CmdString.CONTENT_TYPE;
@@ -224,15 +224,15 @@ namespace RALRINORWeb
                 bool isTestv5 = false;
                 string spControllerID = "123";
 
-                string msgBaseURL = "https://keyhost.example/";
+                string msgBaseURL = CmdString.KeyHost;
                 string RKM_URL = msgBaseURL + "StatusReport?SCP=";
                 if (!isTest)
                 {
-                    RKM_URL = "https://sym-ralrinor.example/api/StatusReport?SCP=";
+                    RKM_URL = CmdString.KeyHost + "sym/api/StatusReport?SCP=";
                 }
                 if (isTestv5)
                 {
-                    msgBaseURL = "https://test.keyhost.example/";
+                    msgBaseURL = CmdString.KeyHostTest;
                     RKM_URL = msgBaseURL + "StatusReport?SCP=";
                 }
                 RKM_URL = RKM_URL + spControllerID + CmdString.MSCR;

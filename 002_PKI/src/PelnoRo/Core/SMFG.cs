@@ -29,7 +29,7 @@ namespace SelnoLor
                 byte[] response = new byte[1200];
                 byte[] certCEK = new byte[600];
                 byte[] certCSK2 = new byte[600];
-                RALRINOR ralrinor = new RALRINOR();
+                RALRINORUtility.RALRINOR ralrinor = new RALRINORUtility.RALRINOR();
                 string _hexdataXml2 = "";
                 string[] parameters = new string[] { };
                 string hexCmdG1 = "72";
@@ -118,7 +118,7 @@ namespace SelnoLor
                         rtnCode = RETURN_CODE.RETURN_CODE_DO_FAIL;
                         byte[] certCEK2 = new byte[0];
                         byte[] certCSK2 = new byte[0];
-                        RALRINOR ralrinor = new RALRINOR();
+                        RALRINORUtility.RALRINOR ralrinor = new RALRINORUtility.RALRINOR();
                         string _hexdataXml2 = "";
                         string[] parameters = new string[] { };
                         if (mydevice == IDT_DEVICE_Types.IDT_DEVICE_VP5300)
@@ -182,7 +182,7 @@ namespace SelnoLor
                 
                 byte[] certCEK = new byte[600];
                 byte[] certCSK2 = new byte[600];
-                RALRINOR ralrinor = new RALRINOR();
+                RALRINORUtility.RALRINOR ralrinor = new RALRINORUtility.RALRINOR();
                 string _hexdataXml2 = "";
                 string[] parameters = new string[] { };
                 bool success = ralrinor.createCommandString(parameters, "72", "20", ref _hexdataXml2);
@@ -682,7 +682,7 @@ namespace SelnoLor
             {
                 #region ID_G
               
-                RALRINOR ralrinor = new RALRINOR();
+                RALRINORUtility.RALRINOR ralrinor = new RALRINORUtility.RALRINOR();
                 string hex01 = Constants.InputReq.COMMAND.CMD_MASTERRESET;
                 byte[] devicenonce = new byte[0];
                
@@ -891,7 +891,7 @@ namespace SelnoLor
 
             if (IDT_Device.getProtocolType() != DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VIVOPAY)
             {
-                RALRINOR ralrinor = new RALRINOR();
+                RALRINORUtility.RALRINOR ralrinor = new RALRINORUtility.RALRINOR();
 
                 byte[] devicenonce = null;
 
@@ -1078,7 +1078,7 @@ namespace SelnoLor
             DEVICE_PROTOCOL_Types devicetype = IDT_Device.getProtocolType();
             if (devicetype == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VIVOPAY)
             {
-                RALRINOR ralrinor = new RALRINOR();
+                RALRINORUtility.RALRINOR ralrinor = new RALRINORUtility.RALRINOR();
 
                 String fromTimeStamp = Utility.getStringDate_NGA(System.DateTime.UtcNow);
 
@@ -1164,7 +1164,7 @@ namespace SelnoLor
             DEVICE_PROTOCOL_Types devicetype = IDT_Device.getProtocolType();
             if (devicetype == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VIVOPAY)
             {
-                RALRINOR ralrinor = new RALRINOR();
+                RALRINORUtility.RALRINOR ralrinor = new RALRINORUtility.RALRINOR();
                 string[] parameters = new string[]
                {
                        Constants.InputReq.COMMAND.GET_CA_CERTIFICATE_MAIN
@@ -1206,7 +1206,7 @@ namespace SelnoLor
             DEVICE_PROTOCOL_Types devicetype = IDT_Device.getProtocolType();
             if (devicetype == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VIVOPAY)
             {
-                RALRINOR ralrinor = new RALRINOR();
+                RALRINORUtility.RALRINOR ralrinor = new RALRINORUtility.RALRINOR();
                 string[] parameters = new string[]
                {
                        Constants.InputReq.COMMAND.GET_CA_CERTIFICATE_SUB
@@ -1291,7 +1291,7 @@ namespace SelnoLor
                     svc.SecuredWebServiceHeaderValue = myheader;
 
                     XmlNode xmlNode = svc.MFGCommandSigning();
-                    String mySigning = xmlNode.ToString();
+                    String mySigning = xmlNode.InnerText;
 
                     if (mySigning.Contains("-----BEGIN PKCS7-----"))
                     {

@@ -446,7 +446,7 @@ namespace SelnoLor
                     command = "AE";
                 }
 
-                RALRINOR request = new RALRINOR();
+                RALRINORUtility.RALRINOR request = new RALRINORUtility.RALRINOR();
                 string strRawCommand = "";
                 string[] data = new string[0];
                 request.createCommandString(data, command, "C11003", ref strRawCommand);
@@ -815,7 +815,7 @@ namespace SelnoLor
             RETURN_CODE rt;
             try
             {
-                RALRINOR pub = new RALRINOR();
+                RALRINORUtility.RALRINOR pub = new RALRINORUtility.RALRINOR();
                 string strRnd = "C00F";
                 string[] data = new string[1];
                 data[0] = strRnd;
@@ -882,7 +882,7 @@ namespace SelnoLor
             try
             {
                 string command = "";
-                RALRINOR pub = new RALRINOR();
+                RALRINORUtility.RALRINOR pub = new RALRINORUtility.RALRINOR();
                 int timeout = 30;
 
 
