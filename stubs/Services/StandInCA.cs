@@ -79,7 +79,7 @@ namespace StandIns
         {
             var g = new CmsSignedDataGenerator();
             g.AddSigner(Key.Private, Cert, CmsSignedGenerator.DigestSha256);
-            g.AddCertificates(CollectionUtilities.Store(Cert));
+            g.AddCertificates(Org.BouncyCastle.Utilities.Collections.CollectionUtilities.CreateStore(new[] { Cert }));
             byte[] der = g.Generate(new CmsProcessableByteArray(data), true).GetEncoded();
             string b64 = Convert.ToBase64String(der, Base64FormattingOptions.InsertLineBreaks);
             return "-----BEGIN PKCS7-----\r\n" + b64 + "\r\n-----END PKCS7-----";
