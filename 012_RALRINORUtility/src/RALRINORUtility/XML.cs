@@ -1,8 +1,5 @@
+// RALRINORUtility.XML (the VP3300 and L100 device code make one) is the webservice XML parser that PKIWeb.XML holds.
 namespace RALRINORUtility
 {
-    // The XML helper that the device engines' RKI code creates (017 VP3300_device.cs:445, 004 18-L100 IDTech_device.cs:398).
-    // Neither uses a member of it, so it has none.
-    public class XML
-    {
-    }
+    public class XML : PKIWeb.XML { }
 }
