@@ -12,6 +12,7 @@ namespace IDTechSDK.Example
         static int Main(string[] args)
         {
             Job1_AudioJackWaves();
+            Job18_SignDeviceCsr();
 
             // The stand-in reader, with the identity this run gives it.
             var rnd = new Random();
@@ -49,6 +50,24 @@ namespace IDTechSDK.Example
                               BitConverter.ToString(wave.Take(12).ToArray()));
             Console.WriteLine("Job 1: power-up wave -> " + power.Length + " PCM bytes, first period " +
                               BitConverter.ToString(power.Take(24).ToArray()));
+        }
+        // Job 18: a CSR made from a fresh key is signed into a device certificate by the CertService stand-in.
+        static void Job18_SignDeviceCsr()
+        {
+            string serial = "PKI" + new Random().Next(100000, 999999);
+            var g = new Org.BouncyCastle.Crypto.Generators.ECKeyPairGenerator();
+            g.Init(new Org.BouncyCastle.Crypto.KeyGenerationParameters(new Org.BouncyCastle.Security.SecureRandom(), 256));
+            var key = g.GenerateKeyPair();
+            byte[] csr = new Org.BouncyCastle.Pkcs.Pkcs10CertificationRequest("SHA256WITHECDSA",
+                new Org.BouncyCastle.Asn1.X509.X509Name("CN=" + serial), key.Public, null, key.Private).GetEncoded();
+            byte[] cert = null; string[] list = null, values = null; string response = "";
+            RETURN_CODE rt = PKIWeb.API.pki_SignCert(true, csr, serial, ref cert, ref list, ref values, ref response);
+            var x = cert == null ? null : new System.Security.Cryptography.X509Certificates.X509Certificate2(cert);
+            Console.WriteLine("Job 18: pki_SignCert(" + csr.Length + "-byte CSR) -> " + rt +
+                              (x == null ? ", " + response : ", subject " + x.Subject + ", issuer " + x.Issuer));
+            // Mistake: bytes that are not a CSR.
+            rt = PKIWeb.API.pki_SignCert(true, new byte[] { 0x30, 0x03, 0x02, 0x01, 0x00 }, serial, ref cert, ref list, ref values, ref response);
+            Console.WriteLine("Job 18: pki_SignCert on bytes that are not a CSR -> " + rt + ", " + response);
         }
     }
 }

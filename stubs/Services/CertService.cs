@@ -32,7 +32,7 @@ namespace StandIns
         {
             X509Certificate cert;
             try { cert = StandInCA.SignCsr(StandInCA.FromHex(csrHex), Header.DeviceSerialNumber); }
-            catch (Exception e) { return Error(2, "Invalid CSR: " + e.Message); }
+            catch (Exception e) { return Error(2, "Invalid CSR: " + e.Message.Split('\n')[0].Trim()); }
             return "<SigningCertMessage>" + ChildCert("Device", cert) +
                    (chain ? ChildCert("CA", StandInCA.Cert) : "") + "</SigningCertMessage>";
         }

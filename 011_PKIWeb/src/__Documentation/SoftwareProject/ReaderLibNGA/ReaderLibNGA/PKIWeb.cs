@@ -85,13 +85,13 @@ namespace PKIWeb
                         Array.Resize(ref certlist, 16);
                         Array.Resize(ref valuelist, 16);
 
-                        if (xmlParser.ParseXMLString(soapResult, "//SigningCertMessage/ChildCert", ref certlist, ref certvalue))
+                        if (xmlParser.ParseXMLString(soapResult, "ChildCert", ref certlist, ref certvalue))
                         {
                             for (int i = 0; i < certlist.Length; i = i + 3)
                             {
-                                if (certlist[1].Contains(serialnum))
+                                if (certlist[i].Contains(serialnum))
                                 {
-                                    deviceCert = Common.getByteArray(certvalue[2].ToString());
+                                    deviceCert = Common.getByteArray(certvalue[i].ToString());
                                     break;
                                 }
                             }
@@ -171,13 +171,13 @@ namespace PKIWeb
                         Array.Resize(ref certlist, 64);
                         Array.Resize(ref valuelist, 64);
 
-                        if (xmlParser.ParseXMLString(soapResult, "//SigningCertMessage/ChildCert", ref certlist, ref certvalue))
+                        if (xmlParser.ParseXMLString(soapResult, "ChildCert", ref certlist, ref certvalue))
                         {
                             for (int i = 0; i < certlist.Length; i = i + 3)
                             {
-                                if (certlist[1].Contains(serialnum))
+                                if (certlist[i].Contains(serialnum))
                                 {
-                                    deviceCert = Common.getByteArray(certvalue[2].ToString());
+                                    deviceCert = Common.getByteArray(certvalue[i].ToString());
                                     break;
                                 }
                             }
@@ -876,12 +876,12 @@ namespace PKIWeb
 
             Array.Resize(ref fieldlist, ilist);
             Array.Resize(ref valuelist, ilist);
-            for (i = 0; i <= nodelist.Count - 5; )
+            for (i = 0; i < nodelist.Count; )
             {
                 string x = nodelist[i].ChildNodes.Item(1).InnerText.Trim();
                 fieldlist[i] = nodelist[i].ChildNodes.Item(1).InnerText.Trim();
                 valuelist[i] = nodelist[i].ChildNodes.Item(2).InnerText.Trim();
-                i = i + 4;
+                i = i + 1;
             }
             if (fieldlist.Length != 0)
             {
