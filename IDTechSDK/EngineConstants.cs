@@ -7,7 +7,8 @@
 //   StatusCodes.Data_Not_Available, TLVTags.KDynamicPollingMode, Constants.RP_CAT, CARD_ACTION, Commander and Commands: picked
 //     (no file shows them); the command groups (Commander D0/03/02, Commands F2) collide with no command byte pair the engines send.
 //   Commander tag names: AID 9F06, Amount 9F02, Amount_Other 9F03, Transaction_Type 9C are the EMV tags the VP3300/NEO2 emv twins merge
-//     for the same inputs; Tag FFE4 is the group tag that Common.processTLVByFFE4 splits on.
+//     for the same inputs; Tag is the key under which Common.processTLVByFFE4 gives each FFE4 group's tags.
+//     Status FFE6, CLOS FFE2, Length FFE5 (tags inside a group) are picked.
 //   Constants.MIN_COMMAND_LEN: 7, the shortest frame the twin engines accept from grsiP2Command (ctls: "cmd.Length < 7").
 //   CommonCore: the resend pause (500 ms) and packet timeout (1500 ms) of the VP3300 twin updateFirmwareIDG (_Source IDTech_device.cs).
 //   TLV_Type.IDTECH_TYPE_CARDNOTIFICATION: the card-notification command of the L100 twin (V100c device_cardNotification, "20 23 ...").
@@ -71,7 +72,7 @@ namespace IDTechSDK
         public const byte Get_Terminal_Data = 0x02, Get_Configuration_Group = 0x06, Set_Terminal_Data = 0x10, Set_Configuration_Group = 0x13,
             Remove_Configuration_Group = 0x15, Set_Configuration_Default = 0x19;
         public const string AID = "9F06", Amount = "9F02", Amount_Other = "9F03", Transaction_Type = "9C";
-        public const string Tag = "FFE4", Status = "FFE6", CLOS = "FFE2", Length = "FFE5";
+        public const string Tag = Common.AIDstring, Status = "FFE6", CLOS = "FFE2", Length = "FFE5";
     }
 
     /// <summary>Command and sub-command of the NEO2 LCD engine's commands (008 IDTech_lcd.cs), group F2.</summary>
