@@ -212,11 +212,11 @@ namespace IDTechSDK
             }
         }
 
-        /// <summary>Connects to the reader of that type at ip over TCP and makes it the current device; false when it cannot be reached.</summary>
+        /// <summary>Opens the connection to the reader of that type at ip again (the counterpart of ip_closeSocket); false when it
+        /// cannot be reached. The current device stays as it is: the callers set it themselves afterwards.</summary>
         public bool ip_connectToSocket(string ip, bool isSecure, int timeout, IDT_DEVICE_Types type, DEVICE_PROTOCOL_Types protocol)
         {
-            setDeviceType(type, DEVICE_INTERFACE_Types.ETHERNET, protocol, ip);
-            return Profile.getComm(type, DEVICE_INTERFACE_Types.ETHERNET, ip) != null;
+            return Profile.getComm(type, _connectionType, ip) != null;
         }
     }
 
