@@ -4,13 +4,14 @@ using IDTechSDK;
 
 namespace VP3300_device
 {
-    // Members of the VP3300 device engine that its files call but no file of it holds.
+    // Members of the VP3300 device engine that its files call but no file of it holds. (LOGGING_ENABLED, ACK, ESCAPE and the
+    // CMD_*_commandTimeout values that VP3300_device.cs reads come from IDTechComm through its "using static IDTechSDK.IDTechComm".)
     internal partial class IDTech_device
     {
         // timeout of a NEO II firmware setup/final packet (ms); the same as the NEO II update's start command (VP3300_device/IDTech_device.cs)
         private const int TRANSACTION_TIMEOUT_NEOII = 10000;
 
-        // the ICC LED is LED 0 of device_controlLED
+        // the ICC LED is LED 0 of device_controlLED (picked: no file numbers the LEDs)
         private const byte ICC_LED = 0x00;
 
         /// <summary>
