@@ -26,20 +26,15 @@ namespace IDTechSDK.Example
                 Console.WriteLine("Stand-in reader on 127.0.0.1:" + reader.Port + ", serial " + reader.SerialNumber);
 
                 Job2_DeviceIdentity();
+                Job3_ReaderSettings();
+                Job4_EmvKernelConfiguration();
+                Job14_FirmwareUpdate(reader);
+                Job15_PassThrough();
+                Job16_ModesAndRecords();
 
                 Profile.closeAllDevices();
             }
             return 0;
-        }
-
-        static void Job2_DeviceIdentity()
-        {
-            string serial = "";
-            RETURN_CODE rt = VP3300_config.IDTech_config.config_getSerialNumber(ref serial, "");
-            Console.WriteLine("Job 2: VP3300 config_getSerialNumber -> " + rt + ", serial \"" + serial + "\"");
-            // Mistake: an address where no reader answers.
-            rt = VP3300_config.IDTech_config.config_getSerialNumber(ref serial, "127.0.0.2");
-            Console.WriteLine("Job 2: config_getSerialNumber at an address with no reader -> " + rt);
         }
 
         static void Job1_AudioJackWaves()

@@ -279,17 +279,17 @@ namespace VP3300_device
             {
                 return Common.getIDGError(response[Common.lenOffset], response[Common.strOffset + offset]);
             }
-            if (response.Length <= 34 + 64)
+            if (response.Length <= Common.dataOffset + offset + 34 + 64)
             {
                 return RETURN_CODE.RESPONSE_NOT_CORRECT_LENGTH;
             }
-            int recordLength = (int)response[34 + 64];
-            if (!fitsInBuffer(response, 34 + 64 + 1, recordLength))
+            int recordLength = (int)response[Common.dataOffset + offset + 34 + 64];
+            if (!fitsInBuffer(response, Common.dataOffset + offset + 34 + 64 + 1, recordLength))
             {
                 return RETURN_CODE.RESPONSE_NOT_CORRECT_LENGTH;
             }
             record = new byte[recordLength];
-            System.Array.Copy(response, 34 + 64 + 1, record, 0, record.Length);
+            System.Array.Copy(response, Common.dataOffset + offset + 34 + 64 + 1, record, 0, record.Length);
             return rt;
         }
 

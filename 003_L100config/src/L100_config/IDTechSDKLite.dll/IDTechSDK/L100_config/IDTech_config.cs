@@ -74,7 +74,7 @@ namespace L100_config
 
             bool sredFlag = false;
 
-            cmd = Common.getByteArray("0x10,0xF3");
+            cmd = Common.getByteArray("0x100xF3");
 
             if (cmd.Length < 2)
             {
