@@ -317,7 +317,7 @@ namespace IDTechSDK
         RETURN_CODE_SDK_ERROR_BASE = 0x88C,
         RETURN_CODE_SET_READING_CHAR_INPUT_FAIL = 0x88D,
         RETURN_CODE_VP3300_INVALID_PACKAGE_NUM = 0x88E,
-        RETURN_OK_NO_CMD_RESPONSE = 0x0,
+        RETURN_OK_NO_CMD_RESPONSE = 0x0, // "OK": updateFirmwareIDG takes the packets sent without reply (this code) as RETURN_CODE_OK
         RemoveCRLNotSupported = 0x890,
         SDK_ERROR = 0x891,
         SERIALNO_NOTSET = 0x892,
