@@ -26,6 +26,7 @@ namespace IDTechSDK.Example
                 Console.WriteLine("Stand-in reader on 127.0.0.1:" + reader.Port + ", serial " + reader.SerialNumber);
 
                 Job2_DeviceIdentity();
+                Job7_ContactCard(reader);
 
                 Profile.closeAllDevices();
             }
