@@ -26,7 +26,9 @@ namespace IDTechSDK.Example
                 Console.WriteLine("Stand-in reader on 127.0.0.1:" + reader.Port + ", serial " + reader.SerialNumber);
 
                 Job2_DeviceIdentity();
+                Job6_Contactless(reader);
                 Job7_ContactCard(reader);
+                Job8_Swipe(reader);
 
                 Profile.closeAllDevices();
             }
