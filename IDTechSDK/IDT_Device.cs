@@ -99,6 +99,8 @@ namespace IDTechSDK
             return Profile.getComm(type, DEVICE_INTERFACE_Types.COM_PORT) != null;
         }
         public static bool simplePing(string ip) { return IDTechComm.ping(ip); }
+        /// <summary>Whether reader data may be decoded (parse.cs); no file shows a rule beyond holding data.</summary>
+        public static bool IsEligible(byte[] data) { return data != null && data.Length > 0; }
         public static bool setbypassCheck(bool on, string ip) { bypassCheck = on; return true; }
         public static bool setsoftwareControlBeeper(bool on, string ip = "") { softwareControlBeeper = on; return true; }
         public static bool setsoftwareControlMSRLED(bool on, string ip = "") { softwareControlMSRLED = on; return true; }

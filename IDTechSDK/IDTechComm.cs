@@ -36,9 +36,15 @@ namespace IDTechSDK
         public const byte ESCAPE = 0x1B;
         public const int CMD_FW_commandTimeout = 60000, CMD_MAC_commandTimeout = 10000, CMD_EMV_commandTimeout = 60000;
 
-        /// <summary>Where the listener hands unsolicited reader data (swipes, EMV/CTLS results, notifications).
-        /// It belongs wired to VP3300_parse.IDTech_parse.processReceivedData(type, data) once that file is in the build.</summary>
-        public static Action<IDT_DEVICE_Types, byte[], IDTechComm> dataHandler;
+        /// <summary>Where the listener hands unsolicited reader data (swipes, EMV/CTLS results, notifications): to
+        /// VP3300_parse.IDTech_parse.processReceivedData, which reads it obfuscated (XOR 0x55) and treats it as the result of
+        /// an EMV transaction while IDT_Device.emvEvent is set, as it is while this comm's transaction is open (processingEMV).</summary>
+        public static Action<IDT_DEVICE_Types, byte[], IDTechComm> dataHandler = (t, d, c) =>
+        {
+            if (c != null && c.processingEMV) IDT_Device.emvEvent = true;
+            for (int i = 0; d != null && i < d.Length; i++) d[i] ^= 0x55;
+            VP3300_parse.IDTech_parse.processReceivedData(t, d);
+        };
 
         IDT_DEVICE_Types deviceType;
         DEVICE_INTERFACE_Types connection;
