@@ -46,6 +46,17 @@ namespace IDTechSDK
 
         public static void sendCallback(DeviceState state, byte[] data, IDTTransactionData cardData, object unused, RETURN_CODE rt, string ip = "")
         {
+            // An armed swipe (msr_startMSRSwipe's callbacks on the comm) gets its one outcome: data, timeout or decode error.
+            IDTechComm c = state == DeviceState.IDTECH_DEVICE_SWIPE_COMPLETED || state == DeviceState.IDTECH_DEVICE_NO_SWIPE_TIMEOUT
+                || state == DeviceState.IDTECH_DEVICE_READY && rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS ? IDTechComm.currentComm(ip) : null;
+            if (c?.msrCallback != null)
+            {
+                SwipeCallback swiped = c.msrCallback; TimeoutCallback timedOut = c.msrTimeoutCallback; FailureCallback failed = c.msrDecodeErrorCallback;
+                c.msrCallback = null; c.msrTimeoutCallback = null; c.msrDecodeErrorCallback = null;
+                if (state == DeviceState.IDTECH_DEVICE_SWIPE_COMPLETED) swiped(cardData);
+                else if (state == DeviceState.IDTECH_DEVICE_NO_SWIPE_TIMEOUT) timedOut?.Invoke();
+                else failed?.Invoke(rt);
+            }
             callback?.Invoke("device", _deviceType, state, data, cardData, rt, string.IsNullOrEmpty(ip) ? _ip : ip);
         }
         public static void setFWUpdateCallback(FirmwareUpdateCallback cb, string ip) { fwUpdateCallback = cb; }

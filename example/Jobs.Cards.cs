@@ -36,8 +36,17 @@ namespace IDTechSDK.Example
             IDT_Device.callback = app;
         }
 
+        // Connects to the reader as this type (one connection at a time, as with a real reader). The VP3300 result and
+        // swipe frames decode for the sender IDT_DEVICE_IDTECH_VP3300_USB.
+        static void useReader(IDT_DEVICE_Types type)
+        {
+            Profile.closeAllDevices();
+            IDT_Device.setDeviceType(type, DEVICE_INTERFACE_Types.TCP, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, "127.0.0.1");
+        }
+
         static void Job6_Contactless(ReaderStandIn reader)
         {
+            useReader(IDT_DEVICE_Types.IDT_DEVICE_IDTECH_VP3300_USB);
             var rnd = new Random();
             int floor = rnd.Next(2000, 5000);
             byte[] terminal = Common.getByteArray("9F1A0208405F2A0208409F1B04" + floor.ToString("X8"));
@@ -50,6 +59,7 @@ namespace IDTechSDK.Example
                 "Job 6: ctls_startTransaction(" + amount + ") then a tapped card " + pan, () => reader.TapCard(card));
             // Mistake: a timeout outside 1..250 seconds.
             Console.WriteLine("Job 6: ctls_startTransaction with timeout 0 -> " + VP3300_ctls.IDTech_ctls.ctls_startTransaction(amount, 0, 2, 0, 0, null, false));
+            useReader(IDT_DEVICE_Types.IDT_DEVICE_VP3300);
         }
 
         static void Job8_Swipe(ReaderStandIn reader)
@@ -61,6 +71,7 @@ namespace IDTechSDK.Example
             TimeoutCallback timedOut = () => Console.WriteLine("  msrTimeoutCallback");
             FailureCallback failed = e => Console.WriteLine("  msrDecodeErrorCallback " + e);
             Console.WriteLine("Job 8: card " + pan);
+            useReader(IDT_DEVICE_Types.IDT_DEVICE_IDTECH_VP3300_USB);
             awaitCallback(() => VP3300_msr.IDTech_msr.msr_startMSRSwipe(10, "", swiped, timedOut, failed), "Job 8: VP3300 msr_startMSRSwipe, then a swipe",
                 () => reader.Swipe(t1, t2, null));
             awaitCallback(() => VP3300_msr.IDTech_msr.msr_startMSRSwipe(10, "", swiped, timedOut, failed), "Job 8: VP3300 msr_startMSRSwipe, then a swipe that does not read",
@@ -72,12 +83,12 @@ namespace IDTechSDK.Example
             // Mistake: cancel when no swipe is armed.
             Console.WriteLine("Job 8: msr_cancelMSRSwipe with no swipe armed -> " + VP3300_msr.IDTech_msr.msr_cancelMSRSwipe(""));
 
-            IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_VP5300, DEVICE_INTERFACE_Types.TCP, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, "127.0.0.1");
+            useReader(IDT_DEVICE_Types.IDT_DEVICE_VP5300);
             awaitCallback(() => NEO2_msr.IDTech_msr.msr_startMSRSwipe(10, "", swiped, timedOut, failed), "Job 8: NEO2 msr_startMSRSwipe, then a swipe",
                 () => reader.Swipe(t1, t2, null));
             Console.WriteLine("Job 8: NEO2 msr_startMSRSwipe -> " + NEO2_msr.IDTech_msr.msr_startMSRSwipe(10, "", swiped, timedOut, failed)
                 + ", msr_cancelMSRSwipe -> " + NEO2_msr.IDTech_msr.msr_cancelMSRSwipe(""));
-            IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_VP3300, DEVICE_INTERFACE_Types.TCP, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, "127.0.0.1");
+            useReader(IDT_DEVICE_Types.IDT_DEVICE_VP3300);
         }
 
         static void Job7_ContactCard(ReaderStandIn reader)

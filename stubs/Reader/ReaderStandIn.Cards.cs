@@ -135,14 +135,15 @@ namespace IDTechSDK.Stubs
         string msrArmed;   // null, "VP3300" (19-byte swipe parameters) or "NEO2" (1/3/4-byte timeout)
         Timer msrTimer;
 
-        // msr_startMSRSwipe: 6C 02. Reply 8 bytes: [5] action, [6] frame, [7] status (both engines read it as success).
+        // msr_startMSRSwipe: 6C 02. When the timeout passes with no swipe, the VP3300 layout reports 83 (no swipe).
+        // Reply 8 bytes: [5] action, [6] frame, [7] status (both engines read it as success).
         [P2(0x6C, 0x02)]
         byte[] MsrStartSwipe(Command c)
         {
             msrArmed = c.Data.Length == 19 ? "VP3300" : "NEO2";
             int seconds = c.Data.Length == 3 ? c.Data[2] << 8 | c.Data[1] : c.Data[c.Data.Length == 4 ? 1 : 0];
             msrTimer?.Dispose();
-            msrTimer = new Timer(_ => { if (msrArmed != null) { msrArmed = null; SendEvent(new byte[] { 0x83 }); } }, null, seconds * 1000, Timeout.Infinite);
+            msrTimer = new Timer(_ => { if (msrArmed == "VP3300") SendEvent(new byte[] { 0x83 }); msrArmed = null; }, null, seconds * 1000, Timeout.Infinite);
             return new byte[8];
         }
 
@@ -156,7 +157,8 @@ namespace IDTechSDK.Stubs
         }
 
         /// <summary>Swipes a card with these tracks (null: track absent; all null: a read that fails to decode);
-        /// false when no swipe is armed. VP3300: Enhanced MSR format; NEO2: 01 00, 01 (track data), length, length-prefixed tracks 1 and 2.</summary>
+        /// false when no swipe is armed. VP3300: the Enhanced MSR block; NEO2: a result frame ([3] status, [4..5] result,
+        /// [6] attributes, TLV from [7], 3 trailing bytes) whose tag DFEE23 holds the block as 02, length, block, LRC, sum, 03.</summary>
         public bool Swipe(string track1, string track2, string track3)
         {
             string armed = msrArmed;
@@ -164,16 +166,16 @@ namespace IDTechSDK.Stubs
             msrArmed = null;
             msrTimer?.Dispose();
             byte[][] t = { Ascii(track1), Ascii(track2), Ascii(track3) };
-            if (t.All(x => x.Length == 0)) SendEvent(new byte[] { 0x15, 0x0A, 0x2B });
-            else if (armed == "VP3300")
-            {
-                byte sent = (byte)((t[0].Length > 0 ? 1 : 0) | (t[1].Length > 0 ? 2 : 0) | (t[2].Length > 0 ? 4 : 0));
-                SendEvent(Cat(new byte[] { 0x80, sent, (byte)t[0].Length, (byte)t[1].Length, (byte)t[2].Length, sent, 0 }, t[0], t[1], t[2], Ascii(SerialNumber.PadRight(10).Substring(0, 10))));
-            }
+            byte sent = (byte)((t[0].Length > 0 ? 1 : 0) | (t[1].Length > 0 ? 2 : 0) | (t[2].Length > 0 ? 4 : 0));
+            byte[] block = Cat(new byte[] { 0x80, sent, (byte)t[0].Length, (byte)t[1].Length, (byte)t[2].Length, sent, 0 }, t[0], t[1], t[2],
+                Ascii(SerialNumber.PadRight(10).Substring(0, 10)));
+            if (sent == 0) SendEvent(new byte[] { 0x15, 0x0A, 0x2B });
+            else if (armed == "VP3300") SendEvent(block);
             else
             {
-                byte[] body = Cat(new[] { (byte)t[0].Length }, t[0], new[] { (byte)t[1].Length }, t[1]);
-                SendEvent(Cat(new byte[] { 0x01, 0x00, 0x01 }, BE16(body.Length), body, new byte[2]));
+                byte[] wrapped = Cat(new byte[] { 0x02, (byte)block.Length, (byte)(block.Length >> 8) }, block,
+                    new[] { block.Aggregate((a, b) => (byte)(a ^ b)), (byte)block.Sum(b => b), (byte)0x03 });
+                SendEvent(Cat(new byte[] { 0x01, 0x00, 0x00, 0x00, 0x00, 0x00, 0x01 }, Tlv("DFEE23", wrapped), new byte[3]));
             }
             return true;
         }
