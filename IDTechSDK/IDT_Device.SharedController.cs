@@ -124,7 +124,7 @@ namespace IDTechSDK
 
         public RETURN_CODE device_cancelTransaction()
         {
-            if (engines() == Engines.VP3300)
+            if (engines() == Engines.VP3300 || engines() == Engines.NEO2) // NEO2 has no device engine; the cancel is the same IDG command
                 return VP3300_device.IDTech_device.device_cancelTransaction();
             return NOT_SUPPORTED;
         }

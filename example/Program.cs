@@ -27,6 +27,7 @@ namespace IDTechSDK.Example
 
                 Job2_DeviceIdentity();
                 Job7_ContactCard(reader);
+                Job5_ContactEmv(reader);
 
                 Profile.closeAllDevices();
             }

@@ -1698,9 +1698,9 @@ namespace NEO2_emv
                 for (int i = 0, j = 12 - amt.Length; i < amt.Length; ++i, ++j) sum[j] = amt[i];
                 dict.Add("9F03", new string(sum));
             }
-            if (!dict.TryGetValue("9F1A", out param))
+            if (!dict.TryGetValue("9C", out param))
             {
-                dict.Add("9F1A", type.ToString("D2"));
+                dict.Add("9C", type.ToString("D2"));
             }
 
 			byte[] cmdIn2 = IDTechSDK.Common.encodeTags(dict);
@@ -2077,15 +2077,15 @@ namespace NEO2_emv
 			string authCodeStringTLV = "";
 			string tlvParams = "";
 
-			if (commError == true)
+			if (commError == false)
 			{
 				if (authCode != null)
 				{
-					authCodeTLV = "8A01" + authCode.Length.ToString("D2") + Common.getHexStringFromBytes(authCode);
+					authCodeTLV = "8A" + authCode.Length.ToString("X2") + Common.getHexStringFromBytes(authCode);
 				}
 				if (iad != null)
 				{
-					iadTLV = "9101" + iad.Length.ToString("D2") + Common.getHexStringFromBytes(iad);
+					iadTLV = "91" + iad.Length.ToString("X2") + Common.getHexStringFromBytes(iad);
 				}
 				if (tlvScripts != null) authCodeStringTLV = Common.getHexStringFromBytes(tlvScripts);
 			}

@@ -412,8 +412,8 @@ namespace VP3300_emv
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
                 return Common.getIDGError(recv[2], recv[7 + idEMVKernel]);
-            payload = new byte[recv.Length - (8 + idEMVKernel)];
-            Array.Copy(recv, 9 + idEMVKernel, payload, 0, payload.Length);
+            payload = new byte[recv.Length - (10 + idEMVKernel)];
+            Array.Copy(recv, 10 + idEMVKernel, payload, 0, payload.Length);
             tlv = new IDTTransactionData();
             if (payload == null) return rc;
             if (IDT_Device.allowEncrypt)
@@ -1493,7 +1493,7 @@ namespace VP3300_emv
             string sTlvScripts = "";
             if (!commError)
             {
-                if (authCode != null) sAuthCode = "82" + authCode.Length.ToString("X2") + Common.getHexStringFromBytes(authCode);
+                if (authCode != null) sAuthCode = "8A" + authCode.Length.ToString("X2") + Common.getHexStringFromBytes(authCode);
                 if (iad != null) sIAD = "91" + iad.Length.ToString("X2") + Common.getHexStringFromBytes(iad);
                 if (tlvScripts != null) sTlvScripts = Common.getHexStringFromBytes(tlvScripts);
             }
