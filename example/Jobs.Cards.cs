@@ -50,7 +50,7 @@ namespace IDTechSDK.Example
             var rnd = new Random();
             int floor = rnd.Next(2000, 5000);
             byte[] terminal = Common.getByteArray("9F1A0208405F2A0208409F1B04" + floor.ToString("X8"));
-            Console.WriteLine("Job 6: ctls_setTerminalData(floor limit " + floor + ") -> " + VP3300_ctls.IDTech_ctls.ctls_setTerminalData(terminal));
+            Console.WriteLine("Job 6: ctls_setTerminalData(floor limit " + floor / 100.0 + ") -> " + VP3300_ctls.IDTech_ctls.ctls_setTerminalData(terminal));
             string pan = "476173" + rnd.Next(100000, 999999) + "0010";
             var card = new ReaderStandIn.ContactlessCard { Tags = new Dictionary<string, string> {
                 { "5A", pan }, { "5F24", "271231" }, { "4F", "A0000000031010" }, { "57", pan + "D2712201" + "00000000000F" } } };
