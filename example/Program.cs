@@ -31,6 +31,10 @@ namespace IDTechSDK.Example
                 Job14_FirmwareUpdate(reader);
                 Job15_PassThrough();
                 Job16_ModesAndRecords();
+                Job5_ContactEmv(reader);
+                Job6_Contactless(reader);
+                Job7_ContactCard(reader);
+                Job8_Swipe(reader);
 
                 Profile.closeAllDevices();
             }
