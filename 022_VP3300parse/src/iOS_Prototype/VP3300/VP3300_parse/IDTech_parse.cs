@@ -3022,7 +3022,7 @@ namespace VP3300_parse
                             if (resData[4] > 0x00)
                             {
                                 cData.emv_hasAdvise = (resData[4] & 0x01) == 0x01;
-                                cData.emv_hasReversal = (resData[5] & 0x02) == 0x02;
+                                cData.emv_hasReversal = (resData[4] & 0x02) == 0x02;
                             }
                         }
                         else if ((resData[14] & 0x01) == 0x01 || (resData[14] & 0x08) == 0x08)
