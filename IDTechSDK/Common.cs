@@ -11,7 +11,7 @@ namespace IDTechSDK
     {
         // ---- reader command frame -------------------------------------------------------------
         // "ViVOtech2\0" | command | sub-command | data length (2, MSB first) | data | CRC16 (CCITT, LSB first, as grsiP1Command)
-        public static readonly byte[] grsiP2Header = Encoding.ASCII.GetBytes("ViVOtech2\0");
+        private static readonly byte[] grsiP2Header = Encoding.ASCII.GetBytes("ViVOtech2\0");
         public const int grsiP2Min_Len = 16;            // a frame without data
         public const int grsiP23300_Min_Len = 16;
 
@@ -97,15 +97,17 @@ namespace IDTechSDK
             return m.Success ? m.Value : "";
         }
 
-        // true when version v1 is earlier than v2, comparing the dotted numbers part by part
+        // true when version v1 is earlier than v2, comparing the dotted numbers part by part; a part that one side
+        // lacks or writes as '~' ("FW_01.50.~") matches any number
         public static bool version1Earlier2(string v1, string v2)
         {
             string[] a = extractVersionString(v1).Split('.');
             string[] b = extractVersionString(v2).Split('.');
-            for (int i = 0; i < Math.Max(a.Length, b.Length); i++)
+            for (int i = 0; i < Math.Min(a.Length, b.Length); i++)
             {
-                int x = i < a.Length && a[i].Length > 0 ? int.Parse(a[i]) : 0;
-                int y = i < b.Length && b[i].Length > 0 ? int.Parse(b[i]) : 0;
+                if (a[i].Length == 0 || b[i].Length == 0)
+                    break;
+                int x = int.Parse(a[i]), y = int.Parse(b[i]);
                 if (x != y)
                     return x < y;
             }
