@@ -46,6 +46,17 @@ namespace IDTechSDK
 
         public static void sendCallback(DeviceState state, byte[] data, IDTTransactionData cardData, object unused, RETURN_CODE rt, string ip = "")
         {
+            // An armed swipe (msr_startMSRSwipe's callbacks on the comm) gets its one outcome: data, timeout or decode error.
+            IDTechComm c = state == DeviceState.IDTECH_DEVICE_SWIPE_COMPLETED || state == DeviceState.IDTECH_DEVICE_NO_SWIPE_TIMEOUT
+                || state == DeviceState.IDTECH_DEVICE_READY && rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS ? IDTechComm.currentComm(ip) : null;
+            if (c?.msrCallback != null)
+            {
+                SwipeCallback swiped = c.msrCallback; TimeoutCallback timedOut = c.msrTimeoutCallback; FailureCallback failed = c.msrDecodeErrorCallback;
+                c.msrCallback = null; c.msrTimeoutCallback = null; c.msrDecodeErrorCallback = null;
+                if (state == DeviceState.IDTECH_DEVICE_SWIPE_COMPLETED) swiped(cardData);
+                else if (state == DeviceState.IDTECH_DEVICE_NO_SWIPE_TIMEOUT) timedOut?.Invoke();
+                else failed?.Invoke(rt);
+            }
             callback?.Invoke("device", _deviceType, state, data, cardData, rt, string.IsNullOrEmpty(ip) ? _ip : ip);
         }
         public static void setFWUpdateCallback(FirmwareUpdateCallback cb, string ip) { fwUpdateCallback = cb; }
@@ -99,8 +110,6 @@ namespace IDTechSDK
             return Profile.getComm(type, DEVICE_INTERFACE_Types.COM_PORT) != null;
         }
         public static bool simplePing(string ip) { return IDTechComm.ping(ip); }
-        /// <summary>Whether reader data may be decoded (parse.cs); no file shows a rule beyond holding data.</summary>
-        public static bool IsEligible(byte[] data) { return data != null && data.Length > 0; }
         public static bool setbypassCheck(bool on, string ip) { bypassCheck = on; return true; }
         public static bool setsoftwareControlBeeper(bool on, string ip = "") { softwareControlBeeper = on; return true; }
         public static bool setsoftwareControlMSRLED(bool on, string ip = "") { softwareControlMSRLED = on; return true; }
