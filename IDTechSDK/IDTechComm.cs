@@ -41,6 +41,7 @@ namespace IDTechSDK
         /// an EMV transaction while IDT_Device.emvEvent is set, as it is while this comm's transaction is open (processingEMV).</summary>
         public static Action<IDT_DEVICE_Types, byte[], IDTechComm> dataHandler = (t, d, c) =>
         {
+            if (t != IDT_Device._deviceType) return; // a connection the engines opened to probe another device type
             if (c != null && (c.processingEMV || c.emvEvent)) IDT_Device.emvEvent = true;
             if (c != null && c.msrCallback != null) IDT_Device.cardSwiped = true;   // a swipe is armed (msr_startMSRSwipe)
             for (int i = 0; d != null && i < d.Length; i++) d[i] ^= 0x55;

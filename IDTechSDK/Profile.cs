@@ -18,8 +18,8 @@ namespace IDTechSDK
             string key = type + "@" + ip;
             lock (comms)
             {
-                if (comms.TryGetValue(key, out IDTechComm comm) || type != IDT_Device._deviceType)
-                    return comm; // only the current device is connected on first use; other types are there when open
+                if (comms.TryGetValue(key, out IDTechComm comm))
+                    return comm;
                 comm = IDTechComm.open(type, iface, IDT_Device._protocolType, ip);
                 if (comm != null)
                 {
