@@ -20,7 +20,8 @@ namespace IDTechSDK.Stubs
     {
         public long FloorLimit = 10000;
         byte[] emvCardTags;
-        SortedDictionary<string, byte[]> emvTerminal, emvLast;
+        Dictionary<string, byte[]> emvTerminal;
+        SortedDictionary<string, byte[]> emvLast;
         bool emvNeo2;
         int emvAtc;
 
@@ -44,7 +45,7 @@ namespace IDTechSDK.Stubs
         byte[] EmvStart(Command c)
         {
             emvNeo2 = c.Cmd == 0xE5;
-            emvTerminal = new SortedDictionary<string, byte[]>(TlvItems(c.Data.Skip(5).ToArray()), StringComparer.Ordinal);
+            emvTerminal = TlvItems(c.Data.Skip(5).ToArray());
             if (InsertedCard != null && emvCardTags != null) SendAfterReply(EmvResult(0x09, EmvItems()));
             return EmvReply(0);
         }

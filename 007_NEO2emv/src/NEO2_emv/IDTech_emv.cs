@@ -1700,7 +1700,7 @@ namespace NEO2_emv
             }
             if (!dict.TryGetValue("9C", out param))
             {
-                dict.Add("9C", type.ToString("D2"));
+                dict.Add("9C", type.ToString("X2"));
             }
 
 			byte[] cmdIn2 = IDTechSDK.Common.encodeTags(dict);
