@@ -32,6 +32,7 @@ namespace IDTechSDK.Tests
         public void Dispose()
         {
             IDT_Device.callback = null;
+            IDT_Device.emvEvent = false; // a frame the parser took without a result leaves it set
             Profile.closeAllDevices();
             fx.Use();
         }
