@@ -14,6 +14,9 @@ namespace IDTechSDK.Example
         {
             Job1_AudioJackWaves();
             Job18_SignDeviceCsr();
+            Job19_SignCommand();
+            Job20_DeviceClientCerts();
+            Job21_AuthAndCryptor();
 
             // The stand-in reader, with the identity this run gives it.
             var rnd = new Random();

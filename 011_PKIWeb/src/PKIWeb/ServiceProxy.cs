@@ -34,6 +34,7 @@ namespace PKIWeb {
                 Array.Resize(ref certvalue, 0);
                 Array.Resize(ref certvalue, 0);
                 bool bParsed = xDoc.ParseXMLString(_responseText, "CERT", ref certlist, ref certvalue);
+                if (bParsed) returnValue = RETURN_CODE.SUCCESS;
 
             }
             catch (System.Exception ex) {
