@@ -26,6 +26,9 @@ namespace IDTechSDK.Example
                 Console.WriteLine("Stand-in reader on 127.0.0.1:" + reader.Port + ", serial " + reader.SerialNumber);
 
                 Job2_DeviceIdentity();
+                Job23_ReaderSecurity(reader.SerialNumber);
+                Job22_NonceSignedCommands(reader.SerialNumber);
+                Job24_SecureMessage();
 
                 Profile.closeAllDevices();
             }

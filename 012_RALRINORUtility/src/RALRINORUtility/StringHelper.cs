@@ -14,7 +14,7 @@ namespace RALRINORUtility
         //convert integer to hexstring
         public string Formatx2(string value)
         {
-            string test = (Convert.ToInt32(value, 10)).ToString("x2");
+            string test = (Convert.ToInt32(value, 16)).ToString("x2");
             return test;
         }
         public string CleanStringArray(string hexstring)

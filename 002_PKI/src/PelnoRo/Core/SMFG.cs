@@ -328,7 +328,7 @@ namespace SelnoLor
             }
             else
             {
-                rtnCode = IDT_Device.SharedController.device_sendVivoCommandP2_ext(Common.getByteArray("72")[0], Common.getByteArray("23")[0], tran, ref devicenonce, timeout, true);
+                rtnCode = IDT_Device.SharedController.device_sendVivoCommandP2_ext(Common.getByteArray("72")[0], Common.getByteArray("23")[0], tran, ref devicenonce, timeout, false);
             }
             return rtnCode;
         }
@@ -409,7 +409,7 @@ namespace SelnoLor
         {
             byte[] response = null;
             byte[] tran = null;
-            int timeout = 20;
+            int timeout = 20000;
 
             #region Check if supported
             if (IDT_Device.getProtocolType() != DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VIVOPAY)
@@ -467,7 +467,7 @@ namespace SelnoLor
 
             #region   Call IDG UpdateCert  API
             tran = Common.getByteArray(hexdataXml);
-            rtnCode = IDT_Device.SharedController.device_sendVivoCommandP2_ext(Common.getByteArray(commandStr)[0], Common.getByteArray(subCommandStr)[0], tran, ref response, timeout, true);
+            rtnCode = IDT_Device.SharedController.device_sendVivoCommandP2_ext(Common.getByteArray(commandStr)[0], Common.getByteArray(subCommandStr)[0], tran, ref response, timeout, false);
             #endregion
 
             return rtnCode;
@@ -480,7 +480,7 @@ namespace SelnoLor
         {
             byte[] response = null;
             byte[] tran = null;
-            int timeout = 20;
+            int timeout = 20000;
 
 
             #region Get Non idx from UI
@@ -557,7 +557,7 @@ namespace SelnoLor
             #region   Call IDG UpdateCert  API
             tran = Common.getByteArray(hexdataXml);
 
-            rtnCode = IDT_Device.SharedController.device_sendVivoCommandP2_ext(Common.getByteArray(commandStr)[0], Common.getByteArray(subCommandStr)[0], tran, ref response, timeout, true);
+            rtnCode = IDT_Device.SharedController.device_sendVivoCommandP2_ext(Common.getByteArray(commandStr)[0], Common.getByteArray(subCommandStr)[0], tran, ref response, timeout, false);
             #endregion
 
             return rtnCode;
@@ -1296,6 +1296,7 @@ namespace SelnoLor
                     if (mySigning.Contains("-----BEGIN PKCS7-----"))
                     {
                         pkiResponse = RETURN_CODE.RETURN_CODE_GOOD;
+                        mySigning = Common.getHexStringFromBytes(Convert.FromBase64String(mySigning.Replace("-----BEGIN PKCS7-----", "").Replace("-----END PKCS7-----", "")));
                     }
                     _signdata = mySigning;
                 }

@@ -88,7 +88,7 @@ namespace SelnoLor
         {
             byte[] respBuffer = null;
             byte[] rtcdatebytes = null;
-            int retry = 1;
+            int retry = 1000;
             RETURN_CODE rt;
 
             if (DEVICE_PROTOCOL_Types.ENHANCED_NGA != IDT_Device.getProtocolType())
@@ -115,7 +115,7 @@ namespace SelnoLor
             byte[] cNestedTLV = new byte[32];
             byte[] cAesKeycrypto = null;
 
-            int retry = 3;
+            int retry = 3000;
             RETURN_CODE rt;
 
             if (DEVICE_PROTOCOL_Types.ENHANCED_NGA == IDT_Device.getProtocolType())
