@@ -53,7 +53,7 @@ namespace IDTechSDK.Stubs
                 case 0x4401: deviceKey = null; Certificates.Clear(); MsrWhitelist.Clear(); Clock = null; break; // back to factory state
                 case 0x5101: Clock = data; break;
                 case 0x4402:
-                    X509Certificate cert = new X509CertificateParser().ReadCertificate(data);
+                    X509Certificate cert = ReadCertificate(data);
                     if (cert == null) return P2Frame(c.Cmd, Refused, new byte[0]);
                     Certificates.Add(cert);
                     break;
@@ -89,9 +89,7 @@ namespace IDTechSDK.Stubs
         byte[] LoadCertificateReply(Command c)
         {
             int n = c.Bytes.Length < 5 ? -1 : c.Bytes[3] | c.Bytes[4] << 8;
-            X509Certificate cert = null;
-            try { if (n == c.Bytes.Length - 5) cert = new X509CertificateParser().ReadCertificate(c.Bytes.Skip(5).ToArray()); }
-            catch (Exception) { }
+            X509Certificate cert = n == c.Bytes.Length - 5 ? ReadCertificate(c.Bytes.Skip(5).ToArray()) : null;
             if (cert != null) Certificates.Add(cert);
             return NgaReply(c, cert != null);
         }
@@ -120,6 +118,12 @@ namespace IDTechSDK.Stubs
         static byte[] NgaReply(Command c, bool good)
         {
             return new byte[] { c.Bytes[0], c.Bytes[1], (byte)(good ? 0xA0 : 0xA1), 0x00, 0x00 };
+        }
+
+        static X509Certificate ReadCertificate(byte[] der)
+        {
+            try { return new X509CertificateParser().ReadCertificate(der); }
+            catch (Exception) { return null; }
         }
 
         static bool SignedBy(X509Certificate cert, X509Certificate ca)
