@@ -35,6 +35,9 @@ namespace IDTechSDK.Example
                 Job6_Contactless(reader);
                 Job7_ContactCard(reader);
                 Job8_Swipe(reader);
+                Job23_ReaderSecurity(reader.SerialNumber);
+                Job22_NonceSignedCommands(reader.SerialNumber);
+                Job24_SecureMessage();
 
                 Profile.closeAllDevices();
             }
