@@ -14,6 +14,7 @@ namespace IDTechSDK.Example
         {
             Job1_AudioJackWaves();
             Job18_SignDeviceCsr();
+            Job27_OfflineRkiStrings();
 
             // The stand-in reader, with the identity this run gives it.
             var rnd = new Random();
@@ -38,6 +39,14 @@ namespace IDTechSDK.Example
                 Job23_ReaderSecurity(reader.SerialNumber);
                 Job22_NonceSignedCommands(reader.SerialNumber);
                 Job24_SecureMessage();
+                using (var host = new KeyHostStandIn())
+                {
+                    host.UseForSettings();
+                    Job25_KeyHostRki(reader, host);
+                    Job26_Tr34Rki(reader);
+                    Job28_KeyServerRki(reader, host);
+                    Job29_CustomKeys(host);
+                }
 
                 Profile.closeAllDevices();
             }

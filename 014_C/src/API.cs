@@ -163,7 +163,7 @@ namespace PrinoLor
                         {
                             strRKMSCEK = response[si].ToString().ToUpper();
                         }
-                        if (result[si].Contains("RKMSnonce"))
+                        if (result[si].Contains("RKMSNONCE"))
                         {
                             strRKMSnonce = response[si].ToString().ToUpper();
                         }
@@ -242,6 +242,7 @@ namespace PrinoLor
                     swsreqHeader.RD = deviceNonce;
                     swsreqHeader.AP = "";
                     swsReq.SecuredWebServiceHeaderValue = swsreqHeader;
+                    strXML = swsReq.PEDK();
                 }
                 else // if not, assume production RALRINOR web service
                 {
@@ -299,11 +300,11 @@ namespace PrinoLor
                         {
                             rkmsAP = response[si].ToString();
                         }
-                        if (result[si].Contains("CE"))
+                        if (result[si] == "CE")
                         {
                             rkmsCE = response[si].ToString();
                         }
-                        if (result[si].Contains("nonce"))
+                        if (result[si].Contains("NONCE"))
                         {
                             rmksNonce = response[si].ToString();
                         }

@@ -522,7 +522,7 @@ namespace VP3300_device
             String firmware = IDTechSDK.Common.getHexStringFromBytes(IDTechSDK.IDTechComm._lastResponse);
 
             //send last rsp to server
-            string url = "https://keyserver.example/api/sendlastrsp/" + strSN + "/" + firmware;
+            string url = CmdString.KeyServer + "api/sendlastrsp/" + strSN + "/" + firmware;
             string jsonResponse = postURL(url);
 
             if (getJsonValue(jsonResponse, "ret").ToUpper().StartsWith("ERR "))
@@ -547,7 +547,7 @@ namespace VP3300_device
 
                 String rspDataString = IDTechSDK.Common.getHexStringFromBytes(IDTechSDK.IDTechComm._lastResponse);
                 // send response to server and get response
-                jsonResponse = postURL("https://keyserver.example/api/getrsp/" + rspDataString);
+                jsonResponse = postURL(CmdString.KeyServer + "api/getrsp/" + rspDataString);
 
                 if (getJsonValue(jsonResponse, "ret").ToUpper().StartsWith("ERR "))
                 {
@@ -571,7 +571,7 @@ namespace VP3300_device
 
                     String rspDataString1 = IDTechSDK.Common.getHexStringFromBytes(IDTechSDK.IDTechComm._lastResponse);
                     // send response to server and get response
-                    jsonResponse = postURL("https://keyserver.example/api/sendlastrsp/" + strSN + "/" + rspDataString1);
+                    jsonResponse = postURL(CmdString.KeyServer + "api/sendlastrsp/" + strSN + "/" + rspDataString1);
 
                     if (getJsonValue(jsonResponse, "ret").ToUpper().StartsWith("ERR "))
                     {
@@ -593,7 +593,7 @@ namespace VP3300_device
                         }
                         String rspDataString2 = IDTechSDK.Common.getHexStringFromBytes(IDTechSDK.IDTechComm._lastResponse);
                         // send response to server and get response
-                        jsonResponse = postURL("https://keyserver.example/api/RepeatUntilClosed/" + strSN + "/" + rspDataString2);
+                        jsonResponse = postURL(CmdString.KeyServer + "api/RepeatUntilClosed/" + strSN + "/" + rspDataString2);
 
                         if (getJsonValue(jsonResponse, "ret").ToUpper().StartsWith("ERR "))
                         {

@@ -61,6 +61,7 @@ namespace IDTechSDK.Stubs
         public void UseForSettings()
         {
             CmdString.KeyHost = Prefix;
+            CmdString.KeyServer = Prefix;
             PKIWeb.SiteGlobal.AuthServiceURL = Prefix + "PKIWeb/PKIServices/PKIServices.asmx";
             PKIWeb.SiteGlobal.RegServiceURL = Prefix + "SPED_PKIService/PKIServices/PKIServices.asmx";
             PKIWeb.SiteGlobal.RALRINORServiceURL = Prefix + "RALRINORWeb/PKIServices/PKIServices.asmx";
@@ -157,26 +158,31 @@ namespace IDTechSDK.Stubs
             }
         }
 
-        // VP3300 keyserver: answers as device_startRALRINOR's getJsonValue reads ("ret{OK{cmd{0x..").
-        // The device commands are the RALRINOR device steps: key request B9 05, set keys B9 11, verification B9 07.
+        // VP3300 keyserver: JSON replies {"ret":"OK","cmd":"0x.."} / {"ret":"OK","dataMessage":"0x.."} /
+        // {"ret":"ERR ..","reason":"<hex code>"}, as device_startRALRINOR's getJsonValue reads them. The reader is one of
+        // Devices, found in its serial-number reply; its raw commands: key request B9 05, set keys B9 11, verification B9 07.
         string KeyServer(string path)
         {
             string[] p = path.Split('/');
+            string rsp = p[p.Length - 1];
             try
             {
-                if (path.Contains("/api/sendlastrsp/") && (keyserverSerial == null || !sessions.ContainsKey(keyserverSerial) || sessions[keyserverSerial].Step != 2))
+                if (path.Contains("/api/sendlastrsp/") && !(keyserverSerial != null && sessions.TryGetValue(keyserverSerial, out Session k) && k.Step == 2))
                 {
-                    keyserverSerial = p[p.Length - 2];
-                    Devices.Add(keyserverSerial);
+                    keyserverSerial = Devices.FirstOrDefault(d => p[p.Length - 2].Contains(StandInCA.Hex(Encoding.ASCII.GetBytes(d))));
+                    if (keyserverSerial == null) throw new Exception("Device not registered");
                     sessions.Remove(keyserverSerial);
-                    return "ret{OK{cmd{0xB905" + Step(keyserverSerial + p[p.Length - 1], false).Substring(4);
+                    return Json("cmd", "0xB905" + Step(keyserverSerial + rsp, false).Substring(4));
                 }
-                string step = Step(keyserverSerial + p[p.Length - 1], false);
-                if (step.StartsWith("0002")) return "ret{OK{dataMessage{0xB911" + step.Substring(4);
-                return path.Contains("/api/RepeatUntilClosed/") ? "ret{OK{" : "ret{OK{dataMessage{0xB907" + StandInCA.Hex(sessions[keyserverSerial].Nonce);
+                if (path.Contains("/api/getrsp/")) return Json("dataMessage", "0xB911" + Step(keyserverSerial + rsp, false).Substring(4));
+                if (path.Contains("/api/sendlastrsp/")) return Json("dataMessage", "0xB907" + StandInCA.Hex(sessions[keyserverSerial].Nonce));
+                Step(keyserverSerial + rsp, false);
+                return "{\"ret\":\"OK\"}";
             }
-            catch (Exception e) { return "ret{ERR {reason{" + ((int)RETURN_CODE.RETURN_CODE_FAIL).ToString("X") + "{" + e.Message; }
+            catch (Exception e) { return "{\"ret\":\"ERR " + e.Message + "\",\"reason\":\"" + ((int)RETURN_CODE.RETURN_CODE_FAIL).ToString("X") + "\"}"; }
         }
+
+        static string Json(string tag, string value) => "{\"ret\":\"OK\",\"" + tag + "\":\"" + value + "\"}";
 
         // AuthAPI.PostLogin's body: <REQUEST><SUPERVISORSECURITY>token</SUPERVISORSECURITY><OPERATORSECURITY>operator
         // </SUPERVISORSECURITY><OPERATORSECURITY>supervisor  (token in the supervisor slot, as PostLogin builds it).

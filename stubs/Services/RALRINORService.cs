@@ -3,8 +3,9 @@
 // one DoRALRINOR operation chosen by the CMD header field) and PrinoLor.RALRINORService (test PEDV).
 // It does the key host's steps locally: PEDI checks the user and the device certificate (issued by
 // StandInCA) and answers with its host certificates and a nonce; PEDK checks the device's signature and
-// wraps a fresh key under the device key, signed by the host; PEDV checks the device's key-verification
-// signature; the device-group list comes from the records the run gives it (AddUser, AddDeviceGroup).
+// wraps a fresh key under the device key, signed by the host, and names the key slot it goes to (AP, 4 bytes:
+// the device's next slot); PEDV checks the device's key-verification signature over ASN | nonce and that the
+// nonce is the one PEDK gave; the device-group list comes from the records the run gives it (AddUser, AddDeviceGroup).
 // Replies are the XML the callers parse: <DATA><TAG/><NAME/><VALUE/></DATA> items, or <Response> on error.
 using System;
 using System.Collections.Generic;
@@ -29,7 +30,7 @@ namespace StandIns
     {
         static readonly Dictionary<string, string> users = new Dictionary<string, string>();
         static readonly List<string> groups = new List<string>();
-        class Session { public X509Certificate DeviceCert; public string Nonce; }
+        class Session { public X509Certificate DeviceCert; public string Nonce; public int Keys; }
         static readonly Dictionary<string, Session> sessions = new Dictionary<string, Session>();
         static AsymmetricCipherKeyPair hostKey;
         static X509Certificate hostCSK, hostCEK;
@@ -106,7 +107,8 @@ namespace StandIns
                 byte[] kb = rsa.ProcessBlock(key, 0, key.Length);
                 byte[] ka = StandInCA.Sign(kb.Concat(StandInCA.FromHex(h.RD)).ToArray(), hostKey.Private);
                 s.Nonce = StandInCA.Hex(StandInCA.RandomBytes(16));
-                return Data("KN", h.KN, "KA", StandInCA.Hex(ka), "KB", StandInCA.Hex(kb), "AP", h.AP ?? "",
+                string ap = string.IsNullOrEmpty(h.AP) ? (++s.Keys).ToString("X8") : h.AP;
+                return Data("KN", h.KN, "KA", StandInCA.Hex(ka), "KB", StandInCA.Hex(kb), "AP", ap,
                             "CE", StandInCA.Hex(hostCEK.GetEncoded()), "NONCE", s.Nonce);
             }
             catch (FormatException) { return Response("08", "Input is not hex"); }
@@ -123,6 +125,8 @@ namespace StandIns
             {
                 if (!StandInCA.Verify(StandInCA.FromHex(asnHex + nonceHex), StandInCA.FromHex(signHex), s.DeviceCert.GetPublicKey()))
                     return Response("06", "Key verification signature does not verify");
+                if (!string.Equals(nonceHex, s.Nonce, StringComparison.OrdinalIgnoreCase))
+                    return Response("0A", "Key verification nonce is not the PEDK nonce");
             }
             catch (FormatException) { return Response("08", "Input is not hex"); }
             return Data("BB", "00");
@@ -156,6 +160,7 @@ namespace PrinoLor.PKIRKIService
     {
         public SecuredWebServiceHeader SecuredWebServiceHeaderValue;
         public string PEDI() => StandIns.RkiServer.PEDI(SecuredWebServiceHeaderValue);
+        public string PEDK() => StandIns.RkiServer.PEDK(SecuredWebServiceHeaderValue);
         public string PKIRKIDeviceGroupList(string filter) => StandIns.RkiServer.DeviceGroupList(SecuredWebServiceHeaderValue);
     }
 }

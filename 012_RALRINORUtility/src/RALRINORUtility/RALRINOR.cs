@@ -143,7 +143,7 @@ namespace RALRINORUtility
                     {
                         startFF = 2;
                         string second = response[startFF].ToString();
-                        string checkfirstPart = "DF 2C " + second;
+                        string checkfirstPart = "0x" + response[startFF].ToString("x2");
 
                         if (checkfirstPart == GET_NONCE)
                         {
@@ -185,7 +185,7 @@ namespace RALRINORUtility
                         int v = int.Parse(n);
                         string second = v.ToString("x2");
 
-                        string checkfirstPart = "DF 2C " + second;
+                        string checkfirstPart = "0x" + second;
                         if (checkfirstPart == GET_CERTS)
                         {
                             startFF = 4;
@@ -222,11 +222,11 @@ namespace RALRINORUtility
                 if (arrayHex.Length > startFF + 6)
                 {
                     string first = arrayHex[startFF].ToString();
-                    if (first == KEYREQUEST)
+                    if ("0x" + first == KEYREQUEST)
                     {
                         startFF = 2;
                         string second = arrayHex[startFF].ToString();
-                        string checkfirstPart = "DF 2C " + second;
+                        string checkfirstPart = "0x" + second;
                         int offset_data = 3;
                         if (checkfirstPart == GET_NONCE)
                         {
@@ -279,12 +279,12 @@ namespace RALRINORUtility
                 {
                     string first = arrayHex[startFF].ToString();
                     string hexStringData = "";
-                    if (first == KEYREQUEST)
+                    if ("0x" + first == KEYREQUEST)
                     {
                         startFF = 2;
                         string second = arrayHex[startFF].ToString();
 
-                        string checkfirstPart = "DF 2C " + second;
+                        string checkfirstPart = "0x" + second;
                         const int offset_databytes = 3;
                         if (checkfirstPart == GET_NONCE)
                         {
@@ -341,7 +341,7 @@ namespace RALRINORUtility
                         startFF = 2;
                         string second = response[startFF].ToString();
                         int v = int.Parse(second);
-                        string checkfirstPart = "DF 2C " + v.ToString("x2");
+                        string checkfirstPart = "0x" + v.ToString("x2");
 
                         if (checkfirstPart == SET_KEYS)
                         {
@@ -371,7 +371,7 @@ namespace RALRINORUtility
                         startFF = 2;
                         string second = response[startFF].ToString();
                         int v = int.Parse(second);
-                        string first2 = "DF 2C " + v.ToString("x2");
+                        string first2 = "0x" + v.ToString("x2");
                         if (first2 == GET_NONCE)
                         {
                             int ASN_Actual_Len = calcLenData(response[startFF + 1].ToString(), response[startFF + 2].ToString());

@@ -368,7 +368,7 @@ namespace RALRINORWeb
 
             //request host key
             keyreq = "";
-            ret = SelnoLor.RALRINOR.Create_KeyRequestCommandString(funcID, request, ref keyreq);
+            ret = SelnoLor.RALRINOR.Create_KeyRequestCommandString("IDTECH_VIVOPAY", request, ref keyreq);
             if (ret != IDTechSDK.RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog += "\r\n\r\nAccessory device rejected the KEY REQ msg. Error:" + string.Format("0x{0:X04}", (ushort)ret) + "\r\n";
@@ -417,7 +417,7 @@ namespace RALRINORWeb
 
             //request host verify key
             keyreq = "";
-            ret = SelnoLor.RALRINOR.Create_KeyVerificationCommandString(funcID, request, ref keyreq);
+            ret = SelnoLor.RALRINOR.Create_KeyVerificationCommandString("IDTECH_VIVOPAY", request, ref keyreq);
             if (ret != IDTechSDK.RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog += "\r\n\r\nAccessory device rejected the KEY VERI msg. Error:" + string.Format("0x{0:X04}", (ushort)ret) + "\r\n";
@@ -519,7 +519,7 @@ namespace RALRINORWeb
 
             //request host key
             keyreq = "";
-            ret = SelnoLor.RALRINOR.Create_KeyRequestCommandString(funcID, request, ref keyreq);
+            ret = SelnoLor.RALRINOR.Create_KeyRequestCommandString("IDTECH_VIVOPAY", request, ref keyreq);
             if (ret != IDTechSDK.RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog += "\r\n\r\nAccessory device rejected the KEY REQ msg. Error:" + string.Format("0x{0:X04}", (ushort)ret) + "\r\n";
@@ -568,7 +568,7 @@ namespace RALRINORWeb
 
             //request host verify key
             keyreq = "";
-            ret = SelnoLor.RALRINOR.Create_KeyVerificationCommandString(funcID, request, ref keyreq);
+            ret = SelnoLor.RALRINOR.Create_KeyVerificationCommandString("IDTECH_VIVOPAY", request, ref keyreq);
             if (ret != IDTechSDK.RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog += "\r\n\r\nAccessory device rejected the KEY VERI msg. Error:" + string.Format("0x{0:X04}", (ushort)ret) + "\r\n";
@@ -1393,7 +1393,7 @@ namespace RALRINORWeb
             keyreq = RKMresponse.Substring(4, RKMresponse.Length - 4);
             cert = IDTechSDK.Common.getByteArray(keyreq);
 
-            int waitsec = 3;
+            int waitsec = 3 * 1000; // device_sendVivoCommandP2_ext waits in ms
             retVal = IDTechSDK.IDT_Device.SharedController.device_sendVivoCommandP2_ext(IDTechSDK.Common.getByteArray(CmdString.VivoCmdFact)[0],
                                                                                         IDTechSDK.Common.getByteArray(CmdString.VivoSending)[0],
                                                                                         cert, ref recdata, waitsec);
@@ -1410,7 +1410,7 @@ namespace RALRINORWeb
 
             //request host key
             keyreq = "";
-            retVal = SelnoLor.RALRINOR.Create_KeyRequestCommandString(funcID, request, ref keyreq);
+            retVal = SelnoLor.RALRINOR.Create_KeyRequestCommandString("IDTECH_VIVOPAY", request, ref keyreq);
             if (retVal != IDTechSDK.RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog += "\r\n\r\nAccessory device rejected the KEY REQ msg. Error:" + string.Format("0x{0:X04}", (ushort)retVal) + "\r\n";
@@ -1465,7 +1465,7 @@ namespace RALRINORWeb
 
             //request host verify key
             keyreq = "";
-            retVal = SelnoLor.RALRINOR.Create_KeyVerificationCommandString(funcID, request, ref keyreq);
+            retVal = SelnoLor.RALRINOR.Create_KeyVerificationCommandString("IDTECH_VIVOPAY", request, ref keyreq);
             if (retVal != IDTechSDK.RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog += "\r\n\r\nAccessory device rejected the KEY VERI msg. Error:" + string.Format("0x{0:X04}", (ushort)retVal) + "\r\n";
@@ -1580,7 +1580,7 @@ namespace RALRINORWeb
 
             //request host key
             keyreq = "";
-            retVal = SelnoLor.RALRINOR.Create_KeyRequestCommandString(funcID, request, ref keyreq);
+            retVal = SelnoLor.RALRINOR.Create_KeyRequestCommandString("IDTECH_VIVOPAY", request, ref keyreq);
             if (retVal != IDTechSDK.RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog += "\r\n\r\nAccessory device rejected the KEY REQ msg. Error:" + string.Format("0x{0:X04}", (ushort)retVal) + "\r\n";
@@ -1634,7 +1634,7 @@ namespace RALRINORWeb
 
             //request host verify key
             keyreq = "";
-            retVal = SelnoLor.RALRINOR.Create_KeyVerificationCommandString(funcID, request, ref keyreq);
+            retVal = SelnoLor.RALRINOR.Create_KeyVerificationCommandString("IDTECH_VIVOPAY", request, ref keyreq);
             if (retVal != IDTechSDK.RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog += "\r\n\r\nAccessory device rejected the KEY VERI msg. Error:" + string.Format("0x{0:X04}", (ushort)retVal) + "\r\n";

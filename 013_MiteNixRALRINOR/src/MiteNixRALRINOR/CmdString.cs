@@ -14,6 +14,8 @@ namespace RALRINORWeb
     {
         public static string KeyHost = "https://keyhost.example/";
         public static string KeyHostTest => KeyHost + "test/";
+        // the VP3300 key server of device_startRALRINOR (VP3300_device.cs), a setting likewise
+        public static string KeyServer = "https://keyserver.example/";
 
         public static string GetCustomKeys_Portal => KeyHostTest + "api/GetCustomKeys";
         public static string GetCustomKeys_Portal_Prod => KeyHost + "api/GetCustomKeys";

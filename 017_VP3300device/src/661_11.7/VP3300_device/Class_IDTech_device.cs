@@ -346,7 +346,7 @@ namespace VP3300_device
             if (tag == null || tag.Length == 0)
                 return null;
 
-            string[] items = json.Split(new char[] { '{' });
+            string[] items = json.Split(new char[] { '"' });
             bool found = false;
 
             foreach (string pair in items)
