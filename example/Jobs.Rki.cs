@@ -93,8 +93,6 @@ namespace IDTechSDK.Example
             Console.WriteLine("Job 27: RALRINORUtility parseSetKeys(76 00 36 00 00) -> " + new RALRINORUtility.RALRINOR().parseSetKeys(new byte[] { 0x76, 0x00, 0x36, 0x00, 0x00 }));
             new RALRINORUtility.CommandHelper().create_IDGCommandString(new[] { "0102030405" }, ref cmd, ref log);
             Console.WriteLine("Job 27: CommandHelper.create_IDGCommandString(0102030405) -> " + cmd);
-            var info = new RALRINORUtility.Cert.CertInfo();
-            Console.WriteLine("Job 27: Cert.X509ReadFromByte -> " + new RALRINORUtility.Cert().X509ReadFromByte(cert, ref info) + ", " + info.Subject + ", " + info.RawDataLength + " bytes");
             string file = System.IO.Path.GetTempFileName();
             System.IO.File.WriteAllText(file, nonce);
             Console.WriteLine("Job 27: IO.ReadHexFileReturnHexString -> " + RALRINORUtility.IO.ReadHexFileReturnHexString(file));
