@@ -4,8 +4,10 @@
 // It does the key host's steps locally: PEDI checks the user and the device certificate (issued by
 // StandInCA) and answers with its host certificates and a nonce; PEDK checks the device's signature and
 // wraps a fresh key under the device key, signed by the host, and names the key slot it goes to (AP, 4 bytes:
-// the device's next slot); PEDV checks the device's key-verification signature over ASN | nonce and that the
+// the count of keys this PEDI session has given); PEDV checks the device's key-verification signature over ASN | nonce and that the
 // nonce is the one PEDK gave; the device-group list comes from the records the run gives it (AddUser, AddDeviceGroup).
+// The crypto is not shown by the callers; this and the stand-in reader use SHA-256 RSA signatures (the device's
+// over KN | RD | RKMS nonce and over ASN | nonce, the host's over KB | RD) and PKCS#1 RSA key wrapping.
 // Replies are the XML the callers parse: <DATA><TAG/><NAME/><VALUE/></DATA> items, or <Response> on error.
 using System;
 using System.Collections.Generic;
