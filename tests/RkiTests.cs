@@ -114,8 +114,8 @@ namespace IDTechSDK.Tests
             host.CustomKeys["user29"] = "KSID0102;BDK0A0B";
             Assert.True(RALRINORWeb.API.GetCustomKeys(true, false, "user29", ref reply));
             Assert.Equal("89KSID0102;BDK0A0B", reply);
-            RALRINORWeb.API.GetCustomKeys(true, false, "nobody", ref reply);
-            Assert.StartsWith("01", reply);
+            Assert.False(RALRINORWeb.API.GetCustomKeys(true, false, "nobody", ref reply));
+            Assert.Equal("No custom keys for user nobody", reply);
         }
     }
 }

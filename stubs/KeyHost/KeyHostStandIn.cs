@@ -77,6 +77,7 @@ namespace IDTechSDK.Stubs
                 try { ctx = listener.GetContext(); } catch (Exception) { return; }
                 string body = new StreamReader(ctx.Request.InputStream).ReadToEnd(), reply;
                 try { lock (sessions) reply = Answer(ctx.Request.Url.AbsolutePath, body); }
+                catch (KeyNotFoundException e) { ctx.Response.StatusCode = 404; reply = e.Message; }
                 catch (Exception e) { reply = "01" + e.Message; }
                 byte[] b = Encoding.UTF8.GetBytes(reply);
                 ctx.Response.ContentLength64 = b.Length;
@@ -92,7 +93,7 @@ namespace IDTechSDK.Stubs
             if (path.EndsWith("GetCustomKeys"))
             {
                 string user = body.Substring(CmdString.VM.Length);
-                if (!CustomKeys.ContainsKey(user)) throw new Exception("No custom keys for user " + user);
+                if (!CustomKeys.ContainsKey(user)) throw new KeyNotFoundException("No custom keys for user " + user);
                 return CmdString.SuccessCode + CustomKeys[user];
             }
             if (body.StartsWith(CmdString.MSCR)) return CmdString.SuccessCode + Step(body.Substring(CmdString.MSCR.Length), false);
