@@ -26,6 +26,11 @@ namespace IDTechSDK.Example
                 Console.WriteLine("Stand-in reader on 127.0.0.1:" + reader.Port + ", serial " + reader.SerialNumber);
 
                 Job2_DeviceIdentity();
+                Job10_LcdScreens();
+                Job11_L100Lcd();
+                Job12_NoLcd();
+                Job13_PinPad();
+                Job17_CertificatesAndKeys();
 
                 Profile.closeAllDevices();
             }

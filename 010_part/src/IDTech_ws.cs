@@ -457,7 +457,7 @@ namespace NEO2_ws
                     return Common.getIDGError(recv[16 + index], recv[17 + index]);
                 }
             }
-            certCSK = new byte[(recv.Length - (18 + index))];
+            certCSK = new byte[(recv.Length - (20 + index))];
             Array.Copy(recv, 20 + index, certCSK, 0, certCSK.Length);
             return retValue;
         }
@@ -570,7 +570,7 @@ namespace NEO2_ws
 
 
 
-            byte[] reqData = new byte[9 + skt.Length + ans1.Length + nonceH.Length + sign2.Length];
+            byte[] reqData = new byte[15 + skt.Length + ans1.Length + nonceH.Length + sign2.Length];
             reqData[0] = (byte)0x21;
             reqData[1] = (byte)0x00;
             reqData[2] = (byte)(keyRemain);
