@@ -19,14 +19,19 @@ namespace IDTechSDK.Example
                 var item = new lcdItem();
                 RETURN_CODE rt = NEO2_lcd.IDTech_lcd.lcd_createScreen(screen, ref id, "");
                 Console.WriteLine("Job 10: lcd_createScreen \"" + screen + "\" -> " + rt + ", screen ID " + id);
-                rt = NEO2_lcd.IDTech_lcd.lcd_addText(screen, "Title", 1, 160, 20, 0, 0, 2, new byte[] { 0, 255, 255, 255 }, "Hello at " + screen, ref item, "");
-                Console.WriteLine("Job 10: lcd_addText -> " + rt + ", item " + item.objectID + " on screen " + item.screenID +
-                                  " at (" + item.topLeftX + "," + item.topLeftY + ")-(" + item.bottomRightX + "," + item.bottomRightY + ")");
+                foreach (string text in new[] { "Title", "Hint" })
+                {
+                    rt = NEO2_lcd.IDTech_lcd.lcd_addText(screen, text, (byte)(text == "Title" ? 1 : 2), (ushort)(text == "Title" ? 160 : 310), (ushort)(text == "Title" ? 20 : 200), 0, 0, 2, new byte[] { 0, 255, 255, 255 }, text + " of " + screen, ref item, "");
+                    Console.WriteLine("Job 10: lcd_addText \"" + text + "\" -> " + rt + ", item " + item.objectID + " on screen " + item.screenID +
+                                      " at (" + item.topLeftX + "," + item.topLeftY + ")-(" + item.bottomRightX + "," + item.bottomRightY + ")");
+                }
             }
             byte count = 0;
             var screens = new Dictionary<ushort, string>();
             NEO2_lcd.IDTech_lcd.lcd_getAllScreens(ref count, ref screens, "");
             Console.WriteLine("Job 10: the reader holds " + count + " screens: " + string.Join(", ", screens.Select(s => s.Key + "=" + s.Value)));
+            NEO2_lcd.IDTech_lcd.lcd_getAllObjects("Pay" + run, ref count, ref screens, "");
+            Console.WriteLine("Job 10: screen Pay" + run + " holds " + count + " items: " + string.Join(", ", screens.Select(s => s.Key + "=" + s.Value)));
             Console.WriteLine("Job 10: lcd_showScreen \"Pay" + run + "\" -> " + NEO2_lcd.IDTech_lcd.lcd_showScreen("Pay" + run, ""));
             Console.WriteLine("Job 10: lcd_displayMessage line 1 -> " + NEO2_lcd.IDTech_lcd.lcd_displayMessage(1, "Total 12.34 at " + run) +
                               ", line 2 -> " + NEO2_lcd.IDTech_lcd.lcd_displayMessage(2, "Insert or tap card"));

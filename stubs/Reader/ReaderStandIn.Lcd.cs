@@ -2,7 +2,8 @@
 // answered in the layout NEO2_lcd.IDTech_lcd parses: status [7]; on error the status pair [9] (frame), [10] (code),
 // which Common.getIDGError decodes; data from [9]. Command codes are those of IDTechSDK.Commands.CMD_LCD_*.
 // Reader rules (picked, no file shows them): names up to 16 characters, a screen must exist before use; a refusal
-// carries status 0x05 (incorrect parameter). Text is laid out in cells of (8 + 2*font) x (16 + 4*font) pixels.
+// carries status 0x05 (incorrect parameter). Text is laid out in cells of (8 + 2*font) x (16 + 4*font) pixels, left of,
+// centred on or right of x by its alignment (0, 1, 2), and not left of the display edge.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,7 +24,7 @@ namespace IDTechSDK.Stubs
         static byte[] LcdRefusal() { byte[] r = new byte[11]; r[7] = 0x05; r[10] = 0x05; return r; }
 
         // Splits NUL-terminated names off the front of the data; the rest starts at 'next'.
-        static string[] CStrings(byte[] d, int count, out int next)
+        static string[] LcdCStrings(byte[] d, int count, out int next)
         {
             var s = new string[count];
             next = 0;
@@ -40,7 +41,7 @@ namespace IDTechSDK.Stubs
         [P2(0xF2, 0x10)]
         byte[] LcdCreateScreen(Command c)
         {
-            string name = CStrings(c.Data, 1, out _)[0];
+            string name = LcdCStrings(c.Data, 1, out _)[0];
             if (name.Length == 0 || name.Length > LcdNameMax) return LcdRefusal();
             if (!Screens.ContainsKey(name)) { Screens[name] = (ushort)(Screens.Count + 1); ScreenItems[name] = new List<LcdItem>(); }
             return LcdReply(BE16(Screens[name]));
@@ -49,16 +50,16 @@ namespace IDTechSDK.Stubs
         [P2(0xF2, 0x20)]
         byte[] LcdAddItem(Command c)
         {
-            string[] n = CStrings(c.Data, 2, out int i);
+            string[] n = LcdCStrings(c.Data, 2, out int i);
             if (!Screens.ContainsKey(n[0]) || n[1].Length == 0 || n[1].Length > LcdNameMax) return LcdRefusal();
             byte[] d = c.Data;
             var it = new LcdItem { ID = ++lastObjectID, Name = n[1], Type = d[i], X = d[i + 2] | d[i + 3] << 8, Y = d[i + 4] | d[i + 5] << 8 };
             int align = d[i + 1], font = 0;
             i += 6;
             if (it.Type == 0x56) { font = d[i + 4]; i += 9; }
-            if (it.Type == 0x00 || it.Type == 0x41 || it.Type == 0x42 || it.Type == 0x56) it.Label = CStrings(d.Skip(i).ToArray(), 1, out _)[0];
+            if (it.Type == 0x00 || it.Type == 0x41 || it.Type == 0x42 || it.Type == 0x56) it.Label = LcdCStrings(d.Skip(i).ToArray(), 1, out _)[0];
             int w = (it.Label ?? "").Length * (8 + 2 * font), h = 16 + 4 * font;
-            it.X -= align * w / 2;
+            it.X = Math.Max(0, it.X - align * w / 2);
             it.X2 = it.X + w; it.Y2 = it.Y + h;
             ScreenItems[n[0]].RemoveAll(o => o.Name == it.Name);
             ScreenItems[n[0]].Add(it);
@@ -68,7 +69,7 @@ namespace IDTechSDK.Stubs
         [P2(0xF2, 0x12)]
         byte[] LcdShowScreen(Command c)
         {
-            string name = CStrings(c.Data, 1, out _)[0];
+            string name = LcdCStrings(c.Data, 1, out _)[0];
             if (!Screens.ContainsKey(name)) return LcdRefusal();
             ActiveScreen = name;
             return LcdReply(new byte[0]);
@@ -84,7 +85,7 @@ namespace IDTechSDK.Stubs
         [P2(0xF2, 0x25)]
         byte[] LcdAllObjects(Command c)
         {
-            string name = CStrings(c.Data, 1, out _)[0];
+            string name = LcdCStrings(c.Data, 1, out _)[0];
             if (!ScreenItems.TryGetValue(name, out List<LcdItem> items)) return LcdRefusal();
             return LcdReply(Cat(new[] { (byte)items.Count }, Cat(items.Select(o => Cat(BE16(o.ID), Ascii(o.Name), new byte[1])).ToArray())));
         }

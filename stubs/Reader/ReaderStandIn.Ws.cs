@@ -26,8 +26,8 @@ namespace IDTechSDK.Stubs
         {
             byte[] d = c.Data;
             int cek = d[0] << 8 | d[1], csk = d[2 + cek] << 8 | d[3 + cek];
-            Certificates["CEK"] = Sub(d, 2, cek);
-            Certificates["CSK"] = Sub(d, 4 + cek, csk);
+            Certificates["CEK"] = WsField(d, 2, cek);
+            Certificates["CSK"] = WsField(d, 4 + cek, csk);
             return WsReply(c, 0, new byte[0]);
         }
 
@@ -44,11 +44,11 @@ namespace IDTechSDK.Stubs
             byte[] d = c.Data;
             int sktLen = d[7] | d[8] << 8;
             if (sktLen == 0) return WsReply(c, 0x05, new byte[0]);
-            LoadedKeys.Add(Sub(d, 9, sktLen));
+            LoadedKeys.Add(WsField(d, 9, sktLen));
             KeysRemaining = d[2];
             return WsReply(c, 0, new byte[0]);
         }
 
-        static byte[] Sub(byte[] b, int at, int n) { byte[] r = new byte[n]; System.Array.Copy(b, at, r, 0, n); return r; }
+        static byte[] WsField(byte[] b, int at, int n) { byte[] r = new byte[n]; System.Array.Copy(b, at, r, 0, n); return r; }
     }
 }
