@@ -2,8 +2,8 @@
 // answered in the layout NEO2_lcd.IDTech_lcd parses: status [7]; on error the status pair [9] (frame), [10] (code),
 // which Common.getIDGError decodes; data from [9]. Command codes are those of IDTechSDK.Commands.CMD_LCD_*.
 // Reader rules (picked, no file shows them): names up to 16 characters, a screen must exist before use; a refusal
-// carries status 0x05 (incorrect parameter). Text is laid out in cells of (8 + 2*font) x (16 + 4*font) pixels, left of,
-// centred on or right of x by its alignment (0, 1, 2), and not left of the display edge.
+// carries status 0x05 (incorrect parameter). Text is laid out in cells of (8 + 2*font) x (16 + 4*font) pixels, starting at,
+// centred on or ending at x by its alignment (0, 1, 2), and not left of the display edge.
 using System;
 using System.Collections.Generic;
 using System.Linq;
