@@ -19,9 +19,9 @@ namespace IDTechSDK.Example
                 var item = new lcdItem();
                 RETURN_CODE rt = NEO2_lcd.IDTech_lcd.lcd_createScreen(screen, ref id, "");
                 Console.WriteLine("Job 10: lcd_createScreen \"" + screen + "\" -> " + rt + ", screen ID " + id);
-                foreach (string text in new[] { "Title", "Hint" })
+                foreach (var (text, align, x, y) in new[] { ("Title", 1, 160, 20), ("Hint", 2, 310, 200) })
                 {
-                    rt = NEO2_lcd.IDTech_lcd.lcd_addText(screen, text, (byte)(text == "Title" ? 1 : 2), (ushort)(text == "Title" ? 160 : 310), (ushort)(text == "Title" ? 20 : 200), 0, 0, 2, new byte[] { 0, 255, 255, 255 }, text + " of " + screen, ref item, "");
+                    rt = NEO2_lcd.IDTech_lcd.lcd_addText(screen, text, (byte)align, (ushort)x, (ushort)y, 0, 0, 2, new byte[] { 0, 255, 255, 255 }, text + " of " + screen, ref item, "");
                     Console.WriteLine("Job 10: lcd_addText \"" + text + "\" -> " + rt + ", item " + item.objectID + " on screen " + item.screenID +
                                       " at (" + item.topLeftX + "," + item.topLeftY + ")-(" + item.bottomRightX + "," + item.bottomRightY + ")");
                 }
