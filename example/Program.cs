@@ -35,6 +35,11 @@ namespace IDTechSDK.Example
                 Job14_FirmwareUpdate(reader);
                 Job15_PassThrough();
                 Job16_ModesAndRecords();
+                Job10_LcdScreens();
+                Job11_L100Lcd();
+                Job12_NoLcd();
+                Job13_PinPad();
+                Job17_CertificatesAndKeys();
                 Job5_ContactEmv(reader);
                 Job6_Contactless(reader);
                 Job7_ContactCard(reader);
