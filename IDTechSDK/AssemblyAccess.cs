@@ -1,5 +1,5 @@
 using System.Runtime.CompilerServices;
 
-// The csproj's InternalsVisibleTo items are not emitted while GenerateAssemblyInfo is off (021_part carries the assembly info).
+// The tests and the example reach the internal engines (021_part carries the other assembly attributes).
 [assembly: InternalsVisibleTo("IDTechSDK.Tests")]
 [assembly: InternalsVisibleTo("IDTechSDK.Example")]

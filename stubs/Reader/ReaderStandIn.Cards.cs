@@ -29,10 +29,7 @@ namespace IDTechSDK.Stubs
         // VP3300 icc replies: status [7], status detail [8], length [9..10], data from [11], CRC; no card: 2 bytes 00 00.
         static byte[] IccReply(byte status, byte detail, byte[] data)
         {
-            byte[] f = Cat(new byte[7], new[] { status, detail }, BE16(data.Length), data, new byte[2]);
-            int crc = Crc16(f, f.Length - 2);
-            f[f.Length - 2] = (byte)crc; f[f.Length - 1] = (byte)(crc >> 8);
-            return f;
+            return WithCrc(Cat(new byte[7], new[] { status, detail }, BE16(data.Length), data, new byte[2]));
         }
 
         [P2(0x03, 0x00)]

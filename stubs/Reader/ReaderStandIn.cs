@@ -135,7 +135,7 @@ namespace IDTechSDK.Stubs
             {
                 int n = P2Header.Length;
                 int len = bytes[n + 2] << 8 | bytes[n + 3];
-                if (bytes.Length != n + 6 + len || Crc16(bytes, bytes.Length - 2) != (bytes[bytes.Length - 1] << 8 | bytes[bytes.Length - 2]))
+                if (bytes.Length != n + 6 + len || Common.CalculateCRC(bytes, bytes.Length - 2) != (bytes[bytes.Length - 1] << 8 | bytes[bytes.Length - 2]))
                     return null; // a damaged frame is ignored
                 c.IsP2 = true; c.Cmd = bytes[n]; c.Sub = bytes[n + 1];
                 c.Data = bytes.Skip(n + 4).Take(len).ToArray();
@@ -150,31 +150,20 @@ namespace IDTechSDK.Stubs
         public static byte[] Cat(params byte[][] parts) { return parts.SelectMany(p => p).ToArray(); }
         public static byte[] BE16(int v) { return new[] { (byte)(v >> 8), (byte)v }; }
         public static byte[] Ascii(string s) { return Encoding.ASCII.GetBytes(s ?? ""); }
-        public static byte[] Hex(string hex)
-        {
-            hex = hex.Replace(" ", "");
-            return Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(2 * i, 2), 16)).ToArray();
-        }
+        public static byte[] Hex(string hex) { return Common.getByteArray(hex.Replace(" ", "")); }
 
         /// <summary>A ViVOtech2 reply frame: header, command, status, 2-byte length, data, CRC.</summary>
         public static byte[] P2Frame(byte cmd, byte status, byte[] data)
         {
-            byte[] f = Cat(P2Header, new[] { cmd, status }, BE16(data.Length), data, new byte[2]);
-            int crc = Crc16(f, f.Length - 2);
-            f[f.Length - 2] = (byte)crc; f[f.Length - 1] = (byte)(crc >> 8);
-            return f;
+            return WithCrc(Cat(P2Header, new[] { cmd, status }, BE16(data.Length), data, new byte[2]));
         }
 
-        /// <summary>CRC-16/CCITT (0x1021, start 0) over the first n bytes; frames carry it low byte first.</summary>
-        public static int Crc16(byte[] b, int n)
+        /// <summary>Fills the last two bytes of f with the CRC-16 of the rest (Common.CalculateCRC), low byte first.</summary>
+        public static byte[] WithCrc(byte[] f)
         {
-            int crc = 0;
-            for (int i = 0; i < n; i++)
-            {
-                crc ^= b[i] << 8;
-                for (int k = 0; k < 8; k++) crc = (crc & 0x8000) != 0 ? (crc << 1 ^ 0x1021) & 0xFFFF : crc << 1 & 0xFFFF;
-            }
-            return crc;
+            int crc = Common.CalculateCRC(f, f.Length - 2);
+            f[f.Length - 2] = (byte)crc; f[f.Length - 1] = (byte)(crc >> 8);
+            return f;
         }
     }
 }

@@ -108,7 +108,7 @@ namespace StandIns
             return b;
         }
 
-        public static string Hex(byte[] b) => BitConverter.ToString(b).Replace("-", "");
+        public static string Hex(byte[] b) => IDTechSDK.Common.getHexStringFromBytes(b);
 
         // Hex text to bytes; throws FormatException on anything that is not an even run of hex digits.
         public static byte[] FromHex(string hex)
