@@ -166,7 +166,7 @@ namespace EvveRix
                 while (n < leng)
                 {
                     powerWave[k++] = temp[n];
-                    n += 4;
+                    n++;
                 }
             }
             temp = null;
@@ -249,7 +249,7 @@ namespace EvveRix
                             textBuilder.Remove(0, textBuilder.Length);
                         }
 
-                        m = 1;
+                        m = 0;
                     }
                     else if (n == parsePoint1)
                     {
@@ -278,7 +278,7 @@ namespace EvveRix
                             textBuilder.Remove(0, textBuilder.Length);
                         }
 
-                        n = 3;
+                        n = 0;
                     }
                     else if (m == parsePoint1)
                     {
@@ -396,7 +396,7 @@ namespace EvveRix
                                 {
                                     if (strRecv.Substring(n + 10, 1) == "1")
                                     {
-                                        for (m = 4; m > 0; m--)
+                                        for (m = 3; m > 0; m--)
                                         {
                                             bin = strRecv.Substring(n + m * 12 - 13, 1);
                                             if (bin == "1")
@@ -611,9 +611,9 @@ namespace EvveRix
             {
                 case 1:
                     positiveFrame = new byte[t - 1];
-                    positiveFrameLine = new byte[t - 4];
+                    positiveFrameLine = new byte[positiveFrame.Length + 2];
                     negativeFrame = new byte[t - 1];
-                    lineFrame = new byte[t - 4];
+                    lineFrame = new byte[t - 1];
                     for (int i = 0; i < t - 2; i = i + 2)
                     {
                         positiveFrame[i] = H;
@@ -624,7 +624,7 @@ namespace EvveRix
                 case 2:
                 case 4:
                     positiveFrame = new byte[t];
-                    positiveFrameLine = new byte[t];
+                    positiveFrameLine = new byte[t + 2];
                     negativeFrame = new byte[t];
                     lineFrame = new byte[t];
                     for (int i = 0; i < t; i++)
@@ -827,7 +827,7 @@ namespace EvveRix
             for (int i = 0; i < binString.Length; i = i + 8)
             {
                 string ss = "1";
-                for (int j = i + 7; j >= i; j -= 2)
+                for (int j = i + 7; j >= i; j--)
                 {
                     if (chArr[j] == '0')
                     {
@@ -962,7 +962,7 @@ namespace EvveRix
                 }
             }
 
-            for (i = first_count + second_count; i < first_count + second_count + third_count; i = i + 20)
+            for (i = first_count + second_count; i < first_count + second_count + third_count; i++)
             {
                 bufferdataTemp[i] = third;
             }
@@ -978,7 +978,7 @@ namespace EvveRix
             {
                 if (chArr[n] == '1')
                 {
-                    if (sendbufferData[n * 10 - 1] == second)
+                    if (n == 0 || sendbufferData[n * 10 - 1] == second)
                     {
                         sendbufferData[n * 10] = second;
                         sendbufferData[n * 10 + 1] = second;
