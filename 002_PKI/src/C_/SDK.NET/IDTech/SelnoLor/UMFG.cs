@@ -141,7 +141,7 @@ namespace SelnoLor
                     if (strResp.Contains("DF46"))
                     {
                         cAesKeycrypto = new byte[respBuffer[1] + (respBuffer[2] * 256)];
-                        certCSK = new byte[respBuffer[1 + cAesKeycrypto.Length] + (respBuffer[2 + cAesKeycrypto.Length] * 256)];
+                        certCSK = new byte[respBuffer[3 + cAesKeycrypto.Length] + (respBuffer[4 + cAesKeycrypto.Length] * 256)];
                         // DF_46 value
                         Array.Copy(cObjSignCSR, 3, cAesKeycrypto, 0, cAesKeycrypto.Length);
                         // DF_44 value
@@ -207,7 +207,7 @@ namespace SelnoLor
                     if (strRes.Contains("DF46"))
                     {
                         certCEK = new byte[respBuffer[1] + (respBuffer[2] * 256)];
-                        certCSK = new byte[respBuffer[1 + certCEK.Length] + (respBuffer[2 + certCEK.Length] * 256)];
+                        certCSK = new byte[respBuffer[3 + certCEK.Length] + (respBuffer[4 + certCEK.Length] * 256)];
                         // DF_46 value
                         Array.Copy(cObjSignCSR, 3, certCEK, 0, certCEK.Length);
                         // DF_44 value
@@ -229,7 +229,7 @@ namespace SelnoLor
                             string a = respBuffer[offset + 0].ToString();
                             string i = respBuffer[offset + 1].ToString();
 
-                            certCEK = new byte[respBuffer[offset + 2] + (respBuffer[offset + 0] * 256)];
+                            certCEK = new byte[respBuffer[offset + 2] + (respBuffer[offset + 3] * 256)];
                             Array.Copy(respBuffer, offset + 4, certCEK, 0, certCEK.Length);
                             string dddd = Common.getHexStringFromBytes(certCEK);
 
@@ -308,7 +308,7 @@ namespace SelnoLor
                     if (strResp.Contains("DF46"))
                     {
                         certCEK = new byte[respBuffer[1] + (respBuffer[2] * 256)];
-                        certCSK = new byte[respBuffer[1 + certCEK.Length] + (respBuffer[2 + certCEK.Length] * 256)];
+                        certCSK = new byte[respBuffer[3 + certCEK.Length] + (respBuffer[4 + certCEK.Length] * 256)];
                         // DF_46 value
                         Array.Copy(cObjSignCSR, 3, certCEK, 0, certCEK.Length);
                         // DF_44 value
@@ -331,7 +331,7 @@ namespace SelnoLor
                             string a = respBuffer[offset + 0].ToString();
                             string i = respBuffer[offset + 1].ToString();
 
-                            certCEK = new byte[respBuffer[offset + 2] + (respBuffer[offset + 0] * 256)];
+                            certCEK = new byte[respBuffer[offset + 2] + (respBuffer[offset + 3] * 256)];
                             Array.Copy(respBuffer, offset + 4, certCEK, 0, certCEK.Length);
                             string dddd = Common.getHexStringFromBytes(certCEK);
                         }
@@ -462,7 +462,7 @@ namespace SelnoLor
                 {
                     if (reqBuffer.Length == 7 || reqBuffer.Length == 8 || reqBuffer.Length == 9)
                     {
-                        if (reqBuffer[5] == 0xdf)
+                        if (reqBuffer[5] == 0xdf && reqBuffer.Length > 9)
                         {
                             return (RETURN_CODE)((reqBuffer[8] << 8) + reqBuffer[9]);
                         }
@@ -582,7 +582,7 @@ namespace SelnoLor
                 {
                     if (_resp.Length == 7 || _resp.Length == 8 || _resp.Length == 9)
                     {
-                        if (_resp[5] == 0xdf)
+                        if (_resp[5] == 0xdf && _resp.Length > 9)
                         {
                             return (RETURN_CODE)((_resp[8] << 8) + _resp[9]);
                         }
@@ -656,7 +656,7 @@ namespace SelnoLor
             {
                 if (respBuffer.Length == 7 || respBuffer.Length == 8 || respBuffer.Length == 9)
                 {
-                    if (respBuffer[5] == 0xdf)
+                    if (respBuffer[5] == 0xdf && respBuffer.Length > 9)
                     {
                         return (RETURN_CODE)((respBuffer[8] << 8) + respBuffer[9]);
                     }
@@ -728,7 +728,7 @@ namespace SelnoLor
             {
                 if (respBuffer.Length == 7 || respBuffer.Length == 8 || respBuffer.Length == 9)
                 {
-                    if (respBuffer[5] == 0xdf)
+                    if (respBuffer[5] == 0xdf && respBuffer.Length > 9)
                     {
                         return (RETURN_CODE)((respBuffer[8] << 8) + respBuffer[9]);
                     }
@@ -792,7 +792,7 @@ namespace SelnoLor
             {
                 if (respBuffer.Length == 7 || respBuffer.Length == 8 || respBuffer.Length == 9)
                 {
-                    if (respBuffer[5] == 0xdf)
+                    if (respBuffer[5] == 0xdf && respBuffer.Length > 9)
                     {
                         return (RETURN_CODE)((respBuffer[8] << 8) + respBuffer[9]);
                     }
