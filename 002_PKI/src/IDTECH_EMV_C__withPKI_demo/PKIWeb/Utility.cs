@@ -52,7 +52,7 @@ namespace SelnoLor
             string year = "";
             value = short.Parse((utcyear.Substring(2, utcyear.Length - 2)));
             year = value.ToString("00");
-            value = short.Parse((utcyear.Substring(2, utcyear.Length - 2)));
+            value = short.Parse((utcyear.Substring(0, 2)));
             yearText = value.ToString("00");
             mdate = date.Month;
 
