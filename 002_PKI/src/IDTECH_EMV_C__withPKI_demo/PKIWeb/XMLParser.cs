@@ -19,7 +19,7 @@ namespace SelnoLor
             int size = list.Count;
             Array.Resize(ref certlist, size);
             Array.Resize(ref valuelist, size);
-            for (i = 0; i <= (list.Count - 1); i += 2)
+            for (i = 0; i <= (list.Count - 1); i += 1)
             {
                 list.Item(i).ChildNodes.Item(0).InnerText.Trim();
                 certlist[i] = list.Item(i).ChildNodes.Item(0).InnerText.Trim().ToUpper();
@@ -41,7 +41,7 @@ namespace SelnoLor
             int size = list.Count;
             Array.Resize(ref fieldlist, size);
             Array.Resize(ref valuelist, size);
-            for (i = 0; i <= (list.Count - 1); i += 2)
+            for (i = 0; i <= (list.Count - 1); i += 1)
             {
                 list.Item(i).ChildNodes.Item(0).InnerText.Trim();
                 fieldlist[i] = list.Item(i).ChildNodes.Item(0).InnerText.Trim(); ;
