@@ -336,7 +336,7 @@ namespace IDTechSDK
         //make command array with the input string
         public static byte[] makeCommandITP(string commandBodyData) //for ITP
         {
-            var commandBodyDataArray = getByteArray("{" + commandBodyData + "}");
+            var commandBodyDataArray = getByteArray("7B" + commandBodyData + "7D");
 
             byte lrc = CalculateLRC(commandBodyDataArray, commandBodyDataArray.Length);
 
@@ -365,7 +365,7 @@ namespace IDTechSDK
             string commandWithCommandLeadingHeader = "";
             if (!commandBodyData.StartsWith("01000200"))
             {
-                commandWithCommandLeadingHeader = "{" + hexCommandBodyLength + commandBodyData + CMD_LRC + CMD_SUM + "}";
+                commandWithCommandLeadingHeader = "7B" + hexCommandBodyLength + commandBodyData + CMD_LRC + CMD_SUM + "7D";
             }
             else
             {
@@ -798,7 +798,7 @@ namespace IDTechSDK
                 packageLen = (short)((((packageLen << 8) & 0xff00) | respBuf[2]));
                 if (respLen == packageLen + 5)
                 {
-                    if (respBuf[1 + packageLen + 2] == 0x32 && respBuf[respLen - 1] == 0x3b)
+                    if (respBuf[1 + packageLen + 1] == 0x32 && respBuf[respLen - 1] == 0x3b)
                     {
                         respCode = respBuf[3];
                         respCode = (((respCode << 8) & 0xff00) | respBuf[4]);
