@@ -47,6 +47,9 @@ namespace SelnoLor
                         if (response[3] != 0)
                             rtnCode = (RETURN_CODE)((int)response[1] << 8) + response[3];
                     }
+                    if (rtnCode == RETURN_CODE.RETURN_CODE_GOOD)
+                        rtnCode = RETURN_CODE.RETURN_CODE_DO_FAIL;
+                    return rtnCode;
                 }
                 certCSK = new byte[response[5] + (response[6] * 256)];
                 Array.Copy(response, 9, certCSK, 0, certCSK.Length);
@@ -138,6 +141,9 @@ namespace SelnoLor
                                 if (response[3] != 0)
                                     rtnCode = (RETURN_CODE)((int)response[1] << 8) + response[3];
                             }
+                            if (rtnCode == RETURN_CODE.RETURN_CODE_GOOD)
+                                rtnCode = RETURN_CODE.RETURN_CODE_DO_FAIL;
+                            return rtnCode;
                         }
                         if (mydevice == IDT_DEVICE_Types.IDT_DEVICE_VP5300)
                         {
@@ -195,6 +201,9 @@ namespace SelnoLor
                         if (deviceResponse[3] != 0)
                             rtnCode = (RETURN_CODE)((int)deviceResponse[1] << 8) + deviceResponse[3];
                     }
+                    if (rtnCode == RETURN_CODE.RETURN_CODE_GOOD)
+                        rtnCode = RETURN_CODE.RETURN_CODE_DO_FAIL;
+                    return rtnCode;
                 }
                 certCSK = new byte[deviceResponse[5] + (deviceResponse[6] * 256)];
                 Array.Copy(deviceResponse, 9, certCSK, 0, certCSK.Length);
@@ -278,12 +287,12 @@ namespace SelnoLor
                 if (String.IsNullOrEmpty(ArrayString[0]))
                 {
                     strResponse = "fileContent Must be set";
-                    return rtnCode;
+                    return RETURN_CODE.EMV_PARAMETERS_ERROR;
                 }
 
                 if (!new RALRINORUtility.CommandHelper().create_IDGCommandString(ArrayString, ref dataTosign, ref strResponse))
                 {
-                    return rtnCode;
+                    return RETURN_CODE.EMV_PARAMETERS_ERROR;
                 }
                 tran = Common.getByteArray(dataTosign);
 
