@@ -176,7 +176,7 @@ namespace SelnoLor
             dataTosign = snonce + strCommandData + Common.getHexStringFromBytes(commandbyte) + Common.getHexStringFromBytes(subcommandbyte) + fileContent;
             dataTosign =  dataTosign.ToUpper();
             result = pki_SecureMSG(Common.getByteArray(dataTosign), ref signdata);
-            if (string.IsNullOrEmpty(signdata))
+            if (result == RETURN_CODE.RETURNCODE_FAIL || string.IsNullOrEmpty(signdata))
             {
                 strResponse = StringConstant.STR_NOT_INITIALIZED;
                 return RETURN_CODE.RETURNCODE_FAIL;
@@ -234,7 +234,7 @@ namespace SelnoLor
             dataTosign = Common.getHexStringFromBytes(commandbyte) + Common.getHexStringFromBytes(subcommandbyte) + timestamp + fileContent;
             dataTosign = dataTosign.ToUpper();
             result = pki_SecureMSG(Common.getByteArray(dataTosign), ref signdata);
-            if (string.IsNullOrEmpty(signdata))
+            if (result == RETURN_CODE.RETURNCODE_FAIL || string.IsNullOrEmpty(signdata))
             {
                 strResponse = StringConstant.STR_NOT_INITIALIZED;
                 return RETURN_CODE.RETURNCODE_FAIL;
