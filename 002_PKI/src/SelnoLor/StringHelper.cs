@@ -48,7 +48,7 @@ namespace SelnoLor
             jobStatsString = stringBuilder.ToString();
 
         
-            jobStatsString = jobStatsString.Substring(1, jobStatsString.ToString().Length - 2);
+            jobStatsString = jobStatsString.TrimEnd(' ');
             return jobStatsString;
         }
         #endregion
@@ -156,7 +156,6 @@ namespace SelnoLor
                 {
                     var value = int.Parse(arrayByte[i].ToString());
                     arrayHex[i] = arrayHex[i] + value.ToString("x2");
-                    return true;
                 }
             }
             catch (Exception ex)
@@ -316,7 +315,7 @@ namespace SelnoLor
             timeend = Convert.ToInt16(utc.Minute.ToString()).ToString("X2");
             yearfirstsectionutc = utc.Year.ToString();
             yearfirstsectionutcend = "";
-            yearfirstsectionutcend = Convert.ToInt16(result.Substring(0,result.Length-2)).ToString("X2");
+            yearfirstsectionutcend = Convert.ToInt16(result.Substring(result.Length - 2)).ToString("X2");
             yearfirstsectionutc = Convert.ToInt16(result.Substring(0, result.Length - 2)).ToString("X2");
             monthutc = Convert.ToInt16(utc.Month.ToString()).ToString("X2");
             dateutc = Convert.ToInt16(utc.Day.ToString()).ToString("X2");
