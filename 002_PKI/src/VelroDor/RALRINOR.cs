@@ -553,6 +553,7 @@ namespace SelnoLor {
                             pedknonce = IDTechSDK.Common.getHexStringFromBytes(pedkKACRC);
                             outputlog = outputlog + "pedknonce = " + pedknonce.ToUpper() + "\r\n";
                             responselog = "KEY_VERIFY_SUCCESS.";
+                            retValue = (IDTechSDK.RETURN_CODE)0;
                         }
                         else
                         {
@@ -1217,6 +1218,7 @@ namespace SelnoLor {
                         pedknonce = IDTechSDK.Common.getHexStringFromBytes(pedkKACRC);
                         output = output + "pedknonce = " + pedknonce.ToUpper() + "\r\n";
                         responselog = "KEY_VERIFY_SUCCESS.";
+                        retValue = (IDTechSDK.RETURN_CODE)0;
                     }
                     else
                     {
