@@ -27,7 +27,7 @@ namespace IDTechSDK.Tests
             Assert.Equal(fx.Reader.FirmwareVersion, version);
             Assert.Equal(fx.Reader.Model, Encoding.ASCII.GetString(type));
             Assert.Equal(fx.Reader.SerialNumber, serial);
-            Assert.Equal(fx.Reader.Model, model.Replace("\0", "")); // the L100 parse leaves a NUL after each character
+            Assert.Equal(fx.Reader.Model, model);
         }
 
         [Fact]

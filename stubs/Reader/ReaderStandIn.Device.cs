@@ -44,11 +44,11 @@ namespace IDTechSDK.Stubs
             return list;
         }
 
-        // ---- job 2: L100 config_getModelNumber: [0]=00, then the model one character every other byte from [3], 1 trailing byte.
+        // ---- job 2: L100 config_getModelNumber: [0]=00, then the model from [3], 1 trailing byte.
         [Raw("10 F3")]
         byte[] L100ModelReply(Command c)
         {
-            return Cat(new byte[3], Ascii(Model).SelectMany(ch => new[] { ch, (byte)0 }).ToArray(), new byte[1]);
+            return Cat(new byte[3], Ascii(Model), new byte[1]);
         }
 
         // ---- job 3: NEO2 masking and track format ("57" form: 57, length (2), status, TLV).

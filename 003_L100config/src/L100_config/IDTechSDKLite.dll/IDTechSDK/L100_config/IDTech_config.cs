@@ -96,7 +96,7 @@ namespace L100_config
             else
             {
                 byte[] mnumber = new byte[statusCode.Length - 4];
-                for (int i = 0; i < (statusCode.Length - 4); i = i + 2)
+                for (int i = 0; i < (statusCode.Length - 4); i++)
                 {
                     mnumber[i] = statusCode[i + 3];
                 }
@@ -315,7 +315,7 @@ namespace L100_config
             {
                 return Common.getIDGError(statusCode[3], statusCode[4 + offset]);
             }
-            keyslots = new byte[statusCode[5] * 256 + statusCode[6]];
+            keyslots = new byte[statusCode[5 + offset] * 256 + statusCode[6 + offset]];
 
             Array.Copy(statusCode, 7 + offset, keyslots, 0, keyslots.Length);
 
@@ -771,7 +771,7 @@ namespace L100_config
             string[] tmp = new string[6];
             for (int index = 0; cur < statusCode.Length && index < tmp.Length; index++)
             {
-                for (; statusCode[cur] != 0 && cur < statusCode.Length; cur++)
+                for (; cur < statusCode.Length && statusCode[cur] != 0; cur++)
                 {
                     // search until reach \0
                 }
@@ -1088,11 +1088,11 @@ namespace L100_config
                 if (dataString.Length == 10)
                 {
                     byte[] masking = Common.getByteArray(dataString);
-                    prePAN = masking[2];
-                    postPAN = masking[3];
-                    asciiMask = masking[4];
-                    hexMask = masking[5];
-                    maskExp = (masking[6] == 0x01) ? true : false;
+                    prePAN = masking[0];
+                    postPAN = masking[1];
+                    asciiMask = masking[2];
+                    hexMask = masking[3];
+                    maskExp = (masking[4] == 0x01) ? true : false;
                 }
             }
             else
@@ -1196,7 +1196,7 @@ namespace L100_config
                 return RETURN_CODE.NO_RESP_FROM_DEVICE;
             }
 
-            if (outcome.Length != 6)
+            if (outcome.Length < 6 + outcome[2] * 256 + outcome[3])
             {
                 return RETURN_CODE.NO_RESP_FROM_DEVICE;
             }
@@ -1363,7 +1363,7 @@ namespace L100_config
             blob = new Dictionary<string, string>();
 
             //no response data check
-            if (outcome[6] == 0x8d && outcome[7] == 0x0C)
+            if (outcome.Length > 7 && outcome[6] == 0x8d && outcome[7] == 0x0C)
             {
                 int offset = 9;
 
@@ -1603,7 +1603,7 @@ namespace L100_config
             else
             {
                 byte[] serialnumber = new byte[statusCode.Length - 5];
-                for (int i = 0; i < (statusCode.Length - 6); i = i + 2)
+                for (int i = 0; i < (statusCode.Length - 6); i++)
                 {
                     serialnumber[i] = statusCode[i + 4];
                 }
