@@ -36,7 +36,7 @@ namespace L100_device
             {
                  if (data.Length == 1 || data.Length == 3)
                  {
-                     if (data[0] == 0x24)
+                     if (data[0] == 0x24 && data.Length == 3)
                      {
                          return (RETURN_CODE)((data[1] << 8) + data[2]);
                      }
@@ -82,7 +82,7 @@ namespace L100_device
                 array2 = array;
                 for (int i = 0; i < array2.Length; i++)
                 {
-                    if (array2[i].StartsWith("S3"))
+                    if (array2[i].StartsWith("S2"))
                     {
                         count++;
                     }
@@ -205,12 +205,12 @@ namespace L100_device
                         return;
                     }
                     array5 = new byte[(int)byteArray3[0] * 256 + (int)byteArray3[1] + 8];
-                    if (!recordCopyFits(byteArray3, 3 - num, array5, 6, array5.Length))
+                    if (!recordCopyFits(byteArray3, 3 - num, array5, 6, array5.Length - 6))
                     {
                         firmwareFileError(idtechComm, ip);
                         return;
                     }
-                    Array.Copy(byteArray3, 3 - num, array5, 6, array5.Length);
+                    Array.Copy(byteArray3, 3 - num, array5, 6, array5.Length - 6);
                 }
                 else if (array[i].StartsWith("S8230") || array[i].StartsWith("S9"))
                 {
@@ -226,12 +226,12 @@ namespace L100_device
                         return;
                     }
                     array6 = new byte[(int)byteArray4[0] * 256 + (int)byteArray4[1] + 8];
-                    if (!recordCopyFits(byteArray4, 3 - num, array6, 6, array6.Length))
+                    if (!recordCopyFits(byteArray4, 3 - num, array6, 6, array6.Length - 6))
                     {
                         firmwareFileError(idtechComm, ip);
                         return;
                     }
-                    Array.Copy(byteArray4, 3 - num, array6, 6, array6.Length);
+                    Array.Copy(byteArray4, 3 - num, array6, 6, array6.Length - 6);
                 }
             }
             int num7 = array3.Length;
