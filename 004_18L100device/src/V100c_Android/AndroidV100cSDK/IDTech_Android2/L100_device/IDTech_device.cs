@@ -109,7 +109,7 @@ namespace L100_device
                 if (code != RETURN_CODE.NO_ERROR) return code;
 
                 string fwVer = Common.extractVersionString(sVersion);
-                if (Common.version1Earlier2(fwVer, "FW_01.50.~") || Common.version1Earlier2("~FW_01.50.~", fwVer))
+                if (!Common.version1Earlier2(fwVer, "FW_01.50.~") || Common.version1Earlier2("~FW_01.50.~", fwVer))
                 {
                     // use ip tftp
                     if (!string.IsNullOrEmpty(ip) && ip.Length > 1)
@@ -173,7 +173,7 @@ namespace L100_device
             int port = TFTPClient.DefaultPort;
 
             var parts = server.Split(new[] { ".", ":" }, StringSplitOptions.None);
-            if (parts.Length != 0 && IPAddress.TryParse(parts[0], out address))
+            if (parts.Length >= 4 && IPAddress.TryParse(string.Join(".", parts, 0, 4), out address))
             {
                 if (parts.Length > 4)
                     port = resolveServer(parts[4], port);
@@ -218,7 +218,7 @@ namespace L100_device
         {
             try
             {
-                if (task == null)
+                if (task == null || task.IsCompleted)
                 {
                     var endpoint = ResolveServer(transferIP);
 
@@ -274,6 +274,7 @@ namespace L100_device
                 if (e.Transferred == e.TransferSize)
                 {
                     IDT_Device.sendFirmwareUpdateCallback(transferType, null, RETURN_CODE.RETURN_CODE_RT1050_FW_UPDATE_STATUS_UNDEFINED, transferIP);
+                    tftpClock = DateTime.Now.AddSeconds(20);
                     // CHECK UPDATING...
                     while (DateTime.Now < tftpClock)
                     {
@@ -609,7 +610,7 @@ namespace L100_device
 
             if (readData.Length < 79) return RETURN_CODE.ERROR_GENERAL;
             byte[] verData = new byte[readData.Length - 79];
-            for (int index = 0; index < readData.Length - 79; index += 2)
+            for (int index = 0; index < readData.Length - 79; index++)
             {
                 verData[index] = readData[index + 78];
             }
