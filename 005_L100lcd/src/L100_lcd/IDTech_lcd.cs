@@ -949,7 +949,7 @@ namespace L100_lcd
         if (ip == null || ip.Length == Convert.ToInt32(0)) ip = IDT_Device._ip;
         IDTechComm comm = IDTechSDK.Profile.getComm(IDT_Device.getDeviceType(), IDT_Device.getConnectionType(), ip);
         if (null == comm) return RETURN_CODE.RETURN_CODE_NO_READER;
-        return classDict(ip).lcd_showScreen(screenName, ip, comm);
+        return classDict(ip).lcd_addItem(screenName, objectName, type, alignment, xCord, yCord, width, height, fontID, color, label, ref returnItem, callback, ip, callback2, LED, comm);
     }
 
     private RETURN_CODE lcd_addItem(string screenName, string objectName, byte type, byte alignment, ushort xCord, ushort yCord, ushort width, ushort height, byte fontID, byte[] color, string label, ref lcdItem returnItem, buttonCallback callback=null,string ip = "",tenKeyCallback callback2=null, byte[] LED =null,IDTechComm comm = null)//v1.04.0055
