@@ -90,20 +90,20 @@ namespace NEO2_config
 
             if (recv.Length < 5) return RETURN_CODE.BUFFER_TOO_SMALL_RC;
 
-            rt = IDTechComm.sendCommand(recv, ref data, hexData, Common.comType_bulk, "");
+            rt = IDTechComm.sendCommand(data, ref recv, hexData, Common.comType_bulk, "");
             
             if (rt > RETURN_CODE.RETURN_CODE_SUCCESS) return rt;
 
             //error handling - internal command
             {
                 iDx = 13;
-                if (data.Length > 8)
+                if (recv.Length > 8)
                 {
-                    if (data[4] == 0x57 && data[8] == 0x07)
+                    if (recv[4] == 0x57 && recv[8] == 0x07)
                         iDx = 0;
                 }
-                if (data != null && data.Length > 13 && data[13 + iDx] > 0)
-                    return Common.getIDGError(data[17], data[18 + iDx]); 
+                if (recv != null && recv.Length > 18 + iDx && recv[13 + iDx] > 0)
+                    return Common.getIDGError(recv[17], recv[18 + iDx]); 
             }
             
             rt = RETURN_CODE.RETURN_CODE_SUCCESS;
@@ -176,20 +176,20 @@ namespace NEO2_config
 
             if (recv.Length < 5) return RETURN_CODE.BUFFER_TOO_SMALL_RC;
 
-            rt = IDTechComm.sendCommand(recv, ref data, hexData, 0x03, "");
+            rt = IDTechComm.sendCommand(data, ref recv, hexData, 0x03, "");
             
             if (rt > RETURN_CODE.RETURN_CODE_SUCCESS) return rt;
 
             //error handling - internal command
             {
                 iDx = 13;
-                if (data.Length > 8)
+                if (recv.Length > 8)
                 {
-                    if (data[4] == 0x57 && data[8] == 0x07)
+                    if (recv[4] == 0x57 && recv[8] == 0x07)
                         iDx = 0;
                 }
-                if (data != null && data.Length > 13 && data[13 + iDx] > 0)
-                    return Common.getIDGError(data[17], data[18 + iDx]);
+                if (recv != null && recv.Length > 18 + iDx && recv[13 + iDx] > 0)
+                    return Common.getIDGError(recv[17], recv[18 + iDx]);
             }
 
             rt = RETURN_CODE.RETURN_CODE_SUCCESS;
@@ -345,6 +345,7 @@ namespace NEO2_config
             int iDx = 0;
 
             if (address == null || address.Length != 6) return RETURN_CODE.INVALID_DATA_RC;
+            Array.Copy(address, 0, data, 0, 6);
 
             if (data.Length < 3) return RETURN_CODE.BUFFER_TOO_SMALL_RC;
 
@@ -1225,7 +1226,7 @@ namespace NEO2_config
             RETURN_CODE rt = IDTechComm.sendCommand(hexData, ref data, false, "");
 
             if (data.Length != 2) return RETURN_CODE.INVALID_DATA_RC;
-            if (data[0] == 0x57 && data[5] == 0xFF)
+            if (data[0] == 0x57 && data.Length > 5 && data[5] == 0xFF)
                 return RETURN_CODE.FAIL_RC;
 
             //error handling - internal command
@@ -1236,7 +1237,7 @@ namespace NEO2_config
                     if (data[4] == 0x57 && data[8] == 0x07)
                         iDx = 0;
                 }
-                if (data[13 + iDx] > 0)
+                if (data.Length > 18 + iDx && data[13 + iDx] > 0)
                     return Common.getIDGError(data[17], data[18 + iDx]);
             }
 
@@ -1259,8 +1260,8 @@ namespace NEO2_config
 
             RETURN_CODE rt = IDTechComm.sendCommand(recv, ref data, false, "");
             
-            if (data.Length != 8) return RETURN_CODE.INVALID_DATA_RC;
-            if (data[4] == 0x47 && data[8] == 0x03)
+            if (data.Length < 8) return RETURN_CODE.INVALID_DATA_RC;
+            if (data[4] == 0x47 && data.Length > 8 && data[8] == 0x03)
                 return RETURN_CODE.FAIL_RC;
 
             //error handling - internal command
@@ -1271,11 +1272,11 @@ namespace NEO2_config
                     if (data[4] == 0x57 && data[8] == 0x07)
                         iDx = 0;
                 }
-                if (data[13 + iDx] > 0)
+                if (data.Length > 18 + iDx && data[13 + iDx] > 0)
                     return Common.getIDGError(data[17], data[18 + iDx]);
             }
 
-            if (data.Length > 22)
+            if (data.Length > 25)
             {
                 byte yrb = data[22];
                 byte ymb = data[23];
@@ -1316,7 +1317,7 @@ namespace NEO2_config
             RETURN_CODE rt = IDTechComm.sendCommand(hexData, ref data, false, "");
 
             if (data.Length != 2) return RETURN_CODE.INVALID_DATA_RC;
-            if (data[0] == 0x57 && data[5] == 0xFF)
+            if (data[0] == 0x57 && data.Length > 5 && data[5] == 0xFF)
                 return RETURN_CODE.FAIL_RC;
 
             //error handling - internal command
@@ -1327,7 +1328,7 @@ namespace NEO2_config
                     if (data[4] == 0x57 && data[8] == 0x07)
                         iDx = 0;
                 }
-                if (data[13 + iDx] > 0)
+                if (data.Length > 18 + iDx && data[13 + iDx] > 0)
                     return Common.getIDGError(data[17], data[18 + iDx]);
             }
 
@@ -1349,8 +1350,8 @@ namespace NEO2_config
 
             RETURN_CODE rt = IDTechComm.sendCommand(recv, ref data, false, "");
             
-            if (data.Length != 8) return RETURN_CODE.INVALID_DATA_RC;
-            if (data[4] == 0x47 && data[8] == 0x03)
+            if (data.Length < 8) return RETURN_CODE.INVALID_DATA_RC;
+            if (data[4] == 0x47 && data.Length > 8 && data[8] == 0x03)
                 return RETURN_CODE.FAIL_RC;
 
             //error handling - internal command
@@ -1361,7 +1362,7 @@ namespace NEO2_config
                     if (data[4] == 0x57 && data[8] == 0x07)
                         iDx = 0;
                 }
-                if (data[13 + iDx] > 0)
+                if (data.Length > 18 + iDx && data[13 + iDx] > 0)
                     return Common.getIDGError(data[17], data[18 + iDx]);
             }
 
@@ -1664,7 +1665,12 @@ namespace NEO2_config
                 //Can be set to encrypt MSR data and ICC data,
                 //or not encrypt MSR data and encrypt ICC data,
                 //or encrypt MSR data and not encrypt ICC data
-                if ((recLen & 0x02) == 0x02)
+                if ((recLen & 0x06) == 0x06)
+                {
+                    msr = true;
+                    icc = true;
+                }
+                else if ((recLen & 0x02) == 0x02)
                 {
                     msr = false;
                     icc = true;
@@ -1673,11 +1679,6 @@ namespace NEO2_config
                 {
                     msr = true;
                     icc = false;
-                }
-                else if ((recLen & 0x06) == 0x06)
-                {
-                    msr = true;
-                    icc = true;
                 }
                 IDT_Device.isMSREncryptionEnabled = msr;
             }
@@ -1717,7 +1718,7 @@ namespace NEO2_config
             {
                 if (conn == DEVICE_INTERFACE_Types.S_TYPE)
                 {
-                    bool ok = Profile.closeDevice(devType, DEVICE_INTERFACE_Types.USB_HID_TYPE, "");
+                    bool ok = Profile.closeDevice(devType, conn, "");
                     
                     
                     int bnewValue = 0;
