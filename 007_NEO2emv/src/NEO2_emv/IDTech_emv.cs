@@ -169,7 +169,7 @@ namespace NEO2_emv
 			byte[] cmdOut = new byte[0xFF];
 			byte[] command = new byte[4];
 
-			command = Common.grsiP2Command(0xE6, 0x1F, Common.getByteArray(String.Format("02{0}{1}{2}", AID.Length.ToString("D2"), Common.getHexStringFromBytes(AID), "01")));
+			command = Common.grsiP2Command(0xE6, 0x1F, Common.getByteArray(String.Format("02{0}{1}{2}", AID.Length.ToString("X2"), Common.getHexStringFromBytes(AID), "01")));
 			if (command.Length < 4) return RETURN_CODE.RETURN_CODE_INVALID_PARAMETER; // Check parameter
 
 			RETURN_CODE rt = IDTechComm.sendCommand(command, ref cmdOut);
@@ -652,7 +652,7 @@ namespace NEO2_emv
 
             int off = 0x10;
             int param = 0x01;
-            command = Common.grsiP2Command((byte)off, (byte)param, Common.getByteArray(String.Format("{0}{1}{2}{3}{4}{5}", name.Length.ToString("D2"), "00", Common.getHexStringFromBytes(name), dict.Count.ToString("D2"), "00", Common.getHexStringFromBytes(tlv))));
+            command = Common.grsiP2Command((byte)off, (byte)param, Common.getByteArray(String.Format("{0}{1}{2}{3}{4}{5}", name.Length.ToString("X2"), "00", Common.getHexStringFromBytes(name), dict.Count.ToString("X2"), "00", Common.getHexStringFromBytes(tlv))));
 			if (command.Length < 4) return RETURN_CODE.RETURN_CODE_INVALID_PARAMETER; // Check parameter
 
 			RETURN_CODE rt = IDTechComm.sendCommand(command, ref cmdOut, true, 0xFFE5);
@@ -692,7 +692,7 @@ namespace NEO2_emv
 			{
                 if (cmdOut.Length == 3 || cmdOut.Length == 6 || cmdOut.Length == 9)
                     if (cmdOut[1] == 0x00)
-                        return (RETURN_CODE)((cmdOut[2] << 8) + cmdOut[3]);
+                        return (RETURN_CODE)(cmdOut.Length == 3 ? cmdOut[2] : (cmdOut[2] << 8) + cmdOut[3]);
                 return RETURN_CODE.RETURN_CODE_INVALID_PARAMETER;
 			}
             else
@@ -958,7 +958,7 @@ namespace NEO2_emv
             if (cmdOut != null && cmdOut.Length > 1 && cmdOut[len] > 0x7F) return Common.getIDGError(cmdOut[2], cmdOut[len + 3]); 
 			if (cmdOut[1] > 0x7F) return Common.getIDGError(cmdOut[2], cmdOut[3]); // Error response.
 
-			if (cmdOut.Length > 5 + len)
+			if (cmdOut.Length > 6 + len)
 			{
 				list = new byte[cmdOut.Length - (7 + len)];
 				Array.Copy(cmdOut, 7 + len, list, 0, list.Length);
@@ -992,7 +992,7 @@ namespace NEO2_emv
 
             if (cmdOut != null && cmdOut.Length > 1 && cmdOut[len] > 0x7F) return Common.getIDGError(cmdOut[2], cmdOut[len + 3]); // Error response.
 
-			if (cmdOut.Length > 5+len)
+			if (cmdOut.Length > 6+len)
 			{
 				record = new byte[cmdOut.Length - (7 + len)];
 				Array.Copy(cmdOut, 7 + len, record, 0, record.Length);
@@ -1030,7 +1030,7 @@ namespace NEO2_emv
 			{
 				record = new byte[cmdOut.Length - (7 + len)];
 				Array.Copy(cmdOut, 7 + len, record, 0, record.Length);
-				remaining = cmdOut[7 + len] + (cmdOut[8 + len] * 256) + (cmdOut[9 + len] * 65536) + (cmdOut[10 + len] * 16777216);
+				if (cmdOut.Length > 10 + len) remaining = cmdOut[7 + len] + (cmdOut[8 + len] * 256) + (cmdOut[9 + len] * 65536) + (cmdOut[10 + len] * 16777216);
 			}
 
 			return rt;
@@ -1143,7 +1143,7 @@ namespace NEO2_emv
 			{
                 if (cmdOut.Length == 3 || cmdOut.Length == 6 || cmdOut.Length == 9)
                     if (cmdOut[1] == 0x00)
-                        return (RETURN_CODE)((cmdOut[2] << 8) + cmdOut[3]);
+                        return (RETURN_CODE)(cmdOut.Length == 3 ? cmdOut[2] : (cmdOut[2] << 8) + cmdOut[3]);
 
                 return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
 			}
@@ -1168,7 +1168,7 @@ namespace NEO2_emv
 			if (dict == null) return RETURN_CODE.RETURN_CODE_INVALID_CHALLENGE_RESPONSE;
             if (dict.Count == 0) return RETURN_CODE.RETURN_CODE_INVALID_PARAMETER;
 
-            command = Common.grsiP2Command(0xE4, 0x15, Common.getByteArray(String.Format("{0}{1}{2}", dict.Count.ToString("D2"), "00", Common.getHexStringFromBytes(tlv))));
+            command = Common.grsiP2Command(0xE4, 0x15, Common.getByteArray(String.Format("{0}{1}{2}", dict.Count.ToString("X2"), "00", Common.getHexStringFromBytes(tlv))));
 			if (command.Length < 4) return RETURN_CODE.RETURN_CODE_INVALID_PARAMETER; // Check parameter
 
 			RETURN_CODE rt = IDTechComm.sendCommand(command, ref cmdOut);
@@ -1264,7 +1264,7 @@ namespace NEO2_emv
 			int lengthHigh = list.Length & 0xFF;
 			int lengthLow = (list.Length >> 8) & 0xFF;
 
-            command = Common.grsiP2Command(0xE3, 0x0F, Common.getByteArray(String.Format("{0}{1}{2}{3}", lengthHigh.ToString("D2"), lengthLow.ToString("D2"), Common.getHexStringFromBytes(list), "0100")));
+            command = Common.grsiP2Command(0xE3, 0x0F, Common.getByteArray(String.Format("{0}{1}{2}{3}", lengthHigh.ToString("X2"), lengthLow.ToString("X2"), Common.getHexStringFromBytes(list), "0100")));
 
 			if (command.Length < 4) return RETURN_CODE.RETURN_CODE_INVALID_PARAMETER; // Check parameter
 
@@ -1662,7 +1662,7 @@ namespace NEO2_emv
 			string param;
 			if (!dict.TryGetValue("9F02", out param))
 			{
-				string temp = amount.ToString();
+				string temp = amount.ToString(System.Globalization.CultureInfo.InvariantCulture);
 				string[] sides = temp.Split(delim);
 				char[] left = new char[0];
 				if (sides.Length == 2) left = sides[1].ToCharArray();
@@ -1681,7 +1681,7 @@ namespace NEO2_emv
 			}
             if (!dict.TryGetValue("9F03", out param))
             {
-                string temp = amtOther.ToString();
+                string temp = amtOther.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 string[] sides = temp.Split(delim);
                 char[] left = new char[0];
                 if (sides.Length == 2) left = sides[1].ToCharArray();
@@ -1897,10 +1897,10 @@ namespace NEO2_emv
 			}
 			else
             {
-                len = 0x07 + KSN.Length + 0x03 + PIN.Length;
+                len = 0x07 + (KSN == null ? 0 : KSN.Length) + 0x03 + PIN.Length;
                 cmdIn.Append(len.ToString("D2") + "00");
                 cmdIn.Append(asdf.ToString("D2"));
-                cmdIn.Append(KSN.Length.ToString("D2") + "00" + Common.getHexStringFromBytes(KSN));
+                cmdIn.Append(KSN == null ? "00" : KSN.Length.ToString("D2") + "00" + Common.getHexStringFromBytes(KSN));
                 cmdIn.Append(PIN.Length.ToString("D2") + "00" + Common.getHexStringFromBytes(PIN));
             }
 
@@ -1915,8 +1915,8 @@ namespace NEO2_emv
                 else if (KSN.Length == 0)
                     cmdIn.Append("00");
                 else
-                    cmdIn.Append(KSN.Length.ToString("D2") + "00" + Common.getHexStringFromBytes(KSN));
-                cmdIn.Append(PIN.Length.ToString("D2") + "00" + Common.getHexStringFromBytes(PIN));
+                    cmdIn.Append(KSN.Length.ToString("X2") + "00" + Common.getHexStringFromBytes(KSN));
+                cmdIn.Append(PIN.Length.ToString("X2") + "00" + Common.getHexStringFromBytes(PIN));
 			}
 			cmdOut2 = Common.getByteArray(cmdIn.ToString());
 			command = Common.grsiP2Command(0xEF, 0x12, cmdOut2);
@@ -1943,8 +1943,8 @@ namespace NEO2_emv
 			StringBuilder cmdIn = new StringBuilder();
 			int bitLow = MSR.Length & 0xFF;
 			int bitHigh = (MSR.Length >> 8) & 0xFF;
-            cmdIn.Append(bitLow.ToString("D2"));
-			cmdIn.Append(bitHigh.ToString("D2"));
+            cmdIn.Append(bitLow.ToString("X2"));
+			cmdIn.Append(bitHigh.ToString("X2"));
 			cmdIn.Append(Common.getHexStringFromBytes(MSR));
 
 			byte[] cmdOut2 = Common.getByteArray("a2" + cmdIn.ToString());
@@ -1954,7 +1954,7 @@ namespace NEO2_emv
 			RETURN_CODE rt = IDTechComm.sendCommand(command, ref cmdOut);
             IDTechComm comm = Profile.getComm(IDT_Device._deviceType, IDT_Device._connectionType);
 			if (rt > 0) return rt;
-			rt = RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+			rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 
 			byte[] parser = Common.makeCommand(cmdOut);
 			if (parser.Length > 2 && parser[2] == 0x00) parser[3] = 0x7F;
