@@ -1895,6 +1895,7 @@ namespace NEO2_lcd
                         posOpt = "F";
                         break;
                     default:
+                        posOpt = options.ToString("X");
                         break;
                 }
             }
