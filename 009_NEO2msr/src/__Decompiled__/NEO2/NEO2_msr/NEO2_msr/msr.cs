@@ -97,7 +97,7 @@ namespace NEO2_msr
             1, /* Timeout mode 2 (3-byte) */
             (byte)(timeout&0xFF),
             (byte)((timeout >> 8)&0xFF),
-            (byte)(timeout&0xFF)
+            (byte)((timeout >> 16)&0xFF)
                 };
             }
             else
@@ -161,7 +161,7 @@ namespace NEO2_msr
             {
                 if (response.Length == 17 || response.Length == 20)
                 {
-                    if (response[14] == 0x01)
+                    if (response[14] == 0x01 && response.Length > 17)
                         return (RETURN_CODE)((response[16] << 0x08) + response[17]);
                     else
                         return RETURN_CODE.RETURN_CODE_DO_NOTHING;
@@ -190,7 +190,7 @@ namespace NEO2_msr
             {
                 if (response.Length == 17 || response.Length == 20)
                 {
-                    if (response[14] == 0x01)
+                    if (response[14] == 0x01 && response.Length > 17)
                         return (RETURN_CODE)((response[16] << 0x08) + response[17]);
                     else
                         return RETURN_CODE.RETURN_CODE_DO_NOTHING;
@@ -381,7 +381,7 @@ namespace NEO2_msr
             {
                 if (response.Length == 17 || response.Length == 20)
                 {
-                    if (response[14] == 0x01)
+                    if (response[14] == 0x01 && response.Length > 17)
                         return (RETURN_CODE)((response[16] << 0x08) + response[17]);
                     else
                         return RETURN_CODE.RETURN_CODE_DO_NOTHING;
@@ -537,7 +537,7 @@ namespace NEO2_msr
             {
                 if (response.Length == 17 || response.Length == 20)
                 {
-                    if (response[14] == 0x01)
+                    if (response[14] == 0x01 && response.Length > 17)
                         return (RETURN_CODE)((response[16] << 0x08) + response[17]);
                     else
                         return RETURN_CODE.RETURN_CODE_DO_NOTHING;
@@ -571,7 +571,7 @@ namespace NEO2_msr
             {
                 if (response.Length == 17 || response.Length == 20)
                 {
-                    if (response[14] == 0x01)
+                    if (response[14] == 0x01 && response.Length > 17)
                         return (RETURN_CODE)((response[16] << 0x08) + response[17]);
                     else
                         return RETURN_CODE.RETURN_CODE_DO_NOTHING;
@@ -601,7 +601,7 @@ namespace NEO2_msr
             {
                 if (response.Length == 17 || response.Length == 20)
                 {
-                    if (response[14] == 0x01)
+                    if (response[14] == 0x01 && response.Length > 17)
                         return (RETURN_CODE)((response[16] << 0x08) + response[17]);
                     else
                         return RETURN_CODE.RETURN_CODE_DO_NOTHING;
@@ -631,7 +631,7 @@ namespace NEO2_msr
             {
                 if (response.Length == 17 || response.Length == 20)
                 {
-                    if (response[14] == 0x01)
+                    if (response[14] == 0x01 && response.Length > 17)
                         return (RETURN_CODE)((response[16] << 0x08) + response[17]);
                     else
                         return RETURN_CODE.RETURN_CODE_DO_NOTHING;
@@ -661,7 +661,7 @@ namespace NEO2_msr
             {
                 if (response.Length == 17 || response.Length == 20)
                 {
-                    if (response[14] == 0x01)
+                    if (response[14] == 0x01 && response.Length > 17)
                         return (RETURN_CODE)((response[16] << 0x08) + response[17]);
                     else
                         return RETURN_CODE.RETURN_CODE_DO_NOTHING;
@@ -691,7 +691,7 @@ namespace NEO2_msr
             {
                 if (response.Length == 17 || response.Length == 20)
                 {
-                    if (response[14] == 0x01)
+                    if (response[14] == 0x01 && response.Length > 17)
                         return (RETURN_CODE)((response[16] << 0x08) + response[17]);
                     else
                         return RETURN_CODE.RETURN_CODE_DO_NOTHING;
@@ -721,7 +721,7 @@ namespace NEO2_msr
             {
                 if (response.Length == 17 || response.Length == 20)
                 {
-                    if (response[14] == 0x01)
+                    if (response[14] == 0x01 && response.Length > 17)
                         return (RETURN_CODE)((response[16] << 0x08) + response[17]);
                     else
                         return RETURN_CODE.RETURN_CODE_DO_NOTHING;
@@ -754,7 +754,7 @@ namespace NEO2_msr
             {
                 if (response.Length == 17 || response.Length == 20)
                 {
-                    if (response[14] == 0x01)
+                    if (response[14] == 0x01 && response.Length > 17)
                         return (RETURN_CODE)((response[16] << 0x08) + response[17]);
                     else
                         return RETURN_CODE.RETURN_CODE_DO_NOTHING;
@@ -792,7 +792,7 @@ namespace NEO2_msr
             {
                 if (response.Length == 17 || response.Length == 20)
                 {
-                    if (response[14] == 0x01)
+                    if (response[14] == 0x01 && response.Length > 17)
                         return (RETURN_CODE)((response[16] << 0x08) + response[17]);
                     else
                         return RETURN_CODE.RETURN_CODE_DO_NOTHING;
