@@ -100,13 +100,10 @@ namespace NEO2_ws
             {
                 return retValue;
             }
-            if ((recv[0] != 0x3f) ||
-                (recv.Length < 2))
+            if ((recv.Length < 2) ||
+                (recv[0] != 0x3f))
             {
-                if ((recv.Length == 0) ||
-                    (recv.Length == 1) ||
-                    (recv.Length == 2) ||
-                    ((recv.Length >= 3) && (recv[2] == 0x42)))
+                if ((recv.Length >= 5) && (recv[2] == 0x42))
                 {
                     return (RETURN_CODE)((recv[3] << 8) + recv[4]);
                 }
@@ -131,13 +128,10 @@ namespace NEO2_ws
             {
                 return retValue;
             }
-            if ((recv[0] != 0x7f) ||
-                (recv.Length < 2))
+            if ((recv.Length < 2) ||
+                (recv[0] != 0x7f))
             {
-                if ((recv.Length == 0) ||
-                    (recv.Length == 1) ||
-                    (recv.Length == 2) ||
-                    ((recv.Length >= 3) && (recv[2] == 0x80)))
+                if ((recv.Length >= 5) && (recv[2] == 0x80))
                 {
                     return (RETURN_CODE)((recv[3] << 8) + recv[4]);
                 }
@@ -167,13 +161,10 @@ namespace NEO2_ws
             {
                 return retValue;
             }
-            if ((recv[0] != 0x05) ||
-                (recv.Length < 2))
+            if ((recv.Length < 2) ||
+                (recv[0] != 0x05))
             {
-                if ((recv.Length == 0) ||
-                    (recv.Length == 1) ||
-                    (recv.Length == 2) ||
-                    ((recv.Length >= 3) && (recv[2] == 0x06)))
+                if ((recv.Length >= 5) && (recv[2] == 0x06))
                 {
                     return (RETURN_CODE)((recv[3] << 8) + recv[4]);
                 }
@@ -351,13 +342,10 @@ namespace NEO2_ws
             {
                 return retValue;
             }
-            if ((recv[0] != 0x89) ||
-                (recv.Length < 2))
+            if ((recv.Length < 2) ||
+                (recv[0] != 0x89))
             {
-                if ((recv.Length == 0) ||
-                    (recv.Length == 1) ||
-                    (recv.Length == 2) ||
-                    ((recv.Length >= 3) && (recv[2] == 0x8A)))
+                if ((recv.Length >= 5) && (recv[2] == 0x8A))
                 {
                     return (RETURN_CODE)((recv[3] << 8) + recv[4]);
                 }
@@ -366,8 +354,8 @@ namespace NEO2_ws
             }
             encCSR = new byte[(recv[5] + recv[6] * 256)];
             signCSR = new byte[(recv[7 + encCSR.Length] + recv[8 + encCSR.Length] * 256)];
-            Array.Copy(recv, 9, encCSR, 10, encCSR.Length);
-            Array.Copy(recv, 11 + encCSR.Length, signCSR, 12, signCSR.Length);
+            Array.Copy(recv, 9, encCSR, 0, encCSR.Length);
+            Array.Copy(recv, 11 + encCSR.Length, signCSR, 0, signCSR.Length);
 
             return retValue;
         }
@@ -485,13 +473,10 @@ namespace NEO2_ws
             {
                 return retValue;
             }
-            if ((recv[0] != 0xaf) ||
-                (recv.Length < 2))
+            if ((recv.Length < 2) ||
+                (recv[0] != 0xaf))
             {
-                if ((recv.Length == 0) ||
-                    (recv.Length == 1) ||
-                    (recv.Length == 2) ||
-                    ((recv.Length >= 3) && (recv[2] == 0xB0)))
+                if ((recv.Length >= 5) && (recv[2] == 0xB0))
                 {
                     return (RETURN_CODE)((recv[3] << 8) + recv[4]);
                 }
@@ -542,7 +527,7 @@ namespace NEO2_ws
                     return Common.getIDGError(recv[16 + index], recv[17 + index]);
                 }
             }
-            byte[] data = new byte[(recv.Length - (18 + index))];
+            byte[] data = new byte[(recv.Length - (20 + index))];
             Array.Copy(recv, 20 + index, data, 0, data.Length);
             int offset = 0;
             byte[] cert = new byte[(data[offset + 0] + data[offset + 1] * 256)];
@@ -552,9 +537,9 @@ namespace NEO2_ws
             int len_nonceD = nonceD.Length;
             offset = len_cert + len_nonceD;
             sign1 = new byte[(data[offset + 8] + data[offset + 9] * 256)];
-            Array.Copy(data, 12, cert, 13, cert.Length);
-            Array.Copy(data, 14 + cert.Length, nonceD, 15, nonceD.Length);
-            Array.Copy(data, 16 + cert.Length + nonceD.Length, sign1, 17, sign1.Length);
+            Array.Copy(data, 12, cert, 0, cert.Length);
+            Array.Copy(data, 14 + cert.Length, nonceD, 0, nonceD.Length);
+            Array.Copy(data, 16 + cert.Length + nonceD.Length, sign1, 0, sign1.Length);
             keys = data[18];
             if (data.Length == 19)
             {
@@ -654,11 +639,11 @@ namespace NEO2_ws
             }
             index += 2;
             KVS = new byte[(recv[18 + index] + recv[19 + index] * 256)];
-            Array.Copy(recv, 20 + index, KVS, 21, KVS.Length);
+            Array.Copy(recv, 20 + index, KVS, 0, KVS.Length);
             sign3 = new byte[(recv[22 + index + KVS.Length] + recv[23 + index + KVS.Length] * 256)];
-            Array.Copy(recv, 24 + index + KVS.Length, sign3, 25, sign3.Length);
+            Array.Copy(recv, 24 + index + KVS.Length, sign3, 0, sign3.Length);
             nonceD = new byte[(recv[26 + index + KVS.Length + sign3.Length] + recv[27 + index + KVS.Length + sign3.Length] * 256)];
-            Array.Copy(recv, 28 + index + KVS.Length + sign3.Length, nonceD, 29, nonceD.Length);
+            Array.Copy(recv, 28 + index + KVS.Length + sign3.Length, nonceD, 0, nonceD.Length);
             return retValue;
         }
 
@@ -676,13 +661,10 @@ namespace NEO2_ws
             {
                 return retValue;
             }
-            if ((recv[0] != 0x63) ||
-                (recv.Length < 2))
+            if ((recv.Length < 2) ||
+                (recv[0] != 0x63))
             {
-                if ((recv.Length == 0) ||
-                    (recv.Length == 1) ||
-                    (recv.Length == 2) ||
-                    ((recv.Length >= 3) && (recv[2] == 0x64)))
+                if ((recv.Length >= 5) && (recv[2] == 0x64))
                 {
                     return (RETURN_CODE)((recv[3] << 8) + recv[4]);
                 }
