@@ -134,6 +134,11 @@ namespace PKIWeb {
             string _responseServer = "";
             string postData = "<REQUEST><SUPERVISORSECURITY>" + _userToken + "</SUPERVISORSECURITY><OPERATORSECURITY>" + _operatorSecurity + "</SUPERVISORSECURITY><OPERATORSECURITY>" + _supervisorSecurity;
             bParsed = ProcessAuth(isTest, postData, ref _responseServer);
+            if (!bParsed)
+            {
+                strOutputLog = _responseServer;
+                return false;
+            }
             String[] strName = new String[0];
             String[] strValue = new String[0];
             string _responseText = "";
@@ -248,6 +253,10 @@ namespace PKIWeb {
             catch (WebException Wex)
             {
                 responseText = strURL + " : " + Wex.Message.ToString();
+                if (Wex.Status != System.Net.WebExceptionStatus.ProtocolError)
+                {
+                    return false;
+                }
                 if (Wex.Status == System.Net.WebExceptionStatus.ProtocolError)
                 {
                     using (System.IO.StreamReader sr = new System.IO.StreamReader(Wex.Response.GetResponseStream()))
