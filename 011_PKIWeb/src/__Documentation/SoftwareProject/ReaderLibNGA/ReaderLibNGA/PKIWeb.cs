@@ -85,13 +85,15 @@ namespace PKIWeb
                         Array.Resize(ref certlist, 16);
                         Array.Resize(ref valuelist, 16);
 
+                        rt = RETURN_CODE.RETURN_CODE_FAIL;
                         if (xmlParser.ParseXMLString(soapResult, "ChildCert", ref certlist, ref certvalue))
                         {
-                            for (int i = 0; i < certlist.Length; i = i + 3)
+                            for (int i = 0; i < certlist.Length; i = i + 1)
                             {
                                 if (certlist[i].Contains(serialnum))
                                 {
                                     deviceCert = Common.getByteArray(certvalue[i].ToString());
+                                    rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                                     break;
                                 }
                             }
@@ -171,13 +173,15 @@ namespace PKIWeb
                         Array.Resize(ref certlist, 64);
                         Array.Resize(ref valuelist, 64);
 
+                        rt = RETURN_CODE.RETURN_CODE_FAIL;
                         if (xmlParser.ParseXMLString(soapResult, "ChildCert", ref certlist, ref certvalue))
                         {
-                            for (int i = 0; i < certlist.Length; i = i + 3)
+                            for (int i = 0; i < certlist.Length; i = i + 1)
                             {
                                 if (certlist[i].Contains(serialnum))
                                 {
                                     deviceCert = Common.getByteArray(certvalue[i].ToString());
+                                    rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                                     break;
                                 }
                             }
