@@ -27,8 +27,8 @@ namespace RALRINORUtility
         public static string ReadBinaryFileReturnHexString(string BinaryFilePath)
         {
             string HexWrittenFileName = "HexWrittenFile.hex";
-            string HexWrittenFilePath = @"d:\Test";
-            string WrittenPath = HexWrittenFilePath + HexWrittenFileName;
+            string HexWrittenFilePath = Path.GetTempPath();
+            string WrittenPath = Path.Combine(HexWrittenFilePath, HexWrittenFileName);
 
             bool IsFileCreated = CreateIOFile(HexWrittenFileName, HexWrittenFilePath);
 
