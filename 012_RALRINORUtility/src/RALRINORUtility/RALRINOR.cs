@@ -154,13 +154,14 @@ namespace RALRINORUtility
                             int actualDataLen = l1 + (l2 << 8);
                             Array.Resize(ref arrayData, actualDataLen);
                             //parse data
-                            for (int ctr = 0; ctr < actualDataLen; ctr += 2)
+                            for (int ctr = 0; ctr < actualDataLen; ctr++)
                             {
 
                                 arrayData[ctr] += response[6 + ctr];
                             }
+                            return true;
                         }
-                        return true;
+                        return false;
                     }
                 }
             }
@@ -194,13 +195,14 @@ namespace RALRINORUtility
 
                             Array.Resize(ref arrayData, actualDataLen);
                             //parse data
-                            for (int ctr = 0; ctr < actualDataLen; ctr += 2)
+                            for (int ctr = 0; ctr < actualDataLen; ctr++)
                             {
 
                                 arrayData[ctr] += response[6 + ctr];
                             }
+                            return true;
                         }
-                        return true;
+                        return false;
                     }
                 }
             }
@@ -230,28 +232,28 @@ namespace RALRINORUtility
                         int offset_data = 3;
                         if (checkfirstPart == GET_NONCE)
                         {
-                            int actualDataLen = calcLenData(arrayHex[startFF + 1].ToString(), arrayHex[startFF + 2].ToString());
+                            int actualDataLen = calcLenData(Convert.ToInt32(arrayHex[startFF + 1].ToString(), 16).ToString(), Convert.ToInt32(arrayHex[startFF + 2].ToString(), 16).ToString());
                             Array.Resize(ref arrayMax, actualDataLen);
 
                             //parse data
-                            for (int ctr = 0; ctr < actualDataLen; ctr += 2)
+                            for (int ctr = 0; ctr < actualDataLen; ctr++)
                             {
                                 arrayMax[ctr] += arrayHex[offset_data + startFF + ctr];
                             }
 
-                            int calcLenData1 = calcLenData(arrayHex[startFF + 1 + 4 + actualDataLen].ToString(), arrayHex[startFF + 2 + 4 + actualDataLen].ToString());
+                            int calcLenData1 = calcLenData(Convert.ToInt32(arrayHex[startFF + 1 + 4 + actualDataLen].ToString(), 16).ToString(), Convert.ToInt32(arrayHex[startFF + 2 + 4 + actualDataLen].ToString(), 16).ToString());
                             Array.Resize(ref arrayNonce, calcLenData1);
 
                             //parse data
-                            for (int ctr = 0; ctr < calcLenData1; ctr += 2)
+                            for (int ctr = 0; ctr < calcLenData1; ctr++)
                             {
                                 arrayNonce[ctr] += arrayHex[startFF + 1 + 4 + actualDataLen + 4 + ctr];
                             }
                             int offset = actualDataLen + calcLenData1;
-                            int calcLenData2 = calcLenData(arrayHex[startFF + 3 + 4 + offset].ToString(), arrayHex[startFF + 4 + 4 + offset].ToString());
+                            int calcLenData2 = calcLenData(Convert.ToInt32(arrayHex[startFF + 3 + 4 + offset].ToString(), 16).ToString(), Convert.ToInt32(arrayHex[startFF + 4 + 4 + offset].ToString(), 16).ToString());
                             Array.Resize(ref arrayRSA, calcLenData2);
                             //parse data
-                            for (int ctr = 0; ctr < calcLenData2; ctr += 2)
+                            for (int ctr = 0; ctr < calcLenData2; ctr++)
                             {
                                 arrayRSA[ctr] += arrayHex[startFF + 3 + 4 + offset + 4 + ctr];
                             }
@@ -289,17 +291,17 @@ namespace RALRINORUtility
                         if (checkfirstPart == GET_NONCE)
                         {
                             int arraycount = arrayHex.Count();
-                            int calcData = calcLenData(arrayHex[startFF + 1].ToString(), arrayHex[startFF + 2].ToString());
+                            int calcData = calcLenData(Convert.ToInt32(arrayHex[startFF + 1].ToString(), 16).ToString(), Convert.ToInt32(arrayHex[startFF + 2].ToString(), 16).ToString());
                             Array.Resize(ref arrayMax, calcData);
                             //parse data
-                            for (int ctr = 0; ctr < calcData; ctr += 2)
+                            for (int ctr = 0; ctr < calcData; ctr++)
                             {
                                 arrayMax[ctr] += arrayHex[offset_databytes + startFF + ctr];
                             }
-                            int calcvalue = calcLenData(arrayHex[startFF + 1 + 4 + calcData].ToString(), arrayHex[startFF + 2 + 4 + calcData].ToString());
+                            int calcvalue = calcLenData(Convert.ToInt32(arrayHex[startFF + 1 + 4 + calcData].ToString(), 16).ToString(), Convert.ToInt32(arrayHex[startFF + 2 + 4 + calcData].ToString(), 16).ToString());
                             Array.Resize(ref arraySKT, calcvalue);
                             //parse data
-                            for (int ctr = 0; ctr < calcvalue; ctr += 2)
+                            for (int ctr = 0; ctr < calcvalue; ctr++)
                             {
                                 hexStringData = arrayHex[startFF + 1 + 4 + calcData + 4 + ctr].ToString();
                                 arraySKT[ctr] = hexStringData;
@@ -307,11 +309,11 @@ namespace RALRINORUtility
                             int offset = calcData + calcvalue;
                             if (offset < arraycount - (startFF + 6))
                             {
-                                int calcData2 = calcLenData(arrayHex[startFF + offset_databytes + 4 + offset].ToString(), arrayHex[startFF + 4 + 4 + offset].ToString());
+                                int calcData2 = calcLenData(Convert.ToInt32(arrayHex[startFF + offset_databytes + 4 + offset].ToString(), 16).ToString(), Convert.ToInt32(arrayHex[startFF + 4 + 4 + offset].ToString(), 16).ToString());
                                 Array.Resize(ref arrayRSA, calcData2);
 
                                 //parse data
-                                for (int ctr = 0; ctr < calcData2; ctr += 2)
+                                for (int ctr = 0; ctr < calcData2; ctr++)
                                 {
                                     arrayRSA[ctr] += arrayHex[startFF + 3 + 4 + offset + 4 + ctr];
                                 }
@@ -378,7 +380,7 @@ namespace RALRINORUtility
                             Array.Resize(ref arrayASN, ASN_Actual_Len);
 
                             //parse data
-                            for (int ctr = 0; ctr < ASN_Actual_Len; ctr += 2)
+                            for (int ctr = 0; ctr < ASN_Actual_Len; ctr++)
                             {
                                 arrayASN[ctr] += response[4 + 2 + startFF + ctr];
                             }
@@ -386,7 +388,7 @@ namespace RALRINORUtility
                             Array.Resize(ref arrayCRnonce, CR_Actual_Len);
 
                             //parse data
-                            for (int ctr = 0; ctr < CR_Actual_Len; ctr += 2)
+                            for (int ctr = 0; ctr < CR_Actual_Len; ctr++)
                             {
                                 arrayCRnonce[ctr] += response[startFF + 1 + 4 + ASN_Actual_Len + 4 + ctr];
                             }
@@ -396,7 +398,7 @@ namespace RALRINORUtility
                             Array.Resize(ref arraySIGN3_CR, SIGN_Actual_Len);
 
                             //parse data
-                            for (int ctr = 0; ctr < SIGN_Actual_Len; ctr += 2)
+                            for (int ctr = 0; ctr < SIGN_Actual_Len; ctr++)
                             {
                                 arraySIGN3_CR[ctr] += response[startFF + 3 + 4 + offset + 4 + ctr];
                             }
