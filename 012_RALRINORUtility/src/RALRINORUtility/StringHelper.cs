@@ -35,7 +35,8 @@ namespace RALRINORUtility
                 nCtrlIncrementer++;
             }
             tempString = tempData.ToString();
-            tempString = tempString.Substring(0, tempString.ToString().Length - 1);
+            if (tempString.Length > 0)
+                tempString = tempString.Substring(0, tempString.ToString().Length - 1);
             return tempString;
         }
         public byte[] GetBytes(string hexString)
@@ -169,7 +170,8 @@ namespace RALRINORUtility
                 commaHex += twoChars + " ";
                 ctr += 2;
             }
-            commaHex = commaHex.Substring(0, commaHex.Length - 1);
+            if (commaHex.Length > 0)
+                commaHex = commaHex.Substring(0, commaHex.Length - 1);
             return commaHex;
         }
 
