@@ -59,8 +59,8 @@ namespace RALRINORUtility
 
             int length = lstinput.Count;
             // Need to count 64 bytes for signature to handle signauture length 
-            int lenH = ((length & 65280) >> 8) + 64;
-            int lenL = (length & 255) + 64;
+            int lenH = ((length + 64) & 65280) >> 8;
+            int lenL = (length + 64) & 255;
             _lenCommand_H = lenH.ToString("X2");
             _lenCommand_L = lenL.ToString("X2");
             return true;
@@ -1015,9 +1015,9 @@ namespace RALRINORUtility
             command_inputchar1 = command_inputchar1 + "," + command_format;
             string[] packageCommand_Data1 = command_inputchar1.Split(new Char[] { ',' });
             List<string> data2 = packageCommand_Data1.ToList();
-            data2.Add(string.Format("0x{0}", lrc));
-            data2.Add(string.Format("0x{0}", cs));
-            data2.Add(string.Format("0x{0}", 0x03));
+            data2.Add(string.Format("0x{0:X2}", lrc));
+            data2.Add(string.Format("0x{0:X2}", cs));
+            data2.Add(string.Format("0x{0:X2}", 0x03));
             StringBuilder sb2 = new StringBuilder();
             foreach (string s in data2)
             {
@@ -1226,9 +1226,9 @@ namespace RALRINORUtility
             command_inputchar1 = command_inputchar1 + "," + command_format;
             string[] packageCommand_Data1 = command_inputchar1.Split(new Char[] { ',' });
             List<string> data2 = packageCommand_Data1.ToList();
-            data2.Add(string.Format("0x{0}", lrc));
-            data2.Add(string.Format("0x{0}", cs));
-            data2.Add(string.Format("0x{0}", 0x03));
+            data2.Add(string.Format("0x{0:X2}", lrc));
+            data2.Add(string.Format("0x{0:X2}", cs));
+            data2.Add(string.Format("0x{0:X2}", 0x03));
             StringBuilder sb2 = new StringBuilder();
             foreach (string s in data2)
             {
