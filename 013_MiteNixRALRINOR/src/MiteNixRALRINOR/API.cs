@@ -1143,12 +1143,17 @@ namespace RALRINORWeb
                     return false;
                 }
 
-                csk = IDTechSDK.Common.getHexStringFromBytes(dataout).ToUpper();
+                csk = IDTechSDK.Common.getHexStringFromBytes(recdata).ToUpper();
                 strOutputLog = strOutputLog + "\r\n\r\n>>> Key has been loaded ... ";
 
                 VIVOMsg = "";
                 request = CmdString.VM + serialnum + csk;
                 ret = ProcessRALRINOR_LegacyAPI(isTest, request, ref VIVOMsg);
+                if (!ret || !VIVOMsg.StartsWith(CmdString.SuccessCode))
+                {
+                    strOutputLog = strOutputLog + VIVOMsg;
+                    return false;
+                }
                 strOutputLog += "Device key verification was successful.\r\n\r\n";
                 strOutputLog += "<------ KEY INJECTION SUCCESS ----->>>\r\n\r\n";
                 return true;
@@ -1282,7 +1287,7 @@ namespace RALRINORWeb
                 strOutputLog += "Device identified for RALRINOR.\r\n";
             }
 
-            retVal = IDTechSDK.IDTechComm.sendCommand(IDTechSDK.Common.getByteArray(CmdString.VivoDefaultKeyRequest), ref rec, false);
+            retVal = IDTechSDK.IDTechComm.sendCommand(IDTechSDK.Common.getByteArray(CmdString.VivoDefaultKeyRequest + VIVOMsg.Substring(2, VIVOMsg.Length - 2)), ref rec, false);
 
             if (retVal != IDTechSDK.RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
@@ -1312,7 +1317,7 @@ namespace RALRINORWeb
                 strOutputLog += "Key Request was successful.\r\n";
             }
 
-            retVal = IDTechSDK.IDTechComm.sendCommand(IDTechSDK.Common.getByteArray(CmdString.VivoLoadKey), ref rec, false);
+            retVal = IDTechSDK.IDTechComm.sendCommand(IDTechSDK.Common.getByteArray(CmdString.VivoLoadKey + VIVOMsg.Substring(2, VIVOMsg.Length - 2)), ref rec, false);
 
             if (retVal != IDTechSDK.RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
@@ -1832,7 +1837,7 @@ namespace RALRINORWeb
                 byte[] rec2 = new byte[256];
 
                 bool isSpectrum = false;
-                if ((int)retVal == 0x6f00)
+                if (dvctype == IDTechSDK.IDT_DEVICE_Types.IDT_DEVICE_SPECTRUMPRO)
                 {
                     isSpectrum = true;
                 }
