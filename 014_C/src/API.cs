@@ -279,6 +279,11 @@ namespace PrinoLor
                 Array.Resize(ref result, 1);
                 Array.Resize(ref response, 1);
                 ret_value = xp.ParseXMLStringToByte(strXML, serialnum, "DATA", ref result, ref response);	//RALRINOR General Error Handling invalid XML header checksum
+                if (ret_value == false && ret == RETURN_CODE.RET_OK)
+                {
+                    responselog = "XML Header checksum failed";
+                    ret = RETURN_CODE.RET_ERR_XML_FORMATINVALID;
+                }
                 if (ret_value)
                 {
                     chkvalue = "";
@@ -423,6 +428,7 @@ namespace PrinoLor
                 if (result.Count() == 0)
                 {
                     responselog = "Response data is empty";
+                    ret = RETURN_CODE.RET_ERR_XML_ELEMENTEMPTY;
                     ret_value = xp.ParseXMLString(strXML, "Response", ref result, ref response);	//RALRINOR General Error Handling {Request, AuthCode,Invalid Parameter}	
                     if (ret_value)
                     {
