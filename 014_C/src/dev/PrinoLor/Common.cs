@@ -53,7 +53,8 @@ namespace PrinoLor
             int i = 0;
             while (length > 0)
             {
-                FCS = (UInt16)(CrcTable[(FCS >> 12) ^ data[i++]] ^ (FCS << 4));
+                FCS = (UInt16)((FCS >> 4) ^ CrcTable[(FCS ^ data[i]) & 0x0f]);
+                FCS = (UInt16)((FCS >> 4) ^ CrcTable[(FCS ^ (data[i++] >> 4)) & 0x0f]);
                 length--;
             }
             return FCS;
@@ -112,7 +113,7 @@ namespace PrinoLor
             byte[] sum = new byte[1];
 
             sum[0] = byteData[0];
-            for (int i = 1; i < byteData.Length; i += 2)
+            for (int i = 1; i < byteData.Length; i++)
                 sum[0] += byteData[i];
 
             output = getHexStringFromBytes(sum);
@@ -126,7 +127,7 @@ namespace PrinoLor
             byte[] lrc = new byte[1];
 
             lrc[0] = byteData[0];
-            for (int i = 1; i < byteData.Length; i += 2)
+            for (int i = 1; i < byteData.Length; i++)
                 lrc[0] ^= byteData[i];
 
             output = getHexStringFromBytes(lrc);
@@ -509,8 +510,8 @@ namespace PrinoLor
                         // ETX
                         if (buf[nIdx + tlen + 1] == 0x03)
                         {
-                            nIdx += tlen + 1;
-                            leftLen += tlen + 1;
+                            nIdx += tlen + 3;
+                            leftLen += tlen + 3;
                         }
                         else
                             return false;
