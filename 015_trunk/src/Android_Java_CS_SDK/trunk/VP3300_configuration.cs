@@ -173,7 +173,7 @@ namespace VP3300_config
                     return Common.getIDGError(response[1], response[1 + index]);
             }
 
-            slot = response[2];
+            slot = response[2 + index];
 
             return result;
         }
@@ -314,7 +314,7 @@ namespace VP3300_config
             if (response.Length < 4 + index)
                 return RETURN_CODE.INVALID_RESPONSE_ERR;
 
-            var keyslotsLength = response[2] * 256 + response[3];
+            var keyslotsLength = response[2 + index] * 256 + response[3 + index];
             if (keyslotsLength > response.Length - 4 - index)
                 return RETURN_CODE.INVALID_RESPONSE_ERR;
 
@@ -584,7 +584,7 @@ namespace VP3300_config
                 if (!IsDigitsOnly(newPW))
                     return RETURN_CODE.INVALID_INPUT_ERR;
 
-                data = new byte[7 + name.Length];
+                data = new byte[13 + name.Length];
 
                 var index = 0;
 
@@ -1464,6 +1464,9 @@ namespace VP3300_config
 
                         if (!blob.ContainsKey(keyString))
                             blob.Add(keyString, Common.getHexStringFromBytes(value));
+
+                        start += 3 + keyLen + valueLen;
+                        continue;
                     }
                     else
                     {
@@ -1844,7 +1847,7 @@ namespace VP3300_config
             if (response[0] != 0x00)
             {
                 if ((response.Length == 3 || response.Length == 9) && response[1] == 0x00)
-                    return (RETURN_CODE)((response[2] << 8) + response[4]);
+                    return response.Length == 3 ? Common.getIDGError(response[1], response[2]) : (RETURN_CODE)((response[2] << 8) + response[4]);
                 else
                     return RETURN_CODE.RESPONSE_FORMAT_ERR;
             }
@@ -1879,7 +1882,7 @@ namespace VP3300_config
             if (response[0] != 0x00)
             {
                 if ((response.Length == 3 || response.Length == 9) && response[1] == 0x00)
-                    return (RETURN_CODE)((response[2] << 8) + response[4]);
+                    return response.Length == 3 ? Common.getIDGError(response[1], response[2]) : (RETURN_CODE)((response[2] << 8) + response[4]);
                 else
                     return RETURN_CODE.RESPONSE_FORMAT_ERR;
             }
@@ -1918,7 +1921,7 @@ namespace VP3300_config
             if (response[0] != 0x00)
             {
                 if ((response.Length == 3 || response.Length == 9) && response[1] == 0x00)
-                    return (RETURN_CODE)((response[2] << 8) + response[4]);
+                    return response.Length == 3 ? Common.getIDGError(response[1], response[2]) : (RETURN_CODE)((response[2] << 8) + response[4]);
                 else
                     return RETURN_CODE.RESPONSE_FORMAT_ERR;
             }
@@ -1974,7 +1977,7 @@ namespace VP3300_config
             if (response[0] != 0x00)
             {
                 if ((response.Length == 3 || response.Length == 9) && response[1] == 0x00)
-                    return (RETURN_CODE)((response[2] << 8) + response[4]);
+                    return response.Length == 3 ? Common.getIDGError(response[1], response[2]) : (RETURN_CODE)((response[2] << 8) + response[4]);
                 else
                     return RETURN_CODE.RESPONSE_FORMAT_ERR;
             }
@@ -2011,7 +2014,7 @@ namespace VP3300_config
             if (response[0] != 0x00)
             {
                 if ((response.Length == 3 || response.Length == 9) && response[1] == 0x00)
-                    return (RETURN_CODE)((response[2] << 8) + response[4]);
+                    return response.Length == 3 ? Common.getIDGError(response[1], response[2]) : (RETURN_CODE)((response[2] << 8) + response[4]);
                 else
                     return RETURN_CODE.RESPONSE_FORMAT_ERR;
 
@@ -2054,7 +2057,7 @@ namespace VP3300_config
             if (response[0] != 0x00)
             {
                 if ((response.Length == 3 || response.Length == 9) && response[1] == 0x00)
-                    return (RETURN_CODE)((response[2] << 8) + response[4]);
+                    return response.Length == 3 ? Common.getIDGError(response[1], response[2]) : (RETURN_CODE)((response[2] << 8) + response[4]);
                 else
                     return RETURN_CODE.RESPONSE_FORMAT_ERR;
 
@@ -2090,7 +2093,7 @@ namespace VP3300_config
             if (response[0] != 0x00 || response.Length < 6)
             {
                 if ((response.Length == 3 || response.Length == 9) && response[1] == 0x00)
-                    return (RETURN_CODE)((response[2] << 8) + response[4]);
+                    return response.Length == 3 ? Common.getIDGError(response[1], response[2]) : (RETURN_CODE)((response[2] << 8) + response[4]);
                 else
                     return RETURN_CODE.RESPONSE_FORMAT_ERR;
 
@@ -2130,7 +2133,7 @@ namespace VP3300_config
             byte[] response = new byte[50];
 
             byte[] command = new byte[0];
-            command = Common.grsiP2Command(0xC3, 0x06);
+            command = Common.grsiP2Command(0xC3, 0x06, new byte[] { (byte)baud });
 
             //set profile for com port
             IDT_DEVICE_Types deviceType = IDT_Device.getDeviceType();
@@ -2149,7 +2152,7 @@ namespace VP3300_config
             if (response[0] != 0x00)
             {
                 if ((response.Length == 3 || response.Length == 9) && response[1] == 0x00)
-                    return (RETURN_CODE)((response[2] << 8) + response[4]);
+                    return response.Length == 3 ? Common.getIDGError(response[1], response[2]) : (RETURN_CODE)((response[2] << 8) + response[4]);
                 else
                     return RETURN_CODE.RESPONSE_FORMAT_ERR;
             }
@@ -2207,7 +2210,7 @@ namespace VP3300_config
             if (response[0] != 0x00)
             {
                 if ((response.Length == 3 || response.Length == 9) && response[1] == 0x00)
-                    return (RETURN_CODE)((response[2] << 8) + response[4]);
+                    return response.Length == 3 ? Common.getIDGError(response[1], response[2]) : (RETURN_CODE)((response[2] << 8) + response[4]);
                 else
                     return RETURN_CODE.RESPONSE_FORMAT_ERR;
 
