@@ -991,7 +991,7 @@ namespace VP3300_ctls
                 }
             }
 
-            indexes = new byte[(response[5 + offset] * 100) + response[6 + offset] - 2];
+            indexes = new byte[(response[5 + offset] * 256) + response[6 + offset] - 2];
             if (response.Length > 9)
             {
                 for (int i = 0; i < indexes.Length; i = i + 6)
@@ -1097,7 +1097,7 @@ namespace VP3300_ctls
 
             keys = new byte[CAPKCount];
 
-            for (int i = 0; i < keys.Length; i = i + 6)
+            for (int i = 0; i < keys.Length; i = i + 1)
             {
                 keys[i] = tlv[i];
             }
@@ -1366,7 +1366,7 @@ namespace VP3300_ctls
                 }
             }
 
-            tlv = new byte[response[5 + offset] + (response[6 + offset] * 100)];
+            tlv = new byte[(response[5 + offset] * 256) + response[6 + offset]];
             System.Array.Copy(response, 7 + offset, tlv, 0, tlv.Length);
 
             return rc;
@@ -1405,7 +1405,7 @@ namespace VP3300_ctls
                 }
             }
 
-            tlv = new byte[response[5 + offset] + (response[6 + offset] * 100)];
+            tlv = new byte[(response[5 + offset] * 256) + response[6 + offset]];
             System.Array.Copy(response, 7 + offset, tlv, 0, tlv.Length);
 
 
@@ -1504,9 +1504,7 @@ namespace VP3300_ctls
 
             rc1 = IDTechComm.sendCommand(cmd, ref response, waitForResponse, 40);
 
-            if (rc1 == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
-                rc1 = RETURN_CODE.RETURN_CODE_NO_RESPONSE_FROM_DEVICE;
-            else
+            if (rc1 != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 if (response.Length > 2 && response[2] != 0 && response[3] == 0xFF)
                 {
