@@ -263,9 +263,9 @@ namespace VP3300_device
                         .ContinueWith(t =>
                         {
                             var ex = t.Exception;
-                            if (ex == null)
+                            if (ex != null)
                             {
-                                IDT_Device.sendFirmwareUpdateCallback(transferType, null, RETURN_CODE.SDK_ERROR, transferIP);
+                                HandleException(ex);
                             }
                         });
                 }
@@ -306,7 +306,7 @@ namespace VP3300_device
                         }
                         else if (transferComm.fwResponseCode == 0)
                         {
-                            transferComm.fwResponseCode = 0x04;
+                            // no response from the device yet; keep waiting
                         }
                     }
                     Common.pause(500);
