@@ -10,7 +10,7 @@ namespace VP3300_device
         private static void updateFirmwareNGA()
         {
             IDTechSDK.IDTechComm comm = IDTechSDK.IDTechComm.currentComm();
-            comm.pauseListen(true);
+            if (comm != null) { comm.pauseListen(true); }
             string ip = IDTechSDK.IDT_Device._ip;
             byte[] responseBuffer = new byte[4096];
             byte[] combinedFile = new byte[1400000];
@@ -128,6 +128,7 @@ namespace VP3300_device
                 IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, (IDTechSDK.RETURN_CODE)111, ip);
                 if (comm != null) { comm.firmwareUpdate = false; }
                 IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                comm.resumeListen();
                 return;
             }
 
@@ -200,6 +201,7 @@ namespace VP3300_device
                 IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, ret, ip);
                 if (comm != null) { comm.firmwareUpdate = false; }
                 IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                comm.resumeListen();
                 return;
             }
             else if (responseBuffer[4] == 1)
@@ -236,7 +238,7 @@ namespace VP3300_device
                 }
             }
 
-            int defaultDataSize = firmwareFile[4] * 65536;
+            int defaultDataSize = firmwareFile[3] * 256;
 
             int crcCalc = firmwareFile[8] + firmwareFile[9] * 256 + firmwareFile[10] * 65536 + firmwareFile[11] * 16777216;
 
@@ -251,7 +253,7 @@ namespace VP3300_device
                     writeData[1] = (byte)((crcCalc) & 0xFF);
                     writeData[2] = (byte)((crcCalc >> 8) & 0xFF);
                     writeData[3] = (byte)((crcCalc >> 16) & 0xFF);
-                    writeData[4] = (byte)((crcCalc) & 0xFF);
+                    writeData[4] = (byte)((crcCalc >> 24) & 0xFF);
                     System.Array.Copy(firmwareFile, offset, writeData, 5, defaultDataSize);
 
                     ret = IDTechSDK.IDTechComm.sendCommand(writeData, ref responseBuffer);
@@ -425,6 +427,7 @@ namespace VP3300_device
 
             if (comm != null) { comm.firmwareUpdate = false; }
             IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+            if (comm != null) { comm.resumeListen(); }
         }
 
         private void updateFirmware1050()
@@ -517,7 +520,7 @@ namespace VP3300_device
             startCmd[0] = 0xFD;
             int k = 0;
 
-                while (i < (numOfPack - 21))
+                while (i < (numOfPack * CMD_LEN))
                 {
                     System.Array.Copy(firmwareFile, fileptr, startCmd, 0, 64);
                     fileptr = fileptr + 64;
