@@ -54,7 +54,10 @@ namespace VP3300_device
                     return RETURN_CODE.RETURN_CODE_EA_RESPONSE_FAILURE;
                 }
                 else
+                {
+                    response = Data;
                     return ret;
+                }
             }
             else
             {
@@ -665,7 +668,7 @@ namespace VP3300_device
                 return ret;
 
 
-            if (Data[0] != 0x81 || Data.Length < 2)
+            if (Data[0] != 0x81 || Data.Length < 9)
             {
                 if (Data.Length == 5 || Data.Length == 6)
                     if (Data[0] == 0x7F)
@@ -675,7 +678,7 @@ namespace VP3300_device
             }
 
             byte[] tmp = new byte[Data.Length - 3];
-            for (int i = 0; i < Data.Length - 5; i += 2)
+            for (int i = 0; i < Data.Length - 5; i++)
             {
                 tmp[i] = Data[i + 2];
             }
