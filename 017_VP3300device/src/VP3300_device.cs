@@ -481,7 +481,7 @@ namespace VP3300_device
                     }
                     iLoop = 99;
 
-                    IDT_Device.sendRALRINORCallback(IDT_Device._deviceType, Encoding.ASCII.GetBytes(webRequestBase64), RETURN_CODE.INVALID_RESPONSE, ip);
+                    IDT_Device.sendRALRINORCallback(IDT_Device._deviceType, Encoding.ASCII.GetBytes(webRequestBase64), ret2 ? RETURN_CODE.SUCCESS : RETURN_CODE.FAILED, ip);
                     break;
                 }
             }
