@@ -14,7 +14,8 @@ namespace VP3300_device
             bool serialConnection = (currentComm != null && (currentComm.getDeviceConnection() == DEVICE_INTERFACE_Types.USB_HID || currentComm.getDeviceConnection() == DEVICE_INTERFACE_Types.USB_Serial) &&
                 currentComm.getDeviceProtocol() == DEVICE_PROTOCOL_Types.P2);
 
-            isSecure = currentComm.isSecure;
+            if (currentComm != null)
+                isSecure = currentComm.isSecure;
 
             IDT_Device.disableCallbackMonitoring = false;
             if (currentComm != null)
@@ -62,7 +63,7 @@ namespace VP3300_device
 
                 if (retCode == RETURN_CODE.SUCCESS)
                 {
-                    if (connectType == DEVICE_INTERFACE_Types.USB_HID)
+                    if (connectType == DEVICE_INTERFACE_Types.TCP)
                     {
                         int iTimeOut = 0;
                         while ((iTimeOut < 5000) && IDT_Device.simplePing(currentComm.IP))
@@ -109,7 +110,7 @@ namespace VP3300_device
             data[3] = 0x00;
             Array.Copy(firmwareFile, index, data, 4, 512);
             index += 512;
-            retCode = device_sendVivoCommandP2_ext(VP3300_device.Device_VP3300M.firmwareUpdateCommand[0], VP3300_device.Device_VP3300M.firmwareUpdateCommand[1], data, ref header, 512 + 4, false);
+            retCode = device_sendVivoCommandP2_ext(VP3300_device.Device_VP3300M.firmwareUpdateCommand[0], VP3300_device.Device_VP3300M.firmwareUpdateCommand[1], data, ref header, TRANSACTION_TIMEOUT_NEOII, false);
             if (retCode != RETURN_CODE.SUCCESS)
             {
                 IDT_Device.sendFirmwareUpdateCallback(deviceType, info, retCode, currentIP);
@@ -122,7 +123,7 @@ namespace VP3300_device
             Array.Copy(firmwareFile, index, data, 4, 128);
             index += 128;
             Common.pause(1);
-            retCode = device_sendVivoCommandP2_ext(VP3300_device.Device_VP3300M.firmwareUpdateCommand[0], VP3300_device.Device_VP3300M.firmwareUpdateCommand[1], data, ref header, 128 + 4, false);
+            retCode = device_sendVivoCommandP2_ext(VP3300_device.Device_VP3300M.firmwareUpdateCommand[0], VP3300_device.Device_VP3300M.firmwareUpdateCommand[1], data.Take(128 + 4).ToArray(), ref header, TRANSACTION_TIMEOUT_NEOII, false);
             if (retCode != RETURN_CODE.SUCCESS)
             {
                 IDT_Device.sendFirmwareUpdateCallback(deviceType, info, retCode, currentIP);
@@ -146,7 +147,7 @@ namespace VP3300_device
                     currentComm.firmwareUpdate = true;
 
 
-                block[0] = (byte)(length & 0xFF);
+                block[0] = (byte)((length >> 24) & 0xFF);
                 block[1] = (byte)((length >> 16) & 0xFF);
                 block[2] = (byte)((length >> 8) & 0xFF);
                 block[3] = (byte)(length & 0xFF);
@@ -244,7 +245,7 @@ namespace VP3300_device
             IDT_Device.sendFirmwareUpdateCallback(deviceType, info, RETURN_CODE.RETURN_CODE_APPLYING_FIRMWARE_UPDATE, "");
             Common.pause(500);
             if (currentComm != null) { currentComm.infirmwareUpdate = true; }
-            retCode = device_sendVivoCommandP2_ext(VP3300_device.Device_VP3300M.firmwareUpdateCommand[0], VP3300_device.Device_VP3300M.firmwareUpdateCommand[1], data, ref header, additionalResponseTimeout, false);
+            retCode = device_sendVivoCommandP2_ext(VP3300_device.Device_VP3300M.firmwareUpdateCommand[0], VP3300_device.Device_VP3300M.firmwareUpdateCommand[1], data.Take(12 + 4).ToArray(), ref header, additionalResponseTimeout, false);
             if (currentComm != null) { currentComm.infirmwareUpdate = false; }
             if (retCode != RETURN_CODE.SUCCESS)
             {
@@ -277,8 +278,8 @@ namespace VP3300_device
                     Common.pause(500);
                     iTimeOut = iTimeOut + 500;
                 }
-                IDT_Device.ip_closeSocket(currentIP, IDT_DEVICE_Types.LOG_650M, DEVICE_PROTOCOL_Types.P2);
-                bool a = IDT_Device.SharedController.ip_connectToSocket(currentIP, isSecure, 1000, IDT_DEVICE_Types.LOG_650M, DEVICE_PROTOCOL_Types.P2);
+                IDT_Device.ip_closeSocket(currentIP, deviceType, DEVICE_PROTOCOL_Types.P2);
+                bool a = IDT_Device.SharedController.ip_connectToSocket(currentIP, isSecure, 1000, deviceType, DEVICE_PROTOCOL_Types.P2);
                 IDT_Device.setDeviceType(deviceType, connectType, protocolType, currentIP);
                 currentComm = Profile.getComm(deviceType, connectType, currentIP);
             }
