@@ -87,10 +87,11 @@ namespace VP3300_device {
                     retCode = IDTechComm.sendCommand(Common.getByteArray(commandStr), ref buffer, false, delay_ms, "");
 
                     //Return value check for failures of CSK/CEK
-                    if (buffer[19] != 0 || buffer.Length < 21) {
+                    if (buffer.Length < 21 || buffer[19] != 0) {
                         if (buffer.Length == 23 || buffer.Length == 24 || buffer.Length == 21) {
                             if (buffer[3] == 0) {
                                 retCode = (RETURN_CODE)((buffer[5] << 8) + buffer[7]);
+                                return retCode;
                             }
                         }
                     }
