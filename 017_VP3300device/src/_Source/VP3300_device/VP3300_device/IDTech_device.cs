@@ -19,7 +19,7 @@ namespace VP3300_device
             if (response[0] != 0x00)
             {
                 if ((response.Length == 6 || response.Length == 7) && response[4] == 0xe2)
-                    return (RETURN_CODE)((response[5] << 8) + response[6]);
+                    return (RETURN_CODE)(response.Length == 7 ? (response[5] << 8) + response[6] : response[5]);
 
                 if (response.Length == 5 && response[0] == 0x91)
                     return (RETURN_CODE)(9000 + response[1]);
@@ -42,7 +42,7 @@ namespace VP3300_device
             if (responseBuffer[0] != 0x00 || responseBuffer.Length < 4)
             {
                 if ((responseBuffer.Length == 6 || responseBuffer.Length == 7) && responseBuffer[4] == 0xe2)
-                    return (RETURN_CODE)((responseBuffer[5] << 8) + responseBuffer[6]);
+                    return (RETURN_CODE)(responseBuffer.Length == 7 ? (responseBuffer[5] << 8) + responseBuffer[6] : responseBuffer[5]);
 
                 if (responseBuffer.Length == 5 && responseBuffer[0] == 0x91)
                     return (RETURN_CODE)(9000 + responseBuffer[1]);
@@ -51,8 +51,8 @@ namespace VP3300_device
             }
 
             byte[] b = new byte[responseBuffer.Length - 3];
-            for (int x = 2; x < responseBuffer.Length - 1; x += 2)
-                b[x] = responseBuffer[x + 1];
+            for (int x = 2; x < responseBuffer.Length - 1; x++)
+                b[x - 2] = responseBuffer[x + 1];
 
             response = Encoding.ASCII.GetString(b);
             return ret;
