@@ -88,7 +88,7 @@ namespace VP3300_device
         {
             byte[] response = new byte[2500];
             byte[] dest_grsiP2 = new byte[2500];
-            byte[] r = new byte[2500];
+            byte[] r = new byte[1];
             if (enablePassThrough)
                 r[0] = 0x01;
 
@@ -196,7 +196,7 @@ namespace VP3300_device
             {
                 requestData[33] = (byte)0xFF;
             }
-            System.Array.Copy(Common.getByteArray(getHashSha256(merchantID)), 0, requestData, 34, 28);
+            System.Array.Copy(Common.getByteArray(getHashSha256(merchantID)), 0, requestData, 34, 32);
 
             if (merchantURL != null)
             {
@@ -410,7 +410,7 @@ namespace VP3300_device
                 }
                 byte[] responseData = new byte[dataLength];
                 System.Array.Copy(response, Common.dataOffset + offset, responseData, 0, responseData.Length);
-                IDTTransactionData.setTransactionAttributes(response[Common.dataOffset], ref results, (byte)0x01);
+                IDTTransactionData.setTransactionAttributes(response[Common.dataOffset + offset], ref results, (byte)0x01);
                 if (IDT_Device.allowEncrypt)
                 {
                     for (int i = 0; i < responseData.Length; i += 2)
