@@ -488,7 +488,7 @@ namespace VP3300_device
             IDTechSDK.DEVICE_INTERFACE_Types connectType = comm.getDeviceConnection();
             IDTechSDK.DEVICE_PROTOCOL_Types protocol = comm.getDeviceProtocol();
 
-            if (ip.Length > 0)
+            if (ip != null && ip.Length > 0)
             {
                 IDTechSDK.IDT_Device.ip_closeSocket(ip, IDTechSDK.IDT_DEVICE_Types.IDT_DEVICE_KB, IDTechSDK.DEVICE_PROTOCOL_Types.IDT_DEVICE_TCP_IP);
                 IDTechSDK.Common.pause(3000);
@@ -548,8 +548,11 @@ namespace VP3300_device
             {
                 return IDTechSDK.Common.getIDGError(byResponse[0], byResponse[1 + rspLen]);
             }
-            hours = IDTechSDK.Common.BcdToDec(byResponse[4]);
-            minutes = IDTechSDK.Common.BcdToDec(byResponse[5]);
+            if (byResponse.Length > 5)
+            {
+                hours = IDTechSDK.Common.BcdToDec(byResponse[4]);
+                minutes = IDTechSDK.Common.BcdToDec(byResponse[5]);
+            }
             return returnCode;
         }
 
@@ -670,6 +673,7 @@ namespace VP3300_device
             {
                 IDTechSDK.IDTechComm.cancelWaitForAdditionalData();
                 IDTechSDK.Common.pause(1000);
+                IDTechSDK.Profile.resumeListen(currComm);
                 return IDTechSDK.Common.getIDGError(byResponse[0], byResponse[1 + rspLen]);
             }
 
@@ -721,7 +725,7 @@ namespace VP3300_device
                 {
                     if (response.Length == 6 || response.Length == 7 || response.Length == 8)
                     {
-                        if (response[0 + 4] == 0x90)
+                        if (response.Length > 6 && response[0 + 4] == 0x90)
                         {
                             returnCode = (IDTechSDK.RETURN_CODE)((response[0 + 5] << 8) + response[0 + 6]);
 
