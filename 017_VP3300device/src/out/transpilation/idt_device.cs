@@ -19,7 +19,7 @@ namespace VP3300_device
 				isNEOII = false;
 			}
 
-			isSecure = currentComm.isSecure;
+			if (currentComm != null) isSecure = currentComm.isSecure;
 			IDT_Device.disableCallbackMonitoring = false;
 
 			if (currentComm != null)
@@ -90,7 +90,7 @@ namespace VP3300_device
 			int fwPackDataOffset = 7;
 			if (fwType == FIRMWARE_TYPE.FIRMWARE_TYPE_BOOTLOADER || fwType == FIRMWARE_TYPE.FIRMWARE_TYPE_SRED)
 			{
-				fwPackDataSizeOffset = 1;
+				fwPackDataSizeOffset = 15;
 				fwPackDataOffset = 3;
 			}
 			byte[] fwPack = new byte[fwPackSize + 5 + 5];  // Size of packet + tag + offset
