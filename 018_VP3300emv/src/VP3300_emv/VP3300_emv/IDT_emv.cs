@@ -51,7 +51,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -73,7 +73,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -93,7 +93,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -121,7 +121,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -142,7 +142,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -164,7 +164,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -185,7 +185,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -206,7 +206,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -223,7 +223,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -239,7 +239,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -256,7 +256,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -272,7 +272,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -289,7 +289,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -306,7 +306,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -322,7 +322,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, 5000, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -376,7 +376,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -407,7 +407,7 @@ namespace VP3300_emv
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
             byte[] payload = null;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -444,7 +444,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, 5000, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -483,7 +483,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -504,7 +504,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv[7 + idEMVKernel] != 0)
@@ -520,7 +520,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -540,7 +540,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -560,7 +560,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -580,7 +580,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -596,7 +596,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -616,7 +616,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -632,7 +632,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -655,7 +655,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -676,7 +676,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -699,7 +699,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -717,7 +717,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -735,7 +735,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -781,7 +781,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -801,7 +801,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -822,7 +822,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -846,7 +846,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -865,7 +865,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, 5000, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -888,7 +888,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -910,7 +910,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -936,7 +936,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -958,7 +958,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -984,7 +984,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -1034,7 +1034,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -1053,7 +1053,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
@@ -1072,7 +1072,7 @@ namespace VP3300_emv
             RETURN_CODE rc;
             rc = IDTechComm.sendCommand(senddata, ref recv, false, "");
             if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
-            if (recv.Length == 5 && recv[5] == 0)
+            if (recv.Length == 5)
                 return RETURN_CODE.RETURN_CODE_FAIL_NE;
             int idEMVKernel = (recv.Length > 3) && (recv[2] == 0x00 || recv[2] == 0xFF) ? 1 : 0;
             if (recv != null && recv.Length > 3 && recv[7 + idEMVKernel] != 0)
