@@ -52,9 +52,17 @@ namespace VP3300_icc {
                 }
             }
 
+            if (response_buffer.Length < posStatusWord + 2) {
+                return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
+            }
+
             if (response_buffer[posStatusWord] != 0) {
 
                 return Common.getIDGError(response_buffer[5], response_buffer[posStatusWord + 1]);
+            }
+
+            if (response_buffer.Length < posStatusWord + 4) {
+                return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
             }
 
             ATR = new byte[response_buffer[posStatusWord + 2] * 256 + response_buffer[posStatusWord + 3]];
@@ -195,6 +203,10 @@ namespace VP3300_icc {
                 }
             }
 
+            if (response_buffer.Length < posStatusWord + 2) {
+                return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
+            }
+
             if (response_buffer[posStatusWord] != 0) {
                 return Common.getIDGError(response_buffer[5], response_buffer[posStatusWord + 1]);
             }
@@ -273,6 +285,9 @@ namespace VP3300_icc {
 
 
             if (response_buffer[2] != 0) {
+                if (response_buffer.Length < 10) {
+                    return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
+                }
                 return Common.getIDGError(response_buffer[5], response_buffer[9]);
             }
             status = response_buffer[6];
@@ -309,6 +324,10 @@ namespace VP3300_icc {
                 if (response_buffer[7] == (byte)0x90 || response_buffer[8] == (byte)0x80) {
                     posStatusWord = 9;
                 }
+            }
+
+            if (response_buffer.Length < posStatusWord + 2) {
+                return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
             }
 
             if (response_buffer[posStatusWord] != 0) {
@@ -388,7 +407,7 @@ namespace VP3300_icc {
                 if ((length - 13) != 10) {
                     return RETURN_CODE.RETURN_CODE_DO_FAIL;
                 }
-                for (int i = 11; i < length; i += 2) {
+                for (int i = 11; i < 11 + ksn.Length; i++) {
                     ksn[i - 11] = buffer[i];
                 }
             }
