@@ -154,11 +154,11 @@ namespace VP3300_msr
             if (result != RETURN_CODE.OK)
                 return result;
 
-            if (response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
+            if (response.Length < 7 || response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
             {
                 if (response.Length == 1 || response.Length == 2)
                 {
-                    if (response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
+                    if (response.Length > 6 && response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
                         return (RETURN_CODE)((response[response.Length - 2] << 8) + response[response.Length - 1]);
                 }
                 return RETURN_CODE.NO_ACK_FROM_BOARD;
@@ -181,11 +181,11 @@ namespace VP3300_msr
             if (result != RETURN_CODE.OK)
                 return result;
 
-            if (response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
+            if (response.Length < 7 || response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
             {
                 if (response.Length == 1 || response.Length == 2)
                 {
-                    if (response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
+                    if (response.Length > 6 && response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
                         return (RETURN_CODE)((response[response.Length - 2] << 8) + response[response.Length - 1]);
                 }
                 return RETURN_CODE.NO_ACK_FROM_BOARD;
@@ -356,7 +356,7 @@ namespace VP3300_msr
 
             int offset = 0;
             if (response.Length > 0)
-                if (response[0] == 0xA0 || response[5] == 0xA0)
+                if (response[0] == 0xA0 || (response.Length > 5 && response[5] == 0xA0))
                     offset = 5;
 
             if (response != null && response.Length > 7 && response[7 + offset] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
@@ -409,11 +409,11 @@ namespace VP3300_msr
             if (result != RETURN_CODE.OK)
                 return result;
 
-            if (response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
+            if (response.Length < 7 || response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
             {
                 if (response.Length == 1 || response.Length == 2)
                 {
-                    if (response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
+                    if (response.Length > 6 && response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
                         return (RETURN_CODE)((response[response.Length - 2] << 8) + response[response.Length - 1]);
                 }
                 return RETURN_CODE.NO_ACK_FROM_BOARD;
@@ -534,11 +534,11 @@ namespace VP3300_msr
             if (result != RETURN_CODE.OK)
                 return result;
 
-            if (response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
+            if (response.Length < 7 || response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
             {
                 if (response.Length == 1 || response.Length == 2)
                 {
-                    if (response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
+                    if (response.Length > 6 && response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
                         return (RETURN_CODE)((response[response.Length - 2] << 8) + response[response.Length - 1]);
                 }
                 return RETURN_CODE.NO_ACK_FROM_BOARD;
@@ -566,11 +566,11 @@ namespace VP3300_msr
             if (result != RETURN_CODE.OK)
                 return result;
 
-            if (response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
+            if (response.Length < 7 || response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
             {
                 if (response.Length == 1 || response.Length == 2)
                 {
-                    if (response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
+                    if (response.Length > 6 && response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
                         return (RETURN_CODE)((response[response.Length - 2] << 8) + response[response.Length - 1]);
                 }
                 return RETURN_CODE.NO_ACK_FROM_BOARD;
@@ -593,11 +593,11 @@ namespace VP3300_msr
             if (result != RETURN_CODE.OK)
                 return result;
 
-            if (response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
+            if (response.Length < 7 || response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
             {
                 if (response.Length == 1 || response.Length == 2)
                 {
-                    if (response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
+                    if (response.Length > 6 && response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
                         return (RETURN_CODE)((response[response.Length - 2] << 8) + response[response.Length - 1]);
                 }
                 return RETURN_CODE.NO_ACK_FROM_BOARD;
@@ -620,11 +620,11 @@ namespace VP3300_msr
             if (result != RETURN_CODE.OK)
                 return result;
 
-            if (response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
+            if (response.Length < 7 || response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
             {
                 if (response.Length == 1 || response.Length == 2)
                 {
-                    if (response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
+                    if (response.Length > 6 && response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
                         return (RETURN_CODE)((response[response.Length - 2] << 8) + response[response.Length - 1]);
                 }
                 return RETURN_CODE.NO_ACK_FROM_BOARD;
@@ -647,11 +647,11 @@ namespace VP3300_msr
             if (result != RETURN_CODE.OK)
                 return result;
 
-            if (response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
+            if (response.Length < 7 || response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
             {
                 if (response.Length == 1 || response.Length == 2)
                 {
-                    if (response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
+                    if (response.Length > 6 && response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
                         return (RETURN_CODE)((response[response.Length - 2] << 8) + response[response.Length - 1]);
                 }
                 return RETURN_CODE.NO_ACK_FROM_BOARD;
@@ -674,11 +674,11 @@ namespace VP3300_msr
             if (result != RETURN_CODE.OK)
                 return result;
 
-            if (response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
+            if (response.Length < 7 || response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
             {
                 if (response.Length == 1 || response.Length == 2)
                 {
-                    if (response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
+                    if (response.Length > 6 && response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
                         return (RETURN_CODE)((response[response.Length - 2] << 8) + response[response.Length - 1]);
                 }
                 return RETURN_CODE.NO_ACK_FROM_BOARD;
@@ -701,11 +701,11 @@ namespace VP3300_msr
             if (result != RETURN_CODE.OK)
                 return result;
 
-            if (response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
+            if (response.Length < 7 || response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
             {
                 if (response.Length == 1 || response.Length == 2)
                 {
-                    if (response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
+                    if (response.Length > 6 && response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
                         return (RETURN_CODE)((response[response.Length - 2] << 8) + response[response.Length - 1]);
                 }
                 return RETURN_CODE.NO_ACK_FROM_BOARD;
@@ -731,11 +731,11 @@ namespace VP3300_msr
             if (result != RETURN_CODE.OK)
                 return result;
 
-            if (response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
+            if (response.Length < 7 || response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
             {
                 if (response.Length == 1 || response.Length == 2)
                 {
-                    if (response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
+                    if (response.Length > 6 && response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
                         return (RETURN_CODE)((response[response.Length - 2] << 8) + response[response.Length - 1]);
                 }
                 return RETURN_CODE.NO_ACK_FROM_BOARD;
@@ -770,11 +770,11 @@ namespace VP3300_msr
             if (result != RETURN_CODE.OK)
                 return result;
 
-            if (response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
+            if (response.Length < 7 || response[6] != (byte)ERROR_CODEs.SUCCESS_NO_ERROR)
             {
                 if (response.Length == 1 || response.Length == 2)
                 {
-                    if (response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
+                    if (response.Length > 6 && response[6] == (byte)GRSI_CONSTants.FIELD1_ERROR)
                         return (RETURN_CODE)((response[response.Length - 2] << 8) + response[response.Length - 1]);
                 }
                 return RETURN_CODE.NO_ACK_FROM_BOARD;
