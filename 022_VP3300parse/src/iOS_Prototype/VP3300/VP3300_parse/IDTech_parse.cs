@@ -1728,7 +1728,7 @@ namespace VP3300_parse
                             parserPlaintextNGAMSRFormat(cData, resData);
                         }
                         cData.emv_resultCode = EMV_RESULT_CODE.IDTECH_EMV_DECLINED;
-                        if (resData[5] == 0x11)
+                        if (jump == 1)
                         {
                             cData.emv_resultCode = EMV_RESULT_CODE.IDTECH_EMV_CHIP_FALLBACK;
                         }
@@ -2251,7 +2251,7 @@ namespace VP3300_parse
 
                         return;
                     }
-                    else if (resData[11] == 0x31 || resData[11] == 0x32 || resData[11] == 0x34
+                    else if (resData[11] == 0x31 || resData[11] == 0x32 || resData[11] == 0x33 || resData[11] == 0x34
                         || resData[11] == 0x35 || resData[11] == 0x36)
                     { //IDTECH_EMV_OFFLINE_APPROVED or IDTECH_EMV_ONLINE_APPROVED or
                         //IDTECH_EMV_OFFLINE_APPROVED_NOTSENT
