@@ -81,7 +81,7 @@ namespace IDTechSDK
         /// <summary>Sends an IDG command to the current device and returns its reply.</summary>
         public static RETURN_CODE sendIDGCommand(byte[] command, ref byte[] response, bool checkForCancel, string ip)
         {
-            return IDTechComm.sendCommand(command, ref response, false, ip);
+            return IDTechComm.sendCommand(command, ref response, checkForCancel, ip);
         }
 
         /// <summary>Clears the transaction state after a transaction ends or is cancelled.</summary>
