@@ -63,6 +63,7 @@ namespace IDTechSDK
         public void Download(string localFile, string remoteFile)
         {
             long size = 0, done = 0;
+            peer = null;
             byte[] packet = request(RRQ, remoteFile, 0);
             byte[] reply = exchange(packet, server, p => op(p) == OACK || (op(p) == DATA && block(p) == 1));
             using (FileStream file = File.Create(localFile))
@@ -97,6 +98,7 @@ namespace IDTechSDK
         public void Upload(string localFile, string remoteFile)
         {
             byte[] data = File.ReadAllBytes(localFile);
+            peer = null;
             byte[] reply = exchange(request(WRQ, remoteFile, data.Length), server, p => op(p) == OACK || (op(p) == ACK && block(p) == 0));
             if (op(reply) == OACK)
                 readOptions(reply);
