@@ -26,7 +26,8 @@ namespace PKIWeb {
                 i += 1;
             }
             ret = sb.ToString();
-            ret = ret.Substring(0, (ret.ToString().Length - 1));
+            if (ret.Length > 0)
+                ret = ret.Substring(0, (ret.ToString().Length - 1));
             return ret;
         }
 
@@ -131,7 +132,8 @@ namespace PKIWeb {
                 _offset = _offset + 2;
             }
 
-            regString = regString.Substring(0, regString.Length - 1);
+            if (regString.Length > 0)
+                regString = regString.Substring(0, regString.Length - 1);
 
             return regString;
         }
