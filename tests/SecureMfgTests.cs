@@ -36,6 +36,7 @@ namespace IDTechSDK.Tests
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, UMFG.LoadCertificate(cert));
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, UMFG.ValidateCertTree(ref response, 3000));
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, UMFG.SetRTC(ref rtc));
+            Assert.Equal(DateTime.UtcNow.ToString("yyyyMMdd"), Common.getHexStringFromBytes(fx.Reader.Clock).Substring(4)); // hour, minute, then the date
             Assert.Equal(RETURN_CODE.NO_DEVICE_CONNECTED, UMFG.LoadCertificate(new byte[0]));
         }
 

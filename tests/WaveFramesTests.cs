@@ -27,6 +27,17 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
+        public void UnipayCommandWaveIsBuilt()
+        {
+            // 0x1B at 48 kHz: 200 idle bytes, 11 sync bits and 5 idle bits of 200 bytes each, then the frame 1 11011000 0
+            // at 10 bytes a bit, 2 spare bytes and 25 stop bits; bit 3 is the first 0: idle pair, then low.
+            byte[] wave = WaveFrames.getAudioTrackCommand("1B", 48000, false);
+            Assert.Equal(200 + 2200 + 1000 + 10 * 10 + 2 + 5000, wave.Length);
+            Assert.All(new ArraySegment<byte>(wave, 2400, 1000), b => Assert.Equal(0x80, b));
+            Assert.Equal(new byte[] { 0x83, 0x83, 0x80, 0x80, 0x7B, 0x7B }, new ArraySegment<byte>(wave, 3400 + 28, 6));
+        }
+
+        [Fact]
         public void ImpossibleFrequencyIsRefused()
         {
             Assert.Throws<ArgumentException>(() => WaveFrames.makePowerWaveBuffer2(48000, 0, false, "square"));
