@@ -92,6 +92,26 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
+        public void Job5_NEO2AmountIsSentAsDigitsWhereTheDecimalSeparatorIsAComma()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_VP5300, DEVICE_INTERFACE_Types.TCP, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, "127.0.0.1");
+                Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, NEO2_emv.IDTech_emv.emv_startTransaction(63.91, 0, 2, 0, 30, null, false));
+                fx.Reader.InsertCard(new ReaderStandIn.ChipCard { Atr = ReaderStandIn.Hex("3B00") }, ReaderStandIn.Tlv("5A", ReaderStandIn.Hex("4761739001010119")));
+                Assert.Equal("000000006391", Result().tags["9F02"]);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                fx.Reader.RemoveCard();
+                NEO2_emv.IDTech_emv.emv_cancelTransaction();
+            }
+        }
+
+        [Fact]
         public void Job9_ObfuscatedResultFramesAreDecodedIntoTransactionData()
         {
             byte[] tlv = ReaderStandIn.Cat(ReaderStandIn.Tlv("5A", ReaderStandIn.Hex("5413330089010434")), ReaderStandIn.Tlv("9F27", new byte[] { 0x80 }));
