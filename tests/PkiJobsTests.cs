@@ -70,6 +70,20 @@ public class PkiJobsTests
         Assert.Contains("<ERROR>", response);
     }
 
+    // Job 21: with the auth host unreachable PostLogin reports the failure instead of decrypting the error text.
+    [Fact]
+    public void PostLogin_UnreachableHostIsRefused()
+    {
+        string url = PKIWeb.SiteGlobal.AuthServiceURL, session = "", sup = "", op = "", response = "";
+        PKIWeb.SiteGlobal.AuthServiceURL = "http://127.0.0.1:1/PKIWeb/PKIServices/PKIServices.asmx";
+        try
+        {
+            Assert.False(PKIWeb.AuthAPI.PostLogin(true, PKIWeb.CryptorEngine.Encrypt("pki21nobody", true), "S", "O", "pki21nobody",
+                ref session, ref sup, ref op, ref response));
+        }
+        finally { PKIWeb.SiteGlobal.AuthServiceURL = url; }
+    }
+
     [Fact]
     public void Login_UnknownUserIsRefused()
     {

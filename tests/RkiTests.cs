@@ -97,6 +97,9 @@ namespace IDTechSDK.Tests
             var ru = new RALRINORUtility.RALRINOR();
             Assert.True(ru.parseSetKeys(new byte[] { 0x76, 0x00, 0x36, 0x00, 0x00 }));
             Assert.False(ru.parseSetKeys(new byte[] { 0x76, 0x00, 0x37, 0x00, 0x00 }));
+            byte[] certs = Enumerable.Range(1, 30).Select(i => (byte)i).ToArray(), got = null;
+            Assert.True(ru.parseGetCertificates(new byte[] { 0x76, 0x00, 0x32, 0x00, 30, 0x00 }.Concat(certs).ToArray(), ref got));
+            Assert.Equal(certs, got);
         }
 
         [Fact]
