@@ -101,6 +101,13 @@ namespace IDTechSDK.Tests
             string answer = "";
             Assert.Equal(OK, L100_device.IDTech_device.device_sendPAE("SERIAL", ref answer, 2000, ""));
             Assert.Equal("OK " + fx.Reader.SerialNumber, answer);
+
+            // in a key-server step (job 28) the reader's reply is handed back as well
+            byte[] resp = null;
+            IDTechComm.inRALRINOR = true;
+            try { Assert.Equal(OK, VP3300_device.IDTech_device.device_sendDataCommand_ext("B905" + "0102030405060708", true, ref resp, 20000, false)); }
+            finally { IDTechComm.inRALRINOR = false; }
+            Assert.Equal(0x70, resp[0]);
         }
 
         [Fact]
