@@ -5,7 +5,7 @@ using System.Text;
 
 namespace IDTechSDK
 {
-    // The Common members the engines call that the joined Common (002_PKI/src/PKI/Common.cs) lacks.
+    // The Common members the engines call that the joined Common (Common.Commands.cs) lacks.
     // Constants the code gives no value for are picked to fit their use (each says so below).
     public partial class Common
     {
@@ -39,7 +39,7 @@ namespace IDTechSDK
             return grsiP2Command(command, sub, hex ? getByteArray(data) : EncodeStringToBytes(data));
         }
 
-        // ---- offsets into a "ViVOtech2\0" reply (V3300_old.cs): header(10) cmd status lenMSB lenLSB data CRC
+        // ---- offsets into a "ViVOtech2\0" reply (IDTech_device.TerminalSettings.cs): header(10) cmd status lenMSB lenLSB data CRC
         public const int TRANS_OFFSET = 0;
         public const int idgOffset = 11;
         public const int lenOffset = 12;
@@ -53,7 +53,7 @@ namespace IDTechSDK
         // timeout argument of the NEO2 config bulk transfers (picked: the longest timeout literal the engines pass)
         public const int comType_bulk = 0x1000;
 
-        // ---- VP3300_device.cs date/time and card-removal LED (picked; no file shows values) -------
+        // ---- IDTech_device.Commands.cs date/time and card-removal LED (picked; no file shows values) -------
         public const byte ICC_CMD_DUKPT_CONTROL = 0x25;
         public const byte ICC_CMD_LEDCONTROL_IDLE = 0x01;
         public const byte ICC_CMD_LEDCONTROL_CARDREMOVED = 0x02;

@@ -1,8 +1,8 @@
 // Constant holders that the device engines read from the SDK core.
 // Where each value comes from (the engine files name these constants but never give their values):
 //   GRSI_CONSTants: SERVICE_CODE_MSR/CMD_SWIPE/CMD_SWIPECANCEL and SERVICE_CODE_DEVICE/CMD_getExternalMacWhiteList are the
-//     literal bytes of the NEO2 twin (009 msr.cs: grsiP2Command(0x6C,0x02), (0x6C,0x03), (0x70,0x02)); CMD_setDevicePolling is the
-//     poll-mode sub-command of V3300_old.cs device_setPollMode (0x45). SERVICE_CODE_SYSTEM, CMD_CPQ_TOOLS_USBMODE and FIELD1_ERROR are picked.
+//     literal bytes of the NEO2 twin (NEO2_msr/msr.cs: grsiP2Command(0x6C,0x02), (0x6C,0x03), (0x70,0x02)); CMD_setDevicePolling is the
+//     poll-mode sub-command of IDTech_device.TerminalSettings.cs device_setPollMode (0x45). SERVICE_CODE_SYSTEM, CMD_CPQ_TOOLS_USBMODE and FIELD1_ERROR are picked.
 //   ERROR_CODEs.SUCCESS_NO_ERROR and StatusCodes.Success: 0, the IDG "OK" status that every engine tests for (status != 0 -> getIDGError).
 //   StatusCodes.Data_Not_Available, TLVTags.KDynamicPollingMode, Constants.RP_CAT, CARD_ACTION, Commander and Commands: picked
 //     (no file shows them); the command groups (Commander D0/03/02, Commands F2) collide with no command byte pair the engines send.
@@ -10,8 +10,8 @@
 //     for the same inputs; Tag is the key under which Common.processTLVByFFE4 gives each FFE4 group's tags.
 //     Status FFE6, CLOS FFE2, Length FFE5 (tags inside a group) are picked.
 //   Constants.MIN_COMMAND_LEN: 7, the shortest frame the twin engines accept from grsiP2Command (ctls: "cmd.Length < 7").
-//   CommonCore: the resend pause (500 ms) and packet timeout (1500 ms) of the VP3300 twin updateFirmwareIDG (_Source IDTech_device.cs).
-//   TLV_Type.IDTECH_TYPE_CARDNOTIFICATION: the card-notification command of the L100 twin (V100c device_cardNotification, "20 23 ...").
+//   CommonCore: the resend pause (500 ms) and packet timeout (1500 ms) of the VP3300 twin updateFirmwareIDG (IDTech_device.FirmwareIDG.cs).
+//   TLV_Type.IDTECH_TYPE_CARDNOTIFICATION: the card-notification command of the L100 twin (L100_device/IDTech_device.cs device_cardNotification, "20 23 ...").
 //   IDT_CONNECTION_Types / DEVICE_CONNECTION_Types: names for DEVICE_INTERFACE_Types values (the code compares them with getConnectionType()).
 namespace IDTechSDK
 {
@@ -61,7 +61,7 @@ namespace IDTechSDK
         public const DEVICE_INTERFACE_Types LAN = DEVICE_INTERFACE_Types.ETHERNET, USB_HID = DEVICE_INTERFACE_Types.USB_HID;
     }
 
-    /// <summary>Group and sub-command bytes and tag names of the VP3300 contactless engine (016 IDTech_ctls.cs).</summary>
+    /// <summary>Group and sub-command bytes and tag names of the VP3300 contactless engine (VP3300_ctls/IDTech_ctls.cs).</summary>
     public static class Commander
     {
         public const byte CTLS_Cardholder_Interaction = 0x02, Activate_Transaction = 0x01;
@@ -75,7 +75,7 @@ namespace IDTechSDK
         public const string Tag = Common.AIDstring, Status = "FFE6", CLOS = "FFE2", Length = "FFE5";
     }
 
-    /// <summary>Command and sub-command of the NEO2 LCD engine's commands (008 IDTech_lcd.cs), group F2.</summary>
+    /// <summary>Command and sub-command of the NEO2 LCD engine's commands (NEO2_lcd/IDTech_lcd.cs), group F2.</summary>
     public static class Commands
     {
         public static readonly byte[] CMD_LCD_LINE1 = { 0xF2, 0x01 }, CMD_LCD_LINE2 = { 0xF2, 0x02 }, CMD_LCD_CLEAR_DISPLAY = { 0xF2, 0x03 },

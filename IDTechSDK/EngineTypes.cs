@@ -1,6 +1,6 @@
 namespace IDTechSDK
 {
-    // Certificate request and signing request of the NEO2 web-service engine (010 IDTech_ws.cs: ws_requestCSR, ws_signCSR).
+    // Certificate request and signing request of the NEO2 web-service engine (NEO2_ws/IDTech_ws.cs: ws_requestCSR, ws_signCSR).
     public class RequestCSR
     {
     }

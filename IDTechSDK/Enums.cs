@@ -45,7 +45,7 @@ namespace IDTechSDK
         IDTECH_SREDKEY2, DEVICE_NAMA, IDE_GEN11_PORT0, LOG_650M, guraPalPortableDevice,
     }
 
-    // (byte)fwType is the first setup byte of a firmware update; idt_device.cs: fwType >= FIRMWARE_TYPE_EMVCONTACT uses 8K packets
+    // (byte)fwType is the first setup byte of a firmware update; IDTech_device.FirmwareNEOII1050.cs: fwType >= FIRMWARE_TYPE_EMVCONTACT uses 8K packets
     public enum FIRMWARE_TYPE : byte
     {
         APPLICATION = 0, DEVICE = 1, DEVICE_FIRMWARE = 1, FIRMWARE_TYPE_BOOTLOADER = 2, FIRMWARE_TYPE_SRED = 3, FIRMWARE_TYPE_EMVCONTACT = 4,

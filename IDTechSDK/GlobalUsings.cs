@@ -1,2 +1,2 @@
-// Files that use SDK names without importing IDTechSDK (WaveFrames, the joined 002 files, PrinoLor) see them through this.
+// Files that use SDK names without importing IDTechSDK (WaveFrames, the joined PKIWeb files, PrinoLor) see them through this.
 global using IDTechSDK;

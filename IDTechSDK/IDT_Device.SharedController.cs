@@ -220,7 +220,7 @@ namespace IDTechSDK
         }
     }
 
-    // IDT_SpectrumPro.SharedController's data command (013 API.cs, 002 RALRINOR.cs), handed to the current device's engine as above.
+    // IDT_SpectrumPro.SharedController's data command (RALRINORWeb/API.cs, SelnoLor/RALRINOR.cs), handed to the current device's engine as above.
     public partial class IDT_SpectrumPro
     {
         public RETURN_CODE device_sendDataCommand_ext(string cmd, bool calcLRC, ref byte[] response, int timeout, bool noResponse)

@@ -1,9 +1,0 @@
-namespace VP3300_msr
-{
-    // The instance-table keys that classDict uses; the same keys as the VP3300 device engine's classDict (661_11.7 Class_IDTech_device.cs).
-    partial class IDTech_msr
-    {
-        private const string SINGLE_DEVICE_INSTANCE = "singleClassInstance";
-        private const string DEFAULT_USBHID = "USB";
-    }
-}
