@@ -1807,7 +1807,7 @@ namespace NEO2_emv
 				else
 				{
                     if (newCommObj != null) newCommObj.emvEvent = false;
-					RETURN_CODE asdf = emv_cancelTransaction(); // cancel on error
+					emv_cancelTransaction(); // cancel on error
 
                     return (RETURN_CODE)(cmdOut[7 + len] + 0x100);
 				}
@@ -1857,7 +1857,7 @@ namespace NEO2_emv
                 if (command.Length < 4) return RETURN_CODE.RETURN_CODE_INVALID_PARAMETER; // Check parameter
 
                 comm.pauseEMVListen();
-                uint usbKillDLL = comm.usb_com_Write(command);
+                comm.usb_com_Write(command);
                 IDT_Device.sendDataSentCallback(comm.getDeviceType(), command, comm.IP);
                 comm.resumeEMVListen();
 
@@ -1884,14 +1884,14 @@ namespace NEO2_emv
 
 			StringBuilder cmdIn = new StringBuilder();
 			int len = 0x02;
-			int asdf = (int)type;
+			int pinMode = (int)type;
 			if ((int)type == (int)EMV_PIN_MODE.EMV_PIN_ONLINE_RESPONSE)
 				cmdIn.Append("01");
 			else if (type == EMV_PIN_MODE.EMV_PIN_OFFLINE_RESPONSE || type == EMV_PIN_MODE.EMV_PIN_ENCIPHERED_OFFLINE_RESPONSE)
 			{
                 len = 0x06 + PIN.Length;
                 cmdIn.Append(len.ToString("D2") + "00");
-                cmdIn.Append(asdf.ToString("D2"));
+                cmdIn.Append(pinMode.ToString("D2"));
                 cmdIn.Append("00");
                 cmdIn.Append(PIN.Length.ToString("D2") + "00" + Common.getHexStringFromBytes(PIN));
 			}
@@ -1899,7 +1899,7 @@ namespace NEO2_emv
             {
                 len = 0x07 + (KSN == null ? 0 : KSN.Length) + 0x03 + PIN.Length;
                 cmdIn.Append(len.ToString("D2") + "00");
-                cmdIn.Append(asdf.ToString("D2"));
+                cmdIn.Append(pinMode.ToString("D2"));
                 cmdIn.Append(KSN == null ? "00" : KSN.Length.ToString("D2") + "00" + Common.getHexStringFromBytes(KSN));
                 cmdIn.Append(PIN.Length.ToString("D2") + "00" + Common.getHexStringFromBytes(PIN));
             }
@@ -1907,7 +1907,7 @@ namespace NEO2_emv
 			byte[] cmdOut2 = Common.getByteArray("a1" + cmdIn.ToString());
 
 			cmdIn = new StringBuilder();
-			cmdIn.Append(asdf.ToString("D2"));
+			cmdIn.Append(pinMode.ToString("D2"));
 			if((int)type > 0x02)
 			{
                 if (KSN == null)
@@ -1923,8 +1923,8 @@ namespace NEO2_emv
 			if (command.Length < 4) return RETURN_CODE.RETURN_CODE_INVALID_PARAMETER; // Check parameter
 
             IDTechComm comm = Profile.getComm(IDT_Device._deviceType, IDT_Device._connectionType);
-            bool jdl = comm.pauseEMVListen();
-            uint usbKillDLL = comm.usb_com_Write(command);
+            comm.pauseEMVListen();
+            comm.usb_com_Write(command);
             IDT_Device.sendDataSentCallback(comm.getDeviceType(), command, comm.IP);
             comm.resumeEMVListen();
 
@@ -1999,8 +1999,7 @@ namespace NEO2_emv
 			if (Profile.getComm(IDT_DEVICE_Types.guraPalPortableDevice, DEVICE_INTERFACE_Types.bluetoothBLEConnectionDevice) != null)
             if (Profile.getComm(IDT_DEVICE_Types.guraPalPortableDevice, DEVICE_INTERFACE_Types.bluetoothBLEConnectionDevice).isAlternate == 1)
             {
-                String asdf = Common.getHexStringFromBytes(updatedTLV) + "9F410400000014";
-                updatedTLV = Common.getByteArray(asdf);
+                updatedTLV = Common.getByteArray(Common.getHexStringFromBytes(updatedTLV) + "9F410400000014");
                 command = Common.grsiP2Command((byte)0xE5, (byte)0x02, Common.getByteArray(String.Format("{0}{1}{2}", forceOnline, cTimeout, Common.getHexStringFromBytes(updatedTLV))));
             }
 
@@ -2028,7 +2027,7 @@ namespace NEO2_emv
 			}
 			else
 			{
-                RETURN_CODE zxcv = emv_cancelTransaction();
+                emv_cancelTransaction();
                 return (RETURN_CODE)(cmdOut[7+len] + 0x100);
 			}
             if (newCommObj != null) newCommObj.emvEvent = false;
@@ -2102,7 +2101,7 @@ namespace NEO2_emv
             command = Common.grsiP2Command(0xDF, 0x0A, Common.getByteArray(String.Format("{0}{1}{2}{3}{4}", commStatus, authCodeTLV, iadTLV, authCodeStringTLV, tlvParams)));
 			if (command.Length < 4) return RETURN_CODE.RETURN_CODE_INVALID_PARAMETER; // Check parameter
 
-            bool aaa = Profile.getComm(IDT_Device._deviceType, IDT_Device._connectionType).pauseEMVListen();
+            Profile.getComm(IDT_Device._deviceType, IDT_Device._connectionType).pauseEMVListen();
             IDTechComm.waitForAdditionalData(true);
             RETURN_CODE rt = IDTechComm.sendCommand(command, ref cmdOut);
             IDTechComm newCommObj = IDTechComm.currentComm();
@@ -2120,7 +2119,7 @@ namespace NEO2_emv
 			}
 			else
 			{
-				RETURN_CODE qwer = emv_cancelTransaction(); // cancel on error to stop the transaction.
+				emv_cancelTransaction(); // cancel on error to stop the transaction.
 
                 return (RETURN_CODE)(cmdOut[7 + len] + 0x100);
 			}

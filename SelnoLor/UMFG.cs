@@ -226,12 +226,8 @@ namespace SelnoLor
 
                             offset = length + 4;
 
-                            string a = respBuffer[offset + 0].ToString();
-                            string i = respBuffer[offset + 1].ToString();
-
                             certCEK = new byte[respBuffer[offset + 2] + (respBuffer[offset + 3] * 256)];
                             Array.Copy(respBuffer, offset + 4, certCEK, 0, certCEK.Length);
-                            string dddd = Common.getHexStringFromBytes(certCEK);
 
 
                         }
@@ -328,12 +324,8 @@ namespace SelnoLor
 
                             offset = length + 4;
 
-                            string a = respBuffer[offset + 0].ToString();
-                            string i = respBuffer[offset + 1].ToString();
-
                             certCEK = new byte[respBuffer[offset + 2] + (respBuffer[offset + 3] * 256)];
                             Array.Copy(respBuffer, offset + 4, certCEK, 0, certCEK.Length);
-                            string dddd = Common.getHexStringFromBytes(certCEK);
                         }
                         else
                         {
