@@ -36,7 +36,7 @@ namespace IDTechSDK.Tests
         const string Track1 = "%B5413330089010434^TEST/CARD^2512101000000?", Track2 = ";5413330089010434=25121010000?";
 
         [Fact]
-        public void Job6_ContactlessResultArrivesInTheCallback()
+        public void ContactlessResultArrivesInTheCallback()
         {
             connectAs(IDT_DEVICE_Types.IDT_DEVICE_IDTECH_VP3300_USB);
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, VP3300_ctls.IDTech_ctls.ctls_setTerminalData(Common.getByteArray("9F1B0400001388")));
@@ -57,7 +57,7 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void Job8_SwipeTracksReachTheSwipeCallback()
+        public void SwipeTracksReachTheSwipeCallback()
         {
             connectAs(IDT_DEVICE_Types.IDT_DEVICE_IDTECH_VP3300_USB);
             Assert.Equal(new[] { Track1, Track2, fx.Reader.SerialNumber },
@@ -106,7 +106,7 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void Job7_ContactCardPowerOnSelectAndPowerOff()
+        public void ContactCardPowerOnSelectAndPowerOff()
         {
             fx.Reader.InsertCard(new ReaderStandIn.ChipCard
             {

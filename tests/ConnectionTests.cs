@@ -28,7 +28,7 @@ namespace IDTechSDK.Tests
         public ConnectionTests(ReaderFixture fx) { this.fx = fx; fx.Use(); }
 
         [Fact]
-        public void Job2_SerialNumberIsReadFromTheReader()
+        public void SerialNumberIsReadFromTheReader()
         {
             string serial = "";
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, VP3300_config.IDTech_config.config_getSerialNumber(ref serial, ""));

@@ -17,10 +17,9 @@ namespace IDTechSDK.Tests
 
         static byte[] Filled(int n, byte b) { byte[] r = new byte[n]; for (int i = 0; i < n; i++) r[i] = (byte)(b + i); return r; }
 
-        // ---- one test per job
 
         [Fact]
-        public void Job10_ScreenWithTextIsCreatedShownAndLinesDisplayed()
+        public void ScreenWithTextIsCreatedShownAndLinesDisplayed()
         {
             ushort id = 0;
             var item = new lcdItem();
@@ -34,13 +33,13 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void Job12_ReaderWithoutDisplayAnswersWithItsErrorCode()
+        public void ReaderWithoutDisplayAnswersWithItsErrorCode()
         {
             Assert.Equal(RETURN_CODE.BUFFER_INADEQUATE_ERR, No_lcd.IDTech_lcd.lcd_displayMessage(1, "Hello"));
         }
 
         [Fact]
-        public void Job13_SecureMessageHasPromptLimitsAndSignature()
+        public void SecureMessageHasPromptLimitsAndSignature()
         {
             Assert.Equal("Enter Expiration", SecureMessage(4, "line1"));
             Assert.Equal(4, SecureMessage(4, "minLen"));
@@ -48,7 +47,7 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void Job17_CertificatesAreLoadedAndReadBackThenKeysLoad()
+        public void CertificatesAreLoadedAndReadBackThenKeysLoad()
         {
             byte[] csk = Filled(180, 7);
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, NEO2_ws.IDTech_ws.ws_sendCertificates(Filled(260, 1), csk));

@@ -19,9 +19,9 @@ public class PkiTests
         return new Pkcs10CertificationRequest("SHA256WITHECDSA", new X509Name(subject), key.Public, null, key.Private).GetEncoded();
     }
 
-    // Job 18: a device CSR is signed into a certificate through the CertService stand-in.
+    // A device CSR is signed into a certificate through the CertService stand-in.
     [Fact]
-    public void Job18_SignCert_IssuesDeviceCertificate()
+    public void SignCert_IssuesDeviceCertificate()
     {
         byte[] cert = null; string[] list = null, values = null; string response = "";
         RETURN_CODE rc = PKIWeb.API.pki_SignCert(true, MakeCsr("CN=PKI18TEST"), "PKI18TEST", ref cert, ref list, ref values, ref response);
@@ -32,7 +32,7 @@ public class PkiTests
     }
 
     [Fact]
-    public void Job18_SignCert_RefusesDataThatIsNotACsr()
+    public void SignCert_RefusesDataThatIsNotACsr()
     {
         byte[] cert = null; string[] list = null, values = null; string response = "";
         RETURN_CODE rc = PKIWeb.API.pki_SignCert(true, new byte[] { 0x12, 0x34, 0x56 }, "PKI18TEST", ref cert, ref list, ref values, ref response);

@@ -7,7 +7,7 @@ using PL = PrinoLor.API;
 
 namespace IDTechSDK.Tests
 {
-    // Jobs 25-29: remote key injection against the key host, the RALRINOR service stand-ins and the stand-in reader.
+    // Remote key injection against the key host, the RALRINOR service stand-ins and the stand-in reader.
     [Collection("Reader")]
     public class RkiTests : IDisposable, IClassFixture<KeyHostStandIn>
     {
@@ -29,7 +29,7 @@ namespace IDTechSDK.Tests
         static string H(byte[] b) { return Common.getHexStringFromBytes(b).ToUpper(); }
 
         [Fact]
-        public void Job25_KeyHostInjectsAKeyThroughTheReader()
+        public void KeyHostInjectsAKeyThroughTheReader()
         {
             Use(DEVICE_PROTOCOL_Types.PROT_ITP);
             int keys = fx.Reader.Keys.Count;
@@ -51,7 +51,7 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void Job26_Tr34ChainLoadsTheKeyAndTheHostVerifiesIt()
+        public void Tr34ChainLoadsTheKeyAndTheHostVerifiesIt()
         {
             Use(DEVICE_PROTOCOL_Types.IDTECH_VIVOPAY);
             string sn = fx.Reader.SerialNumber, user = "u" + sn, pwd = "p" + sn, dg = "G" + sn;
@@ -75,7 +75,7 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void Job27_CommandStringsMatchHandCheckedStrings()
+        public void CommandStringsMatchHandCheckedStrings()
         {
             string cmd = "";
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, RALRINOR.Create_SendCertificatesCommandString("IDTECH_VIVOPAY", "AABBCC", "010203", ref cmd));
@@ -103,7 +103,7 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void Job28_KeyServerRelaysAKeyToTheReader()
+        public void KeyServerRelaysAKeyToTheReader()
         {
             int keys = fx.Reader.Keys.Count;
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, VP3300_device.IDTech_device.device_startRALRINOR());
@@ -111,7 +111,7 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void Job29_CustomKeysComeWithTheSuccessCodeOrAnError()
+        public void CustomKeysComeWithTheSuccessCodeOrAnError()
         {
             string reply = "";
             host.CustomKeys["user29"] = "KSID0102;BDK0A0B";

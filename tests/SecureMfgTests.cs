@@ -4,7 +4,7 @@ using Xunit;
 
 namespace IDTechSDK.Tests
 {
-    // Jobs 22-24: secure-manufacturing and secure-message commands against the stand-in reader.
+    // Secure-manufacturing and secure-message commands against the stand-in reader.
     [Collection("Reader")]
     public class SecureMfgTests : IDisposable
     {
@@ -25,7 +25,7 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void Job23_ActivatedReaderValidatesItsLoadedCertificateTree()
+        public void ActivatedReaderValidatesItsLoadedCertificateTree()
         {
             Use(DEVICE_PROTOCOL_Types.ENHANCED_NGA);
             byte[] csr = null, cert = null; string[] list = null, values = null; string response = "", rtc = "";
@@ -41,7 +41,7 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void Job22_NonceSignedMasterResetRunsOnTheReader()
+        public void NonceSignedMasterResetRunsOnTheReader()
         {
             LoadServiceCA();
             Use(DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VIVOPAY);
@@ -51,7 +51,7 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void Job22_CommandWithANonceTheReaderDidNotIssueIsRefused()
+        public void CommandWithANonceTheReaderDidNotIssueIsRefused()
         {
             LoadServiceCA();
             Use(DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VIVOPAY);
@@ -64,7 +64,7 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void Job24_MsrWhitelistReachesTheReader()
+        public void MsrWhitelistReachesTheReader()
         {
             Use(DEVICE_PROTOCOL_Types.SECURE_CREDENTIAL);
             string response = "";

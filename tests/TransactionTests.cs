@@ -7,7 +7,7 @@ using Xunit;
 
 namespace IDTechSDK.Tests
 {
-    /// <summary>Jobs 5 and 9: contact EMV transactions and the decoding of unsolicited reader data.</summary>
+    /// <summary>Contact EMV transactions and the decoding of unsolicited reader data.</summary>
     [Collection("Reader")]
     public class TransactionTests : IDisposable
     {
@@ -61,7 +61,7 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void Job5_ContactEmvTransactionIsApprovedOnlineOnVP3300AndNEO2()
+        public void ContactEmvTransactionIsApprovedOnlineOnVP3300AndNEO2()
         {
             byte[] card = ReaderStandIn.Cat(ReaderStandIn.Tlv("5A", ReaderStandIn.Hex("4761739001010119")), ReaderStandIn.Tlv("5F24", ReaderStandIn.Hex("301231")));
             foreach (var device in new[] { IDT_DEVICE_Types.IDT_DEVICE_IDTECH_VP3300_USB, IDT_DEVICE_Types.IDT_DEVICE_VP5300 })
@@ -92,7 +92,7 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void Job5_NEO2AmountIsSentAsDigitsWhereTheDecimalSeparatorIsAComma()
+        public void NEO2AmountIsSentAsDigitsWhereTheDecimalSeparatorIsAComma()
         {
             var culture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
@@ -112,7 +112,7 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void Job9_ObfuscatedResultFramesAreDecodedIntoTransactionData()
+        public void ObfuscatedResultFramesAreDecodedIntoTransactionData()
         {
             byte[] tlv = ReaderStandIn.Cat(ReaderStandIn.Tlv("5A", ReaderStandIn.Hex("5413330089010434")), ReaderStandIn.Tlv("9F27", new byte[] { 0x80 }));
             Decode(IDT_DEVICE_Types.IDT_DEVICE_IDTECH_VP3300_USB, Obfuscated(Frame(false, 0x00, 0x04, tlv)));

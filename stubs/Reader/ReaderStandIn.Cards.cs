@@ -1,4 +1,4 @@
-// Stand-in for the card reader device: jobs 6-8, the cards the run hands the reader (an inserted chip card, a tapped
+// Stand-in for the card reader device: the cards the run hands the reader (an inserted chip card, a tapped
 // contactless card, a magnetic-stripe swipe) and the commands that use them, answered in the layout each engine parses.
 // Card events go out as unsolicited data (SendEvent) in the layout VP3300_parse.IDTech_parse.processReceivedData decodes.
 // Picked (no file shows them): ICC reader status bit 0 = card seated, bit 1 = card powered; ICC error status 0x0A with

@@ -1,4 +1,4 @@
-// Stand-in for the card reader device: device jobs 2, 3, 4, 14, 15 and 16 (L100 model number, MSR masking and track format,
+// Stand-in for the card reader device: device settings and modes (L100 model number, MSR masking and track format,
 // PIN key slot, date, EMV terminal data, CAPKs and kernel version, firmware loader, PAE pass-through, poll/burst mode,
 // merchant records). Writes go to Settings (or the stores below) and reads answer from them, in the layout each engine parses.
 // Picked here (no file shows them): the reader's error statuses (0x05 bad data, 0x0D no record, under frame byte 0x00), the
@@ -44,14 +44,14 @@ namespace IDTechSDK.Stubs
             return list;
         }
 
-        // ---- job 2: L100 config_getModelNumber: [0]=00, then the model from [3], 1 trailing byte.
+        // ---- L100 config_getModelNumber: [0]=00, then the model from [3], 1 trailing byte.
         [Raw("10 F3")]
         byte[] L100ModelReply(Command c)
         {
             return Cat(new byte[3], Ascii(Model), new byte[1]);
         }
 
-        // ---- job 3: NEO2 masking and track format ("57" form: 57, length (2), status, TLV).
+        // ---- NEO2 masking and track format ("57" form: 57, length (2), status, TLV).
         static byte[] form57(byte status, byte[] tlv) { return Cat(new byte[] { 0x57 }, BE16(tlv.Length), new[] { status }, tlv); }
 
         [P2(0x01, 0x41)]
@@ -114,7 +114,7 @@ namespace IDTechSDK.Stubs
 
         static byte bcd(int v) { return (byte)(v / 10 << 4 | v % 10); }
 
-        // ---- job 4: EMV configuration.
+        // ---- EMV configuration.
         // NEO2 emv form: status [0] (>= 0x80 error; then frame [2], status [3]), command echo [1..2], length [5..6], data from [7].
         static byte[] neo2Emv(Command c, byte[] data) { return Cat(new byte[] { 0x00, c.Cmd, c.Sub, 0x00, 0x00 }, BE16(data.Length), data); }
         static byte[] neo2EmvError(byte status) { return new byte[] { 0x80, 0x00, 0x00, status, 0x00, 0x00, 0x00 }; }
@@ -152,7 +152,7 @@ namespace IDTechSDK.Stubs
         [P2(0xDF, 0x0B)]
         byte[] VP3300KernelVersion(Command c) { return vp3300Emv(c, 0, Ascii(KernelVersion)); }
 
-        // ---- job 14: firmware loader (ViVOtech2 replies; data packets acknowledged with one 0x00 byte).
+        // ---- firmware loader (ViVOtech2 replies; data packets acknowledged with one 0x00 byte).
         [P2(0x22, 0x02)] [P2(0x22, 0x01)]
         byte[] LoaderMode(Command c) { return P2Frame(c.Cmd, 0, new byte[0]); }
 
@@ -186,7 +186,7 @@ namespace IDTechSDK.Stubs
             return Ascii(a == null ? "ERR " + q : "OK " + a);
         }
 
-        // ---- job 16: poll mode, burst mode, merchant records (ViVOtech2 replies).
+        // ---- poll mode, burst mode, merchant records (ViVOtech2 replies).
         [P2(0x02, 0x45)]
         byte[] SetPollMode(Command c)
         {

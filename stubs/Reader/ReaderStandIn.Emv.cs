@@ -1,4 +1,4 @@
-// Stand-in for the card reader device: job 5, a contact EMV transaction with the chip card the run inserts. The reader's
+// Stand-in for the card reader device: a contact EMV transaction with the chip card the run inserts. The reader's
 // kernel (simplified): after start and a card it reads the card and sends its data with the result after which the SDK
 // authenticates (parse.cs authenticates on IDTECH_EMV_SWIPE_NOT_ALLOWED_MSG); authenticate asks for an online decision
 // (ARQC, ONLINE_REQUIRED) when online is forced or the amount (9F02) is above FloorLimit, else approves offline (TC);

@@ -1,4 +1,4 @@
-// Stand-in for the card reader device: job 2, device identity (firmware version, product type, serial number),
+// Stand-in for the card reader device: device identity (firmware version, product type, serial number),
 // answered in the layout each engine parses. Bytes an engine does not read are zero.
 namespace IDTechSDK.Stubs
 {

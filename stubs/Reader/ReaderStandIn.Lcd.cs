@@ -1,4 +1,4 @@
-// Stand-in for the card reader device: job 10, the NEO2 display (custom screens, text items, the two message lines),
+// Stand-in for the card reader device: the NEO2 display (custom screens, text items, the two message lines),
 // answered in the layout NEO2_lcd.IDTech_lcd parses: status [7]; on error the status pair [9] (frame), [10] (code),
 // which Common.getIDGError decodes; data from [9]. Command codes are those of IDTechSDK.Commands.CMD_LCD_*.
 // Reader rules (picked, no file shows them): names up to 16 characters, a screen must exist before use; a refusal

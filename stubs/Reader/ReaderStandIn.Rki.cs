@@ -1,4 +1,4 @@
-// Stand-in for the card reader device: jobs 25, 26 and 28, remote key injection (RKI).
+// Stand-in for the card reader device: remote key injection (RKI).
 // The reader holds an RSA key with its certificate from the stand-in CA (RkiCertificate), the key host's certificate
 // sent to it, and the keys loaded into its slots (Keys). The SDK code does not show the RKI crypto, so the reader and
 // the key-host stand-ins (stubs/KeyHost, stubs/Services/RALRINORService.cs) agree on the plainest scheme its fields show:

@@ -1,4 +1,4 @@
-// Stand-in for the card reader device: jobs 22-24, its secure-manufacturing and secure-message commands.
+// Stand-in for the card reader device: its secure-manufacturing and secure-message commands.
 // The reader makes its device key and CSR when its security is activated, keeps the certificates loaded into it
 // and checks their tree, keeps its clock and MSR whitelist, and issues nonces. A nonce-signed command carries a
 // PKCS#7 signature over nonce | serial number (ASCII) | command | sub-command | data; the reader runs it only when the

@@ -1,4 +1,4 @@
-// Stand-in for the card reader device: job 17, the reader's certificates (CEK, CSK) and remote key loading
+// Stand-in for the card reader device: the reader's certificates (CEK, CSK) and remote key loading
 // (commands 0xAF 0x97 / 0x94 / 0xA3 of NEO2_ws.IDTech_ws), answered in the layout that engine parses:
 // [0] 0x6F, [1] the sub-command, [2] 0x04, status [17]; on error the status pair [19] (frame), [20] (code) for
 // Common.getIDGError; data from [23]. The reader refuses (status 0x05) a key block with no key in it, and a

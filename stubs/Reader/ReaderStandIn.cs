@@ -4,7 +4,7 @@
 // Transport (same as IDTechSDK.IDTechComm): each message is 1 kind byte ('C' command, 'R' reply, 'E' unsolicited
 // event), a 4-byte big-endian payload length, then the payload.
 // Extension: command handlers are instance methods `byte[] Name(Command c)` marked [P2(cmd, sub)] or
-// [Raw("hex prefix")], in any partial file of this class (one file per job); they return the reply, or null
+// [Raw("hex prefix")], in any partial file of this class (one file per group of commands); they return the reply, or null
 // for no reply. Unknown commands get no reply (the SDK then reports its timeout).
 using System;
 using System.Collections.Generic;

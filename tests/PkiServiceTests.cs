@@ -13,12 +13,12 @@ using Xunit;
 
 namespace IDTechSDK.Tests
 {
-// Jobs 19-21: PKI web-service entries against the CertService / AuthService stand-ins.
-public class PkiJobsTests
+// PKI web-service entries against the CertService / AuthService stand-ins.
+public class PkiServiceTests
 {
-    // Job 19: the signed content is nonce | hex(serial) | command | subcommand | data.
+    // The signed content is nonce | hex(serial) | command | subcommand | data.
     [Fact]
-    public void Job19_SignMFGCommand_SignsNonceSerialAndCommand()
+    public void SignMFGCommand_SignsNonceSerialAndCommand()
     {
         string response = "";
         RETURN_CODE rc = PKIWeb.API.pki_SignMFGCommand(true, new byte[] { 1, 2, 3, 4 }, new byte[] { 0x88, 0xB2 }, new byte[] { 0x01 },
@@ -31,9 +31,9 @@ public class PkiJobsTests
         Assert.Equal("01020304414288B20155", BitConverter.ToString(content.ToArray()).Replace("-", ""));
     }
 
-    // Job 20: the certificates issued to a device are listed by subject with their hex DER.
+    // The certificates issued to a device are listed by subject with their hex DER.
     [Fact]
-    public void Job20_DeviceClientCerts_ListsIssuedCertificates()
+    public void DeviceClientCerts_ListsIssuedCertificates()
     {
         var g = new ECKeyPairGenerator();
         g.Init(new KeyGenerationParameters(new SecureRandom(), 256));
@@ -47,9 +47,9 @@ public class PkiJobsTests
         Assert.Equal(BitConverter.ToString(cert).Replace("-", ""), values.Single());
     }
 
-    // Job 21: a known user logs in; the decrypted reply gives the session key and the security values.
+    // A known user logs in; the decrypted reply gives the session key and the security values.
     [Fact]
-    public void Job21_Login_KnownUserGetsSessionKey()
+    public void Login_KnownUserGetsSessionKey()
     {
         StandIns.AuthServer.AddUser("pki21user", "SUP21", "OP21");
         string session = "", sup = "", op = "", response = "";
@@ -70,7 +70,7 @@ public class PkiJobsTests
         Assert.Contains("<ERROR>", response);
     }
 
-    // Job 21: with the auth host unreachable PostLogin reports the failure instead of decrypting the error text.
+    // With the auth host unreachable PostLogin reports the failure instead of decrypting the error text.
     [Fact]
     public void PostLogin_UnreachableHostIsRefused()
     {

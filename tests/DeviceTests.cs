@@ -6,17 +6,17 @@ using Xunit;
 
 namespace IDTechSDK.Tests
 {
-    // Device jobs 2, 3, 4, 14, 15, 16 through the engines, then the status decoding and the refusals they rest on.
+    // Identity, settings, EMV configuration, firmware update, pass-through and reader mode through the engines, then the status decoding and the refusals they rest on.
     [Collection("Reader")]
-    public class DeviceJobsTests
+    public class DeviceTests
     {
         readonly ReaderFixture fx;
-        public DeviceJobsTests(ReaderFixture fx) { this.fx = fx; fx.Use(); }
+        public DeviceTests(ReaderFixture fx) { this.fx = fx; fx.Use(); }
 
         const RETURN_CODE OK = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 
         [Fact]
-        public void Job2_IdentityIsReadFromTheReader()
+        public void IdentityIsReadFromTheReader()
         {
             string version = "", serial = "", model = "";
             byte[] type = new byte[fx.Reader.Model.Length];
@@ -31,7 +31,7 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void Job3_SettingsAreReadBack()
+        public void SettingsAreReadBack()
         {
             byte pre = 0, post = 0, ascii = 0, hex = 0;
             bool exp = false;
@@ -48,7 +48,7 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void Job4_TerminalDataAndKeysAreStored()
+        public void TerminalDataAndKeysAreStored()
         {
             byte[] tlv = null;
             string kernel = "";
@@ -73,7 +73,7 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void Job14_FirmwareUpdateReportsProgressAndCompletes()
+        public void FirmwareUpdateReportsProgressAndCompletes()
         {
             var codes = new List<RETURN_CODE>();
             var done = new ManualResetEventSlim();
@@ -96,13 +96,13 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void Job15_PassThroughHandsBackTheRawReply()
+        public void PassThroughHandsBackTheRawReply()
         {
             string answer = "";
             Assert.Equal(OK, L100_device.IDTech_device.device_sendPAE("SERIAL", ref answer, 2000, ""));
             Assert.Equal("OK " + fx.Reader.SerialNumber, answer);
 
-            // in a key-server step (job 28) the reader's reply is handed back as well
+            // in a key-server step the reader's reply is handed back as well
             byte[] resp = null;
             IDTechComm.inRALRINOR = true;
             try { Assert.Equal(OK, VP3300_device.IDTech_device.device_sendDataCommand_ext("B905" + "0102030405060708", true, ref resp, 20000, false)); }
@@ -111,7 +111,7 @@ namespace IDTechSDK.Tests
         }
 
         [Fact]
-        public void Job16_PollModeAndMerchantRecordAreReadBack()
+        public void PollModeAndMerchantRecordAreReadBack()
         {
             byte mode = 0xFF;
             byte[] record = null;
