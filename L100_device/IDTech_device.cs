@@ -289,7 +289,7 @@ namespace L100_device
                             }
                             else if (transferComm.fwResponseCode == 0x00)
                             {
-                                transferComm.fwResponseCode = 0xFE;
+                                // no response from the device yet; keep waiting
                             }
                         }
                         Common.pause(500);

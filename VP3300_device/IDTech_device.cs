@@ -109,7 +109,7 @@ namespace VP3300_device
                     return rc;
 
                 string actFWVersion = Common.extractVersionString(actFWVer);
-                if (Common.version1Earlier2(actFWVersion, "006.052.000.001") ||
+                if (!Common.version1Earlier2(actFWVersion, "006.052.000.001") ||
                     Common.version1Earlier2("004.147.000.001", actFWVersion))
                 {
                     if (ip != null && ip.Length > 1)
@@ -236,7 +236,7 @@ namespace VP3300_device
         {
             try
             {
-                if (task == null)
+                if (task == null || task.IsCompleted)
                 {
 
                     var client = new c
@@ -291,6 +291,7 @@ namespace VP3300_device
             if ((e.TransferSize > 0) && (e.Transferred == e.TransferSize))
             {
                 IDT_Device.sendFirmwareUpdateCallback(transferType, null, RETURN_CODE.PROGRESS_FEEDBACK, transferIP);
+                tftpClock = DateTime.Now.AddSeconds(5);
                 while (DateTime.Now < tftpClock)
                 {
                     if (transferComm != null)
