@@ -197,7 +197,8 @@ namespace SelnoLor
                 resultString = resultString + b + ",";
                 j += 2;
             }
-            resultString = resultString.Substring(0, resultString.Length - 1);
+            if (resultString.Length > 0)
+                resultString = resultString.Substring(0, resultString.Length - 1);
             return resultString;
         }
 
