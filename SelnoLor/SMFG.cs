@@ -40,7 +40,7 @@ namespace SelnoLor
                 bool success = ralrinor.createCommandString(parameters, hexCmdG1, "20", ref _hexdataXml2);
 
                 rtnCode = IDTechSDK.IDTechComm.sendCommand(Common.getByteArray(_hexdataXml2), ref response, true, 20, "");
-                if (response[1] != 0 || response.Length < 20)
+                if (response.Length < 20 || response[1] != 0)
                 {
                     if (response.Length == 10 || response.Length == 16 || response.Length == 20)
                     {
@@ -194,7 +194,7 @@ namespace SelnoLor
                 bool success = ralrinor.createCommandString(parameters, "72", "20", ref _hexdataXml2);
 
                 rtnCode = IDTechSDK.IDTechComm.sendCommand(Common.getByteArray(_hexdataXml2), ref deviceResponse, true, 20, "");
-                if (deviceResponse[1] != 0 || deviceResponse.Length < 20)
+                if (deviceResponse.Length < 20 || deviceResponse[1] != 0)
                 {
                     if (deviceResponse.Length == 10 || deviceResponse.Length == 16 || deviceResponse.Length == 20)
                     {
@@ -755,7 +755,7 @@ namespace SelnoLor
                             rtnCode = IDTechSDK.IDTechComm.sendCommand(tran3, ref response, true, tTimeout, "");
 
                         strResponse = Common.getHexStringFromBytes(response);
-                        if (response[1] != 0 || response.Length < 20)
+                        if (response.Length < 20 || response[1] != 0)
                         {
                             if (response.Length == 10 || response.Length == 16 || response.Length == 20)
                             {
@@ -942,7 +942,7 @@ namespace SelnoLor
 
                     rtnCode = IDTechSDK.IDTechComm.sendCommand(tran2, ref response, true, 20, "");
                     strResponse = Common.getHexStringFromBytes(response);
-                    if (response[1] != 0 || response.Length < 20)
+                    if (response.Length < 20 || response[1] != 0)
                     {
                         if (response.Length == 10 || response.Length == 16 || response.Length == 20)
                         {
@@ -1114,7 +1114,7 @@ namespace SelnoLor
                 int _timeout = 20;
                 rtnCode = IDTechSDK.IDTechComm.sendCommand(tran2, ref response, true, _timeout, "");
                 strResponse = Common.getHexStringFromBytes(response);
-                if (response[1] != 0 || response.Length < 20)
+                if (response.Length < 20 || response[1] != 0)
                 {
                     if (response.Length == 10 || response.Length == 16 || response.Length == 20)
                     {
@@ -1184,7 +1184,7 @@ namespace SelnoLor
                 rtnCode = IDTechSDK.IDTechComm.sendCommand(Common.getByteArray(_hexdataXml), ref data, true, timeout, "");
                 strResponse = "GetCACert: " + _hexdataXml + "\r\n";            
                 strResponse += "Response: " + System.Text.Encoding.UTF8.GetString(data);
-                if (data[1] != 0 || data.Length < 20)
+                if (data.Length < 20 || data[1] != 0)
                 {
                     if (data.Length == 10 || data.Length == 16 || data.Length == 20)
                     {
@@ -1225,7 +1225,7 @@ namespace SelnoLor
                 rtnCode = IDTechSDK.IDTechComm.sendCommand(Common.getByteArray(_hexdataXml), ref data, true, timeout, "");
                 strResponse = "GetSubCACert: " + _hexdataXml + "\r\n";
                 strResponse += "Response: " + System.Text.Encoding.UTF8.GetString(data);
-                if (data[1] != 0 || data.Length < 20)
+                if (data.Length < 20 || data[1] != 0)
                 {
                     if (data.Length == 10 || data.Length == 16 || data.Length == 20)
                     {
