@@ -77,14 +77,14 @@ namespace VP3300_device
     }
 
     // The TFTP transfer that startTFTP runs on a task (the closure of the L100 twin, L100_device/IDTech_device.cs startTFTP).
-    internal class c
+    internal class TftpTransfer
     {
         public IPEndPoint endpoint;
         public string localFilename, remoteFilename;
         public bool isDownload;
         public TFTPClient.Settings settings;
 
-        public void p()
+        public void Run()
         {
             using (var client = new TFTPClient(endpoint, settings))
             {

@@ -239,7 +239,7 @@ namespace VP3300_device
                 if (task == null || task.IsCompleted)
                 {
 
-                    var client = new c
+                    var client = new TftpTransfer
                     {
                         endpoint = IDTech_device.ResolveServer(transferIP),
                         localFilename = transferPath,
@@ -259,7 +259,7 @@ namespace VP3300_device
 
                     tftpClock = DateTime.Now.AddSeconds(5);
 
-                    task = Task.Factory.StartNew(client.p, TaskCreationOptions.LongRunning)
+                    task = Task.Factory.StartNew(client.Run, TaskCreationOptions.LongRunning)
                         .ContinueWith(t =>
                         {
                             var ex = t.Exception;
