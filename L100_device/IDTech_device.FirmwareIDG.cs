@@ -65,32 +65,30 @@ namespace L100_device
             IDTechComm idtechComm = IDTechComm.currentComm();
             string ip = IDT_Device._ip;
             int count = 0;
-            string text = System.Text.Encoding.UTF8.GetString(IDTech_device.firmwareFile);
-            string[] array = text.Split(new string[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
-            string[] array2 = array;
-            for (int i = 0; i < array2.Length; i++)
+            string firmwareText = System.Text.Encoding.UTF8.GetString(IDTech_device.firmwareFile);
+            string[] lines = firmwareText.Split(new string[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
+            for (int i = 0; i < lines.Length; i++)
             {
-                if (array2[i].StartsWith("S3"))
+                if (lines[i].StartsWith("S3"))
                 {
                     count++;
                 }
             }
-            bool flag = false;
-            int num = 0;
+            bool largeS2Image = false;
+            int s2Offset = 0;
             if (count == 0)
             {
-                array2 = array;
-                for (int i = 0; i < array2.Length; i++)
+                for (int i = 0; i < lines.Length; i++)
                 {
-                    if (array2[i].StartsWith("S2"))
+                    if (lines[i].StartsWith("S2"))
                     {
                         count++;
                     }
                 }
                 if (count > 400)
                 {
-                    flag = true;
-                    num = 6;
+                    largeS2Image = true;
+                    s2Offset = 6;
                 }
             }
             if (count == 0)
@@ -102,37 +100,37 @@ namespace L100_device
                 IDT_Device.sendFirmwareUpdateCallback(IDT_Device._deviceType, null, RETURN_CODE.RETURN_CODE_ERROR_PARAMETER, ip);
                 return;
             }
-            byte[][] array3 = new byte[count][];
-            byte[] array4 = null;
-            byte[] array5 = null;
-            byte[] array6 = null;
+            byte[][] records = new byte[count][];
+            byte[] s7Record = null;
+            byte[] s8Record = null;
+            byte[] s9Record = null;
             byte[] sendBuffer = null;
             count = 0;
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < lines.Length; i++)
             {
-                if (array[i].StartsWith("S3") || array[i].StartsWith("S2"))
+                if (lines[i].StartsWith("S3") || lines[i].StartsWith("S2"))
                 {
-                    byte[] byteArray = Common.getByteArray(array[i].Substring(2));
-                    if (count >= array3.Length || byteArray == null || byteArray.Length < 2)
+                    byte[] recordBytes = Common.getByteArray(lines[i].Substring(2));
+                    if (count >= records.Length || recordBytes == null || recordBytes.Length < 2)
                     {
                         firmwareFileError(idtechComm, ip);
                         return;
                     }
-                    int num2 = (int)byteArray[0] * 256 + (int)byteArray[1];
-                    array3[count] = new byte[num2 + 2 + 3];
-                    if (flag)
+                    int recordLength = recordBytes[0] * 256 + recordBytes[1];
+                    records[count] = new byte[recordLength + 2 + 3];
+                    if (largeS2Image)
                     {
-                        int num3 = 0;
-                        int num4 = 0;
-                        while (num3 < array3[count].Length && num4 < byteArray.Length)
+                        int written = 0;
+                        int read = 0;
+                        while (written < records[count].Length && read < recordBytes.Length)
                         {
-                            if (num4 % 36 != 0)
+                            if (read % 36 != 0)
                             {
-                                array3[count][num3++] = byteArray[num4];
+                                records[count][written++] = recordBytes[read];
                             }
-                            num4++;
+                            read++;
                         }
-                        if (num3 < array3[count].Length)
+                        if (written < records[count].Length)
                         {
                             firmwareFileError(idtechComm, ip);
                             return;
@@ -140,42 +138,42 @@ namespace L100_device
                     }
                     else
                     {
-                        if (!recordCopyFits(byteArray, 0, array3[count], 0, array3[count].Length))
+                        if (!recordCopyFits(recordBytes, 0, records[count], 0, records[count].Length))
                         {
                             firmwareFileError(idtechComm, ip);
                             return;
                         }
-                        Array.Copy(byteArray, array3[count], array3[count].Length);
+                        Array.Copy(recordBytes, records[count], records[count].Length);
                     }
                     count++;
                 }
-                else if (array[i].StartsWith("S703") || array[i].StartsWith("S7"))
+                else if (lines[i].StartsWith("S703") || lines[i].StartsWith("S7"))
                 {
-                    if (array[i].Length < 4)
+                    if (lines[i].Length < 4)
                     {
                         firmwareFileError(idtechComm, ip);
                         return;
                     }
-                    byte[] byteArray2 = Common.getByteArray(array[i].Substring(4));
-                    if (byteArray2 == null || byteArray2.Length < 2)
+                    byte[] s7Bytes = Common.getByteArray(lines[i].Substring(4));
+                    if (s7Bytes == null || s7Bytes.Length < 2)
                     {
                         firmwareFileError(idtechComm, ip);
                         return;
                     }
-                    array4 = new byte[(int)byteArray2[0] * 256 + (int)byteArray2[1] + 8];
-                    if (flag)
+                    s7Record = new byte[s7Bytes[0] * 256 + s7Bytes[1] + 8];
+                    if (largeS2Image)
                     {
-                        int num5 = 0;
-                        int num6 = 0;
-                        while (num5 < array4.Length && num6 < byteArray2.Length)
+                        int written = 0;
+                        int read = 0;
+                        while (written < s7Record.Length && read < s7Bytes.Length)
                         {
-                            if (num6 % 36 != 0)
+                            if (read % 36 != 0)
                             {
-                                array4[num5++] = byteArray2[num6];
+                                s7Record[written++] = s7Bytes[read];
                             }
-                            num6++;
+                            read++;
                         }
-                        if (num5 < array4.Length)
+                        if (written < s7Record.Length)
                         {
                             firmwareFileError(idtechComm, ip);
                             return;
@@ -183,67 +181,66 @@ namespace L100_device
                     }
                     else
                     {
-                        if (!recordCopyFits(byteArray2, 0, array4, 0, array4.Length))
+                        if (!recordCopyFits(s7Bytes, 0, s7Record, 0, s7Record.Length))
                         {
                             firmwareFileError(idtechComm, ip);
                             return;
                         }
-                        Array.Copy(byteArray2, array4, array4.Length);
+                        Array.Copy(s7Bytes, s7Record, s7Record.Length);
                     }
                 }
-                else if (array[i].StartsWith("S8404") || array[i].StartsWith("S8"))
+                else if (lines[i].StartsWith("S8404") || lines[i].StartsWith("S8"))
                 {
-                    if (array[i].Length < 5)
+                    if (lines[i].Length < 5)
                     {
                         firmwareFileError(idtechComm, ip);
                         return;
                     }
-                    byte[] byteArray3 = Common.getByteArray(array[i].Substring(5));
-                    if (byteArray3 == null || byteArray3.Length < 2)
+                    byte[] s8Bytes = Common.getByteArray(lines[i].Substring(5));
+                    if (s8Bytes == null || s8Bytes.Length < 2)
                     {
                         firmwareFileError(idtechComm, ip);
                         return;
                     }
-                    array5 = new byte[(int)byteArray3[0] * 256 + (int)byteArray3[1] + 8];
-                    if (!recordCopyFits(byteArray3, 3 - num, array5, 6, array5.Length - 6))
+                    s8Record = new byte[s8Bytes[0] * 256 + s8Bytes[1] + 8];
+                    if (!recordCopyFits(s8Bytes, 3 - s2Offset, s8Record, 6, s8Record.Length - 6))
                     {
                         firmwareFileError(idtechComm, ip);
                         return;
                     }
-                    Array.Copy(byteArray3, 3 - num, array5, 6, array5.Length - 6);
+                    Array.Copy(s8Bytes, 3 - s2Offset, s8Record, 6, s8Record.Length - 6);
                 }
-                else if (array[i].StartsWith("S8230") || array[i].StartsWith("S9"))
+                else if (lines[i].StartsWith("S8230") || lines[i].StartsWith("S9"))
                 {
-                    if (array[i].Length < 4)
+                    if (lines[i].Length < 4)
                     {
                         firmwareFileError(idtechComm, ip);
                         return;
                     }
-                    byte[] byteArray4 = Common.getByteArray(array[i].Substring(4));
-                    if (byteArray4 == null || byteArray4.Length < 2)
+                    byte[] s9Bytes = Common.getByteArray(lines[i].Substring(4));
+                    if (s9Bytes == null || s9Bytes.Length < 2)
                     {
                         firmwareFileError(idtechComm, ip);
                         return;
                     }
-                    array6 = new byte[(int)byteArray4[0] * 256 + (int)byteArray4[1] + 8];
-                    if (!recordCopyFits(byteArray4, 3 - num, array6, 6, array6.Length - 6))
+                    s9Record = new byte[s9Bytes[0] * 256 + s9Bytes[1] + 8];
+                    if (!recordCopyFits(s9Bytes, 3 - s2Offset, s9Record, 6, s9Record.Length - 6))
                     {
                         firmwareFileError(idtechComm, ip);
                         return;
                     }
-                    Array.Copy(byteArray4, 3 - num, array6, 6, array6.Length - 6);
+                    Array.Copy(s9Bytes, 3 - s2Offset, s9Record, 6, s9Record.Length - 6);
                 }
             }
-            int num7 = array3.Length;
-            byte[] array7 = new byte[6];
-            array7[0] = (byte)(num7 - 1 >> 8 & 255);
-            array7[1] = (byte)(num7 - 1 & 255);
-            sendBuffer = array7;
-            RETURN_CODE rETURN_CODE = RETURN_CODE.RETURN_CODE_DO_RETRY;
+            int recordCount = records.Length;
+            sendBuffer = new byte[6];
+            sendBuffer[0] = (byte)(recordCount - 1 >> 8 & 255);
+            sendBuffer[1] = (byte)(recordCount - 1 & 255);
+            RETURN_CODE returnCode = RETURN_CODE.RETURN_CODE_DO_RETRY;
             IDT_DEVICE_Types deviceType = IDT_Device._deviceType;
             DEVICE_INTERFACE_Types connectionType = IDT_Device._connectionType;
-            byte[] array8 = null;
-            if (array3.Length > 1)
+            byte[] response = null;
+            if (records.Length > 1)
             {
                 if (idtechComm != null)
                 {
@@ -253,18 +250,18 @@ namespace L100_device
                 IDT_DEVICE_Types deviceType2 = IDT_Device.getDeviceType();
                 DEVICE_INTERFACE_Types connectionType2 = IDT_Device.getConnectionType();
                 DEVICE_PROTOCOL_Types deviceProtocol = IDT_Device.getProtocolType();
-                rETURN_CODE = device_sendVivoCommandP2(80, 1, null, ref array8);
+                returnCode = device_sendVivoCommandP2(80, 1, null, ref response);
                 Common.pause(5000);
-                if (rETURN_CODE == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                if (returnCode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
-                    rETURN_CODE = device_sendVivoCommandP2_ext(91, 0, null, ref array8, 30000, false);
-                    if (rETURN_CODE != RETURN_CODE.RETURN_CODE_DO_SUCCESS && rETURN_CODE != RETURN_CODE.RETURN_CODE_ERROR_RESPONSE && rETURN_CODE != RETURN_CODE.RETURN_CODE_ERROR_RESPONSE)
+                    returnCode = device_sendVivoCommandP2_ext(91, 0, null, ref response, 30000, false);
+                    if (returnCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS && returnCode != RETURN_CODE.RETURN_CODE_ERROR_RESPONSE && returnCode != RETURN_CODE.RETURN_CODE_ERROR_RESPONSE)
                     {
                         if (idtechComm != null)
                         {
                             idtechComm.firmwareUpdate = false;
                         }
-                        IDT_Device.sendFirmwareUpdateCallback(deviceType, sendBuffer, rETURN_CODE, ip);
+                        IDT_Device.sendFirmwareUpdateCallback(deviceType, sendBuffer, returnCode, ip);
                         return;
                     }
                     Profile.closeAllDevices();
@@ -274,72 +271,72 @@ namespace L100_device
                     Common.pause(2000);
                 }
                 Common.pause(1000);
-                rETURN_CODE = device_sendVivoCommandP2(38, 2, null, ref array8);
-                if (rETURN_CODE != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                returnCode = device_sendVivoCommandP2(38, 2, null, ref response);
+                if (returnCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     if (idtechComm != null)
                     {
                         idtechComm.firmwareUpdate = false;
                     }
-                    IDT_Device.sendFirmwareUpdateCallback(deviceType, sendBuffer, rETURN_CODE, ip);
+                    IDT_Device.sendFirmwareUpdateCallback(deviceType, sendBuffer, returnCode, ip);
                     return;
                 }
                 Common.pause(5000);
-                rETURN_CODE = device_sendDataCommand_ext(Common.getHexStringFromBytes(array5), true, ref array8, 15000, false);
-                if (rETURN_CODE != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                returnCode = device_sendDataCommand_ext(Common.getHexStringFromBytes(s8Record), true, ref response, 15000, false);
+                if (returnCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     if (idtechComm != null)
                     {
                         idtechComm.firmwareUpdate = false;
                     }
-                    IDT_Device.sendFirmwareUpdateCallback(deviceType, sendBuffer, rETURN_CODE, ip);
+                    IDT_Device.sendFirmwareUpdateCallback(deviceType, sendBuffer, returnCode, ip);
                     return;
                 }
                 Common.pause(1100);
-                rETURN_CODE = device_sendDataCommand(Common.getHexStringFromBytes(array4), true, ref array8);
-                if (rETURN_CODE != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                returnCode = device_sendDataCommand(Common.getHexStringFromBytes(s7Record), true, ref response);
+                if (returnCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     if (idtechComm != null)
                     {
                         idtechComm.firmwareUpdate = false;
                     }
-                    IDT_Device.sendFirmwareUpdateCallback(deviceType, sendBuffer, rETURN_CODE, ip);
+                    IDT_Device.sendFirmwareUpdateCallback(deviceType, sendBuffer, returnCode, ip);
                     return;
                 }
                 Common.pause(1100);
-                for (int i = 0; i < array3.Length; i++)
+                for (int i = 0; i < records.Length; i++)
                 {
                     sendBuffer[2] = (byte)((i >> 8) & 255);
                     sendBuffer[3] = (byte)(i & 255);
-                    sendBuffer[4] = (byte)((array3.Length - 1 >> 8) & 255);
-                    sendBuffer[5] = (byte)(array3.Length - 1 & 255);
+                    sendBuffer[4] = (byte)((records.Length - 1 >> 8) & 255);
+                    sendBuffer[5] = (byte)(records.Length - 1 & 255);
                     
-                    rETURN_CODE = device_sendDataCommand_ext(Common.getHexStringFromBytes(array3[i]), true, ref array8, CommonCore._FIRMWARE_RESEND_TIMEOUT, false);
-                    if (rETURN_CODE == RETURN_CODE.RETURN_CODE_ERROR_RESPONSE)
+                    returnCode = device_sendDataCommand_ext(Common.getHexStringFromBytes(records[i]), true, ref response, CommonCore._FIRMWARE_RESEND_TIMEOUT, false);
+                    if (returnCode == RETURN_CODE.RETURN_CODE_ERROR_RESPONSE)
                     {
                         // resend packet
                         Common.pause(CommonCore._FIRMWARE_RESEND_DELAY);
-                        rETURN_CODE = device_sendDataCommand_ext(Common.getHexStringFromBytes(array3[i]), true, ref array8, CommonCore._FIRMWARE_RESEND_TIMEOUT, false);
+                        returnCode = device_sendDataCommand_ext(Common.getHexStringFromBytes(records[i]), true, ref response, CommonCore._FIRMWARE_RESEND_TIMEOUT, false);
                     }
                     
-                    if (rETURN_CODE != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                    if (returnCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         Common.pause(CommonCore._FIRMWARE_RESEND_DELAY);
-                        rETURN_CODE = device_sendDataCommand_ext(Common.getHexStringFromBytes(array3[i]), true, ref array8, CommonCore._FIRMWARE_RESEND_TIMEOUT, false);
+                        returnCode = device_sendDataCommand_ext(Common.getHexStringFromBytes(records[i]), true, ref response, CommonCore._FIRMWARE_RESEND_TIMEOUT, false);
 
-                        if (rETURN_CODE == RETURN_CODE.RETURN_CODE_ERROR_RESPONSE)
+                        if (returnCode == RETURN_CODE.RETURN_CODE_ERROR_RESPONSE)
                         {
                             // resend packet
                             Common.pause(CommonCore._FIRMWARE_RESEND_DELAY);
-                            rETURN_CODE = device_sendDataCommand_ext(Common.getHexStringFromBytes(array3[i]), true, ref array8, CommonCore._FIRMWARE_RESEND_TIMEOUT, false);
+                            returnCode = device_sendDataCommand_ext(Common.getHexStringFromBytes(records[i]), true, ref response, CommonCore._FIRMWARE_RESEND_TIMEOUT, false);
                         }
-                        if (rETURN_CODE != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                        if (returnCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                         {
                             if (idtechComm != null)
                             {
                                 idtechComm.firmwareUpdate = false;
                             }
-                            IDT_Device.sendFirmwareUpdateCallback(deviceType, sendBuffer, rETURN_CODE, ip);
+                            IDT_Device.sendFirmwareUpdateCallback(deviceType, sendBuffer, returnCode, ip);
                             Profile.closeAllDevices();
                             Common.pause(5000);
                             Profile.discoverDevice();
@@ -352,14 +349,14 @@ namespace L100_device
                     Common.pause(0);
                 }
                 IDT_Device.sendFirmwareUpdateCallback(deviceType, sendBuffer, RETURN_CODE.RETURN_CODE_DO_STATUS, ip);
-                rETURN_CODE = device_sendDataCommand_ext(Common.getHexStringFromBytes(array6), true, ref array8, 15000, false);
-                if (rETURN_CODE != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                returnCode = device_sendDataCommand_ext(Common.getHexStringFromBytes(s9Record), true, ref response, 15000, false);
+                if (returnCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     if (idtechComm != null)
                     {
                         idtechComm.firmwareUpdate = false;
                     }
-                    IDT_Device.sendFirmwareUpdateCallback(deviceType, sendBuffer, rETURN_CODE, ip);
+                    IDT_Device.sendFirmwareUpdateCallback(deviceType, sendBuffer, returnCode, ip);
                     Profile.closeAllDevices();
                     Common.pause(5000);
                     Profile.discoverDevice();
@@ -368,7 +365,7 @@ namespace L100_device
                     return;
                 }
                 Common.pause(5000);
-                RETURN_CODE rETURN_CODE2 = device_sendVivoCommandP2(38, 3, null, ref array8);
+                device_sendVivoCommandP2(38, 3, null, ref response);
                 Common.pause(5000);
                 IDT_Device.setDeviceType(deviceType, connectionType, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDT);
                 if (idtechComm != null)
@@ -382,7 +379,7 @@ namespace L100_device
             {
                 idtechComm.firmwareUpdate = false;
             }
-            IDT_Device.sendFirmwareUpdateCallback(deviceType, sendBuffer, rETURN_CODE, ip);
+            IDT_Device.sendFirmwareUpdateCallback(deviceType, sendBuffer, returnCode, ip);
         }
     }
 }
