@@ -10,7 +10,7 @@ namespace IDTechSDK.Example
     // stand-ins, offline RKI command strings, the VP3300 key server, and a user's custom keys.
     partial class Program
     {
-        static string H(byte[] b) { return b == null ? "" : Common.getHexStringFromBytes(b).ToUpper(); }
+        static string HexUpper(byte[] b) { return b == null ? "" : Common.getHexStringFromBytes(b).ToUpper(); }
         static string LastLine(string log) { return log.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).LastOrDefault(); }
 
         // Job 25: the reader's certificate goes to the key host (IDG flow); the host's certificate, key and
@@ -49,9 +49,9 @@ namespace IDTechSDK.Example
             byte[] response = null, kn = null, sign1 = null, deviceNonce = null;
             Console.WriteLine("Job 26: RALRINOR_SendCertificates -> " + RALRINOR.RALRINOR_SendCertificates(Common.getByteArray(cek), Common.getByteArray(csk), ref response));
             RETURN_CODE r = RALRINOR.RALRINOR_KeyRequest(nonce, ref kn, ref sign1, ref deviceNonce, ref log);
-            Console.WriteLine("Job 26: RALRINOR_KeyRequest -> " + r + ", KN " + H(kn) + ", device nonce " + H(deviceNonce) + ", signature " + (sign1 ?? new byte[0]).Length + " bytes");
+            Console.WriteLine("Job 26: RALRINOR_KeyRequest -> " + r + ", KN " + HexUpper(kn) + ", device nonce " + HexUpper(deviceNonce) + ", signature " + (sign1 ?? new byte[0]).Length + " bytes");
             string xml = "", ap = "", rkn = "", ka = "", kb = "", ce = "", pedkNonce = "";
-            rt = PL.ralrinor_PEDK(true, group, H(kn), sign1, H(deviceNonce), serial, user, pwd, ref xml, ref ap, ref rkn, ref ka, ref kb, ref ce, ref pedkNonce, ref log);
+            rt = PL.ralrinor_PEDK(true, group, HexUpper(kn), sign1, HexUpper(deviceNonce), serial, user, pwd, ref xml, ref ap, ref rkn, ref ka, ref kb, ref ce, ref pedkNonce, ref log);
             Console.WriteLine("Job 26: ralrinor_PEDK -> " + rt + ", AP " + ap + ", KB " + kb.Length / 2 + " bytes, KA " + ka.Length / 2 + " bytes, nonce " + pedkNonce);
             string cmd = "";
             r = RALRINOR.RALRINOR_SetKeys(rkn, ap, kb, ka, pedkNonce, "00000000", ref cmd, ref log);
@@ -76,8 +76,8 @@ namespace IDTechSDK.Example
         {
             var key = StandIns.StandInCA.NewKey();
             byte[] cert = StandIns.StandInCA.Issue(new Org.BouncyCastle.Asn1.X509.X509Name("CN=RKI offline"), key.Public).GetEncoded();
-            string nonce = H(StandIns.StandInCA.RandomBytes(8)), cmd = "", log = "";
-            RETURN_CODE r = RALRINOR.Create_SendCertificatesCommandString("IDTECH_VIVOPAY", H(cert), H(cert), ref cmd);
+            string nonce = HexUpper(StandIns.StandInCA.RandomBytes(8)), cmd = "", log = "";
+            RETURN_CODE r = RALRINOR.Create_SendCertificatesCommandString("IDTECH_VIVOPAY", HexUpper(cert), HexUpper(cert), ref cmd);
             Console.WriteLine("Job 27: Create_SendCertificatesCommandString -> " + r + ", " + cmd.Length / 2 + " bytes, starts " + cmd.Substring(0, 12));
             r = RALRINOR.Create_KeyRequestCommandString("IDTECH_VIVOPAY", nonce, ref cmd);
             Console.WriteLine("Job 27: Create_KeyRequestCommandString(nonce " + nonce + ") -> " + r + ", " + cmd);
@@ -118,7 +118,7 @@ namespace IDTechSDK.Example
         static void Job29_CustomKeys(KeyHostStandIn host)
         {
             string user = Environment.UserName + "-rki", reply = "";
-            host.CustomKeys[user] = "KSID=" + H(StandIns.StandInCA.RandomBytes(5)) + ";BDK=" + H(StandIns.StandInCA.RandomBytes(16));
+            host.CustomKeys[user] = "KSID=" + HexUpper(StandIns.StandInCA.RandomBytes(5)) + ";BDK=" + HexUpper(StandIns.StandInCA.RandomBytes(16));
             bool ok = RALRINORWeb.API.GetCustomKeys(true, false, user, ref reply);
             Console.WriteLine("Job 29: GetCustomKeys(" + user + ") -> " + ok + ", code " + reply.Substring(0, 2) + ", keys " + reply.Substring(2));
             // Mistake: an empty user name.

@@ -26,7 +26,7 @@ namespace IDTechSDK.Tests
             IDT_Device.setDeviceType(IDT_Device.getDeviceType(), IDT_Device.getConnectionType(), protocol);
         }
 
-        static string H(byte[] b) { return Common.getHexStringFromBytes(b).ToUpper(); }
+        static string HexUpper(byte[] b) { return Common.getHexStringFromBytes(b).ToUpper(); }
 
         [Fact]
         public void KeyHostInjectsAKeyThroughTheReader()
@@ -64,7 +64,7 @@ namespace IDTechSDK.Tests
             Assert.Equal(32, nonce.Length);
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, RALRINOR.RALRINOR_SendCertificates(Common.getByteArray(cek), Common.getByteArray(csk), ref response));
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, RALRINOR.RALRINOR_KeyRequest(nonce, ref maxkey, ref sign1, ref deviceNonce, ref log));
-            Assert.Equal(PL.RETURN_CODE.RET_OK, PL.ralrinor_PEDK(true, dg, H(maxkey), sign1, H(deviceNonce), sn, user, pwd, ref xml, ref ap, ref kn, ref ka, ref kb, ref ce, ref pedkNonce, ref log));
+            Assert.Equal(PL.RETURN_CODE.RET_OK, PL.ralrinor_PEDK(true, dg, HexUpper(maxkey), sign1, HexUpper(deviceNonce), sn, user, pwd, ref xml, ref ap, ref kn, ref ka, ref kb, ref ce, ref pedkNonce, ref log));
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, RALRINOR.RALRINOR_SetKeys(kn, ap, kb, ka, pedkNonce, "00000000", ref cmd, ref log));
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, RALRINOR.RALRINOR_KeyVerification(pedkNonce, ref kv, ref pedkKA, ref pedknonce, ref log, ref outlog));
             Assert.Equal(pedkNonce, pedknonce);
