@@ -595,21 +595,21 @@ namespace IDTechSDK
 
         public static byte CalculateLRC(byte[] Buffer, int Len)
         {
-            byte LRC = (byte)0;
+            byte LRC = 0;
             if ((Buffer[0] == 0x41) && (Buffer[1] == 0x31) && (Buffer[Len - 1] == 0x00))
             {
-                LRC = (byte)Buffer[5];
+                LRC = Buffer[5];
                 for (int x = 6; x < Len; x++)
                 {
-                    LRC ^= (byte)Buffer[x];
+                    LRC ^= Buffer[x];
                 }
             }
             else
             {
-                LRC = (byte)Buffer[0];
+                LRC = Buffer[0];
                 for (int x = 1; x < Len; x++)
                 {
-                    LRC ^= (byte)Buffer[x];
+                    LRC ^= Buffer[x];
                 }
             }
             return LRC;
