@@ -705,16 +705,12 @@ namespace IDTechSDK
             return combinedArray;
         }
 
-        private static bool inPause = false;
-
         /// <summary>
         /// Delay in ms seconds.
         /// </summary>
         public static void pause(int milliseconds)
         {
-            inPause = true;
             System.Threading.Thread.Sleep(milliseconds);
-            inPause = false;
         }
 
         public static byte[] EncodeStringToBytes(string str)
@@ -753,24 +749,22 @@ namespace IDTechSDK
 
         public static bool CheckPackage(byte[] respBuf, int respLen, ref int respCode)
         {
-            int bufLen = respLen;
-            byte[] buf = respBuf;
-            if (bufLen > 0x00)
+            if (respLen > 0x00)
             {
                 int start = 0x00;
                 int len = 0x00;
-                for (start = 0; start < bufLen; start++)
+                for (start = 0; start < respLen; start++)
                 {
-                    if (buf[start] == 0x31)
+                    if (respBuf[start] == 0x31)
                     {
-                        short pkgLen = buf[start + 1];
-                        pkgLen = (short)((pkgLen << 8) & 0xff00 | buf[start + 2]);
-                        if ((start + pkgLen + 3) > bufLen - 1)
+                        short pkgLen = respBuf[start + 1];
+                        pkgLen = (short)((pkgLen << 8) & 0xff00 | respBuf[start + 2]);
+                        if ((start + pkgLen + 3) > respLen - 1)
                         {
                             return false;
                         }
 
-                        if (buf[start + pkgLen + 2] == 0x32)
+                        if (respBuf[start + pkgLen + 2] == 0x32)
                         {
                             start = start + pkgLen + 3;
                             len = len + pkgLen + 4;
@@ -782,7 +776,7 @@ namespace IDTechSDK
                     }
                 }
 
-                if (len == bufLen)
+                if (len == respLen)
                 {
                     return true;
                 }
