@@ -491,7 +491,7 @@ namespace IDTechSDK
             hex = hex.ToUpper();
             hex = hex.Replace("0X", "");
 
-            int hexChar = 0x00;
+            int hexLength = 0x00;
             byte[] value = new byte[0x00];
 
             foreach (char c in hex)
@@ -507,11 +507,11 @@ namespace IDTechSDK
                 }
             }
 
-            hexChar = hex.Length;
-            value = new byte[hexChar / 2];
-            for (int i = 0x00; i < hexChar; i += 2)
+            hexLength = hex.Length;
+            value = new byte[hexLength / 2];
+            for (int i = 0x00; i < hexLength; i += 2)
             {
-                if ((i + 0x01) < hexChar)
+                if ((i + 0x01) < hexLength)
                 {
                     value[i / 2] = Convert.ToByte(hex.Substring(i, 0x02), 16);
                 }
