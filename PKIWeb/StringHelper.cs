@@ -16,14 +16,12 @@ namespace PKIWeb {
         public string CleanStringArray(string hexstring) {
             string ret = "";
             string[] _arr = hexstring.Split(new char[] { '|' });
-            int i = 0x00;
             StringBuilder sb = new StringBuilder();
             foreach (string key in _arr) {
                 if (!string.IsNullOrEmpty(key.Trim())) {
                     int intValue = Convert.ToInt32(key.Trim(), 16);
                     sb = sb.Append(intValue.ToString("x2") + "|");
                 }
-                i += 1;
             }
             ret = sb.ToString();
             if (ret.Length > 0)
@@ -56,9 +54,8 @@ namespace PKIWeb {
 
         public string ConvertStringToHexString(string _regString) {
             string str = "";
-            string text = _regString;
-            for (int i = 0; i < text.Length; i++) {
-                char c = text[i];
+            for (int i = 0; i < _regString.Length; i++) {
+                char c = _regString[i];
                 str += ((int)c).ToString("x2");
             }
             return str;
@@ -71,7 +68,6 @@ namespace PKIWeb {
         public bool getHexStringFromBytes(byte[] arrayByte, ref string HexString) {
             try {
                 string _str1 = "";
-                int inputArray = arrayByte.Count();
                 for (int i = 0; i < arrayByte.Count(); i += 1) {
                     int number = int.Parse(arrayByte[i].ToString());
                     _str1 = number.ToString("x2");
@@ -165,7 +161,6 @@ namespace PKIWeb {
             string _number1 = "";
             string _number2 = "";
             char[] number = hexString.ToCharArray();
-            int count = number.Count();
 
 
             int x = 0;
@@ -214,9 +209,8 @@ namespace PKIWeb {
 
         public static String ASCIItoHex(String Value) {
             StringBuilder sb = new StringBuilder();
-            string str = Value;
-            for (int i = 0x00; i < str.Length; i += 1) {
-                byte bt = (byte)str[i];
+            for (int i = 0x00; i < Value.Length; i += 1) {
+                byte bt = (byte)Value[i];
                 sb = sb.Append(String.Format("{0:X2}", bt));
             }
 
