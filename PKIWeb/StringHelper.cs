@@ -93,8 +93,8 @@ namespace PKIWeb {
 
         public bool ArrayByteToArrayHex(byte[] arrayByte, ref string[] arrayHex) {
             try {
-                int inputArray = arrayByte.Count();
-                for (int i = 0; i < inputArray; i += 1) {
+                int byteCount = arrayByte.Count();
+                for (int i = 0; i < byteCount; i += 1) {
                     int number = int.Parse(arrayByte[i].ToString());
                     arrayHex[i] += number.ToString("x2");
                 }
@@ -226,10 +226,10 @@ namespace PKIWeb {
             string sM = _minute.ToString("x2");
             string sYear = now.Year.ToString();
             string sYearLow = "";
-            var _b = short.Parse(sYearFull.Substring(2, sYearFull.Length - 2));
-            sYearLow = _b.ToString("x2");
-            var _d = short.Parse(sYearFull.Substring(0, sYearFull.Length - 2));
-            sYear = _d.ToString("x2");
+            var _yearLow = short.Parse(sYearFull.Substring(2, sYearFull.Length - 2));
+            sYearLow = _yearLow.ToString("x2");
+            var _century = short.Parse(sYearFull.Substring(0, sYearFull.Length - 2));
+            sYear = _century.ToString("x2");
             var _month = short.Parse(now.Month.ToString());;
             string sMonth = _month.ToString("x2");
             var _day = short.Parse(now.Day.ToString()); ;
