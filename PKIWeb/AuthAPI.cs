@@ -48,8 +48,7 @@ namespace PKIWeb {
 
                 if (_responseServer.Contains("<ERROR>"))
                 {
-                    PKIWeb.XML X = new XML();
-                    Boolean extractErrorMessage = ExtraErrorXML(_responseServer, ref response);
+                    ExtraErrorXML(_responseServer, ref response);
 
                     return false;
                 }
@@ -58,8 +57,7 @@ namespace PKIWeb {
 
                 if (_responseText.Contains("<ERROR>"))
                 {
-                    XML X = new XML();
-                    Boolean extractErrorMessage = ExtraErrorXML(_responseText, ref response);
+                    ExtraErrorXML(_responseText, ref response);
                     return false;
                 }
 
@@ -146,8 +144,7 @@ namespace PKIWeb {
 
             if (_responseServer.Contains("<ERROR>"))
             {
-                PKIWeb.XML X = new XML();
-                Boolean extractErrorMessage = ExtraErrorXML(_responseServer, ref strOutputLog);
+                ExtraErrorXML(_responseServer, ref strOutputLog);
 
                 return false;
             }
@@ -156,8 +153,7 @@ namespace PKIWeb {
 
             if (_responseText.Contains("<ERROR>"))
             {
-                XML X = new XML();
-                Boolean extractErrorMessage = ExtraErrorXML(_responseText, ref strOutputLog);
+                ExtraErrorXML(_responseText, ref strOutputLog);
                 return false;
             }
 

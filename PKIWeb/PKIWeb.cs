@@ -72,7 +72,6 @@ namespace PKIWeb
                     }
 
                     certlist = new string[16];
-                    string[] valuelist = new string[16];
                     XMLParser xmlParser = new XMLParser();
 
                     if (soapResult.Contains("<ErrorCode>"))
@@ -83,7 +82,6 @@ namespace PKIWeb
                     else
                     {
                         Array.Resize(ref certlist, 16);
-                        Array.Resize(ref valuelist, 16);
 
                         rt = RETURN_CODE.RETURN_CODE_FAIL;
                         if (xmlParser.ParseXMLString(soapResult, "ChildCert", ref certlist, ref certvalue))
@@ -160,7 +158,6 @@ namespace PKIWeb
                     }
 
                     certlist = new string[64];
-                    string[] valuelist = new string[64];
                     XMLParser xmlParser = new XMLParser();
 
                     if (soapResult.Contains("<ErrorCode>"))
@@ -171,7 +168,6 @@ namespace PKIWeb
                     else
                     {
                         Array.Resize(ref certlist, 64);
-                        Array.Resize(ref valuelist, 64);
 
                         rt = RETURN_CODE.RETURN_CODE_FAIL;
                         if (xmlParser.ParseXMLString(soapResult, "ChildCert", ref certlist, ref certvalue))
@@ -670,7 +666,7 @@ namespace PKIWeb
             i = 0;
             for (; i <= (nodelist.Count - 5);)
             {
-                string x = nodelist[i].ChildNodes.Item(5).InnerText.Trim();
+                nodelist[i].ChildNodes.Item(5).InnerText.Trim();
                 certlist[i] = nodelist[i].ChildNodes.Item(1).InnerText.Trim().ToUpper();
                 valuelist[i] = nodelist[i].ChildNodes.Item(2).InnerText.Trim().ToUpper();
                 i = i + 4;
@@ -698,7 +694,6 @@ namespace PKIWeb
             XmlDocument docx = new XmlDocument();
             docx.XmlResolver = null;
 
-            int cnt = 0;
             docx.LoadXml(XMLstring);
             
             XmlNodeList nodelist = docx.SelectNodes(tagname);
@@ -715,7 +710,6 @@ namespace PKIWeb
                     XmlNode node = root.ChildNodes[i];
                     fieldlist0.Add(node.Name.ToString());
                     valuelist0.Add(node.InnerText.ToString());
-                    cnt = cnt + 1;
                 }
             }
             Array.Resize(ref fieldlist, fieldlist0.Count());
@@ -802,7 +796,7 @@ namespace PKIWeb
             Array.Resize(ref valuelist, ilist);
             for (i = 0; i <= nodelist.Count - 6;)
             {
-                string x = nodelist[i].ChildNodes.Item(2).InnerText.Trim();
+                nodelist[i].ChildNodes.Item(2).InnerText.Trim();
                 certlist[i] = nodelist[i].ChildNodes.Item(1).InnerText.Trim();
                 valuelist[i] = nodelist[i].ChildNodes.Item(2).InnerText.Trim();
                 i = i + 3;
@@ -846,7 +840,7 @@ namespace PKIWeb
             i = 0;
             while (i <= (nodelist.Count - 5))
             {
-                string x = nodelist[i].ChildNodes.Item(5).InnerText.Trim();
+                nodelist[i].ChildNodes.Item(5).InnerText.Trim();
                 certlist[i] = nodelist[i].ChildNodes.Item(1).InnerText.Trim().ToUpper();
                 valuelist[i] = nodelist[i].ChildNodes.Item(2).InnerText.Trim().ToUpper();
                 i = i + 4;
@@ -882,7 +876,7 @@ namespace PKIWeb
             Array.Resize(ref valuelist, ilist);
             for (i = 0; i < nodelist.Count; )
             {
-                string x = nodelist[i].ChildNodes.Item(1).InnerText.Trim();
+                nodelist[i].ChildNodes.Item(1).InnerText.Trim();
                 fieldlist[i] = nodelist[i].ChildNodes.Item(1).InnerText.Trim();
                 valuelist[i] = nodelist[i].ChildNodes.Item(2).InnerText.Trim();
                 i = i + 1;
