@@ -764,7 +764,6 @@ namespace SelnoLor {
         public static IDTechSDK.RETURN_CODE Create_KeyRequestCommandString(string deviceProtocol,string rkmsNonce,ref string strCommand)
         {
             byte[] response = new byte[0];
-            byte[] tempKekIdtech;
             strCommand = "";
             //  Form Command to be Sent
             if (deviceProtocol == "IDTECH_VIVOPAY")
@@ -794,7 +793,6 @@ namespace SelnoLor {
         public static IDTechSDK.RETURN_CODE Create_KeyRequestCommandStringFunctionID(string rkmsNonce, string functionID, ref string strCommand)
         {
             byte[] response = new byte[0];
-            byte[] tempKekIdtech;
             strCommand = "";
             RALRINORUtility.RALRINOR ralrinor = new RALRINORUtility.RALRINOR();
             if (ralrinor.cmdStringKeyRequestWithFunctionID(rkmsNonce, functionID, ref strCommand))
@@ -812,7 +810,6 @@ namespace SelnoLor {
                 return (IDTechSDK.RETURN_CODE)1;
             }
             byte[] response = new byte[0];
-            byte[] tempKek1;
             byte[] SC = { 0 };
 
             rkmsSC = IDTechSDK.Common.getHexStringFromBytes(SC);
@@ -864,7 +861,6 @@ namespace SelnoLor {
                 return (IDTechSDK.RETURN_CODE)1;
             }
             byte[] response = new byte[0];
-            byte[] tempKek1;
             byte[] SC = { 0 };
 
             rkmsSC = IDTechSDK.Common.getHexStringFromBytes(SC);

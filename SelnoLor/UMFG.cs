@@ -180,8 +180,6 @@ namespace SelnoLor
             byte[] cObjSignCSR = null;
 
             byte[] cNestedTLV = new byte[32];
-            byte[] cAesKeycrypto = null;
-            byte[] b = null;
             int retry = 3;
             RETURN_CODE rt;
             IDT_DEVICE_Types devType;
@@ -276,8 +274,6 @@ namespace SelnoLor
             byte[] cObjSignCSR = null;
 
             byte[] cNestedTLV = new byte[32];
-            byte[] cAesKeycrypto = null;
-            byte[] b = null;
             RETURN_CODE rt;
             DEVICE_PROTOCOL_Types prototype = IDT_Device.getProtocolType();
             IDT_DEVICE_Types devType = IDT_Device.getDeviceType();
@@ -504,8 +500,6 @@ namespace SelnoLor
         public static RETURN_CODE StartSecureTask(ref string strResponse)
         {
             byte[] respBuffer = new byte[32];
-            byte[] cObjSignCSR = null;
-            byte[] cNestedTLV = new byte[32];
 
             DEVICE_PROTOCOL_Types prottype = IDT_Device.getProtocolType();
             string command = SCMD.STARTSECURETASK;
@@ -533,8 +527,6 @@ namespace SelnoLor
         public static RETURN_CODE EndSecureTask(ref string strResponse)
         {
             byte[] respBuffer = new byte[32];
-            byte[] cObjSignCSR = null;
-            byte[] cNestedTLV = new byte[32];
 
             DEVICE_PROTOCOL_Types prottype = IDT_Device.getProtocolType();
             string command = SCMD.ENDSECURETASK;
@@ -802,8 +794,6 @@ namespace SelnoLor
         public static RETURN_CODE UMFG_ActivateDeviceSecurityNGA(ref byte[] signCSR, ref String strResponse, ref string strCommand)
         {
             byte[] nb_respBuffer = new byte[32];
-            byte[] cObjSignCSR = null;
-            byte[] cNestedTLV = new byte[32];
             RETURN_CODE rt;
             try
             {
