@@ -14,11 +14,9 @@ namespace SelnoLor
             string separator1 = "-";
             string separator2 = "-";
             string separator3 = "-";
-            string yearText = utcdate.Year.ToString();
             string newyear = "";
 
             newyear = short.Parse((year.Substring(2, year.Length - 2))).ToString();
-            string newyear3 = short.Parse((yearText.Substring(2, year.Length - 2))).ToString();
 
             string month = short.Parse((utcdate.Month.ToString())).ToString();
             string day = short.Parse((utcdate.Day.ToString())).ToString();
@@ -78,17 +76,16 @@ namespace SelnoLor
             string separator1 = "-";
             string separator2 = "-";
             string separator3 = "-";
-            var myyear = mydate.Year;
             string newyear = "";
 
             newyear = year.Substring(2, year.Length - 2).ToString();
 
-            string month = mydate.Month.ToString().ToString();
+            string month = mydate.Month.ToString();
             if (int.Parse(month) < 10)
             {
                 month = "0" + month;
             }
-            string day = mydate.Day.ToString().ToString();
+            string day = mydate.Day.ToString();
             if (int.Parse(day) < 10)
             {
                 day = "0" + day;
