@@ -123,7 +123,7 @@ namespace SelnoLor
                 }
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -158,7 +158,7 @@ namespace SelnoLor
                     arrayHex[i] = arrayHex[i] + value.ToString("x2");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }

@@ -846,7 +846,7 @@ namespace SelnoLor
 
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 rt = RETURN_CODE.RETURN_CODE_DO_FAIL;
             }
@@ -933,7 +933,7 @@ namespace SelnoLor
                 strResponse = "UMFG_ActivateDeviceSecurity ok \r\n";
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 rt = RETURN_CODE.RETURN_CODE_DO_FAIL;
             }
