@@ -180,13 +180,13 @@ namespace RALRINORUtility
         private static bool IsHexDigit(char c)
         {
             int numChar;
-            int numA = Convert.ToInt32((char)0x30);
-            int num1 = Convert.ToInt32((char)0x41);
+            int codeOfZero = Convert.ToInt32((char)0x30);
+            int codeOfA = Convert.ToInt32((char)0x41);
             c = char.ToUpper(c);
             numChar = Convert.ToInt32(c);
-            if (numChar >= numA && numChar < numA + 10)
+            if (numChar >= codeOfZero && numChar < codeOfZero + 10)
                 return true;
-            if (numChar >= num1 && numChar < num1 + 6)
+            if (numChar >= codeOfA && numChar < codeOfA + 6)
                 return true;
             return false;
         }
