@@ -20,7 +20,6 @@ namespace RALRINORUtility
         public string CleanStringArray(string hexstring)
         {
             string[] arrayHex = hexstring.Split(' ');
-            int nCtrlIncrementer = 0;
             string tempString = "";
             StringBuilder tempData = new StringBuilder();
 
@@ -32,7 +31,6 @@ namespace RALRINORUtility
                     int strLen = Convert.ToInt32(item.Trim(), 16);
                     tempData.Append(strLen.ToString("x2") + " ");
                 }
-                nCtrlIncrementer++;
             }
             tempString = tempData.ToString();
             if (tempString.Length > 0)
@@ -42,9 +40,8 @@ namespace RALRINORUtility
         public byte[] GetBytes(string hexString)
         {
             string hexstr = "";
-            foreach (var item in hexString)
+            foreach (var c in hexString)
             {
-                char c = item;
                 if (IsHexDigit(c))
                     hexstr += c;
             }
@@ -72,9 +69,8 @@ namespace RALRINORUtility
         public string ConvertStringToHexString(string _regString)
         {
             string _newString = "";
-            foreach (var item in _regString)
+            foreach (var c in _regString)
             {
-                char c = item;
                 _newString += ((int)c).ToString("x2");
             }
             return _newString;
@@ -89,7 +85,6 @@ namespace RALRINORUtility
             try
             {
                 string tmp = "";
-                int length = arrayByte.Count();
                 for (int ctr = 0; ctr < arrayByte.Count(); ctr += 1)
                 {
                     int a = int.Parse(arrayByte[ctr].ToString());
@@ -120,7 +115,6 @@ namespace RALRINORUtility
         {
             try
             {
-                int length = arrayByte.Count();
                 int ctr = 0;
 
                 while (ctr < arrayByte.Count())
@@ -144,9 +138,8 @@ namespace RALRINORUtility
         {
             string hexstr = "";
             string commaHex = "";
-            foreach (var item in hexString)
+            foreach (var c in hexString)
             {
-                char c = item;
                 if (IsHexDigit(c))
                     hexstr += c;
             }
