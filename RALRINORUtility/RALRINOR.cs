@@ -27,7 +27,6 @@ namespace RALRINORUtility
         {
             int o = int.Parse(offset1);
             int t = int.Parse(offset2);
-            int h = (t << 8);
             int len = o + (t << 8);
             return len;
         }
@@ -142,7 +141,6 @@ namespace RALRINORUtility
                     if (first == HOST_TO_CHIPCARDREADER.ToString())
                     {
                         startFF = 2;
-                        string second = response[startFF].ToString();
                         string checkfirstPart = "0x" + response[startFF].ToString("x2");
 
                         if (checkfirstPart == GET_NONCE)
@@ -150,7 +148,6 @@ namespace RALRINORUtility
                             startFF = 4;
                             int l1 = int.Parse(response[startFF].ToString());
                             int l2 = int.Parse(response[startFF + 1].ToString());
-                            int lValue = l2 << 8;
                             int actualDataLen = l1 + (l2 << 8);
                             Array.Resize(ref arrayData, actualDataLen);
                             //parse data
@@ -218,7 +215,7 @@ namespace RALRINORUtility
             try
             {
                 string[] arrayHex = null;
-                bool isDone = stringUtil.StringToArray(hexstring, ref arrayHex);
+                stringUtil.StringToArray(hexstring, ref arrayHex);
                 int startFF = 0;
 
                 if (arrayHex.Length > startFF + 6)
@@ -275,7 +272,7 @@ namespace RALRINORUtility
             try
             {
                 string[] arrayHex = null;
-                bool isDone = stringUtil.StringToArray(hexstring, ref arrayHex);
+                stringUtil.StringToArray(hexstring, ref arrayHex);
                 int startFF = 0;
                 if (arrayHex.Length > startFF + 6)
                 {
