@@ -111,7 +111,7 @@ namespace RALRINORUtility
             FileStream f = new FileStream(fileName, FileMode.Open, FileAccess.Read);
             int size = (int)f.Length;
             byte[] data = new byte[size];
-            size = f.Read(data, 0, size);
+            f.Read(data, 0, size);
             f.Close();
             return data;
         }

@@ -30,7 +30,7 @@ namespace RALRINORUtility
             string HexWrittenFilePath = Path.GetTempPath();
             string WrittenPath = Path.Combine(HexWrittenFilePath, HexWrittenFileName);
 
-            bool IsFileCreated = CreateIOFile(HexWrittenFileName, HexWrittenFilePath);
+            CreateIOFile(HexWrittenFileName, HexWrittenFilePath);
 
             string parsedText = null;
             int streamReadCtrl = 0;

@@ -12,7 +12,7 @@ namespace RALRINORUtility
         }
         public string startRALRINOR()
         {
-            CommandHelper obj = new CommandHelper();
+            new CommandHelper();
             string test = "START 2016";
             return test;
         }
