@@ -145,7 +145,6 @@ namespace RALRINORUtility
 
             calcData = string.Join("", hexarray);
 
-            string hexData = string.Join(",", hexarray);
 
             return true;
         }
@@ -391,7 +390,6 @@ namespace RALRINORUtility
                 signHostData.CopyTo(concatenatedCommandData, index);
 
                 setKeyData = string.Join(",", concatenatedCommandData);
-                int lengthofConcatenatedCommands = concatenatedCommandData.Count();
 
                 try
                 {
@@ -477,7 +475,6 @@ namespace RALRINORUtility
                 signHostData.CopyTo(concatenatedCommandData, index);
 
                 setKeyData = string.Join(",", concatenatedCommandData);
-                int lengthofConcatenatedCommands = concatenatedCommandData.Count();
 
                 _commandString = packageCommandWithFunctionID(setKeyData, functionID, "36");
                 return true;
@@ -552,7 +549,6 @@ namespace RALRINORUtility
                 signHostData.CopyTo(concatenatedCommandData, index);
 
                 setKeyData = string.Join(",", concatenatedCommandData);
-                int lengthofConcatenatedCommands = concatenatedCommandData.Count();
 
                 _commandString = packageCommandNonce(setKeyData, "27", "36");
                 
@@ -643,7 +639,6 @@ namespace RALRINORUtility
 
 
                 responseData = string.Join(",", commandString);
-                int l = commandString.Count();
                 int l1 = _dataArray.Count();
                 if (l1 == 1)
                 {
@@ -706,8 +701,6 @@ namespace RALRINORUtility
 
 
                 responseData = string.Join(",", commandString);
-                int l = commandString.Count();
-                int l1 = _dataArray.Count();
                 _commandString = packageCommandDataForSigning(responseData, _task, _function);
                 bsuccess = true;
             }
@@ -757,8 +750,6 @@ namespace RALRINORUtility
 
 
                 hexCommand = string.Join(",", commandString);
-                int l = commandString.Count();
-                int l1 = _dataArray.Count();
                 _commandString = packageCommandDataWithSignature(hexCommand, _task, _function, _signdata);
                 bsuccess = true;
             }
@@ -1267,7 +1258,6 @@ namespace RALRINORUtility
 
         private bool cmdKeyRequest(ref string _commandString)
         {
-            string[] responseArray = new string[20];
             string[] arrayresponse = new string[50];
             string fmepSNo = stringUtil.Formatx2(Constants.FMEP_SERIALNO);
             bool bsuccess = setStringDataCommand(fmepSNo, ref arrayresponse);
