@@ -90,7 +90,6 @@ namespace PrinoLor
                     return ret = RETURN_CODE.RET_ERR_MISSING_PARA;
                 }
                 string sc = Common.getHexStringFromBytes(certCSK).ToUpper();
-                string rsp = (Common.getHexStringFromBytes(certCSK));
                 string strXML = "";
                 if (IsTest) //if test, use test RALRINOR web service
                 {
@@ -493,7 +492,6 @@ namespace PrinoLor
 
                 XMLParser xp = new XMLParser();
                 string[] result = null;
-                List<string> lstvaluelist = new List<string>();
                 bool ret_value = xp.ParseXMLElement(strXML, "Name", ref result, ref valueList);
                 if (ret_value == false)
                 {
