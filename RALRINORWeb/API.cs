@@ -1499,7 +1499,7 @@ namespace RALRINORWeb
                 return IDTechSDK.RETURN_CODE.RETURN_CODE_DO_FAILURE;
             }
 
-            if (RKMresponse.Substring(0, 2) == "89")
+            if (RKMresponse.Substring(0, 2) == CmdString.SuccessCode)
             {
                 strOutputLog += "\r\n\r\nRALRINOR Success.";
                 RKMresponse = RKMresponse.Substring(keyreqStart, RKMresponse.Length - keyreqStart);
@@ -1668,7 +1668,7 @@ namespace RALRINORWeb
                 return IDTechSDK.RETURN_CODE.RETURN_CODE_DO_FAILURE;
             }
 
-            if (RKMresponse.Substring(0, 2) == "89")
+            if (RKMresponse.Substring(0, 2) == CmdString.SuccessCode)
             {
                 strOutputLog += "\r\n\r\nRALRINOR Success.";
                 RKMresponse = RKMresponse.Substring(keyreqStart, RKMresponse.Length - keyreqStart);
@@ -1849,7 +1849,7 @@ namespace RALRINORWeb
                 }
                 else
                 {
-                    retVal2 = IDTechSDK.IDT_SpectrumPro.SharedController.device_sendDataCommand_ext("5565" + data, false, ref rec2, waittime, false);
+                    retVal2 = IDTechSDK.IDT_SpectrumPro.SharedController.device_sendDataCommand_ext(CmdString.KEYReuqestCommand + data, false, ref rec2, waittime, false);
                 }
 
                 if (retVal2 == IDTechSDK.RETURN_CODE.RETURN_CODE_DO_SUCCESS)
