@@ -320,7 +320,6 @@ namespace RALRINORWeb
             IDTechSDK.RETURN_CODE ret;
             string funcID = CmdString.CALEFuncID;
             string keyreq = "";
-            string ksid = "";
             byte[] recdata = null;
             byte[] rec = new byte[1024];
             string request = "";
@@ -464,7 +463,6 @@ namespace RALRINORWeb
             IDTechSDK.RETURN_CODE ret;
             string funcID = CmdString.CALEFuncID;
             string keyreq = "";
-            string ksid = "";
             byte[] recdata = null;
             byte[] rec = new byte[1024];
             string request = "";
@@ -1357,7 +1355,6 @@ namespace RALRINORWeb
             IDTechSDK.RETURN_CODE retVal;
             string funcID = CmdString.FCIDG;
             string keyreq = "";
-            string ksid = "";
             byte[] recdata = null;
             byte[] rec = new byte[512];
             string request = "";
@@ -1528,7 +1525,6 @@ namespace RALRINORWeb
             IDTechSDK.RETURN_CODE retVal;
             string funcID = CmdString.FCIDG;
             string keyreq = "";
-            string ksid = "";
             byte[] recdata = null;
             byte[] rec = new byte[512];
             string request = "";
@@ -1957,7 +1953,6 @@ namespace RALRINORWeb
             IDTechSDK.RETURN_CODE retVal;
             string funcID = CmdString.FCNGA;
             string keyreq = "";
-            string ksid = "";
             byte[] rec = new byte[256];
             string request = "";
             byte[] cert = null;
@@ -1965,7 +1960,6 @@ namespace RALRINORWeb
             rkmsBB = "";
 
             request = CmdString.SC + CmdString.DEVID + "=" + serialnum + CmdString.SEP + CmdString.DEVCER + "=" + stringCSK + CmdString.SEP + CmdString.DEVCE2 + "=" + stringCEK;
-            string ksn = "";
             if (!ProcessRALRINOR(isTest, isMfg, request, ref RKMresponse))
             {
                 strOutputLog += RKMresponse + ";";
