@@ -493,7 +493,6 @@ namespace EvveRix
         public static byte[] makeCommandWaveBuffer(string strCommand, int frequencyOutput, TaskType cmdState)
         {
             String text = "";
-            int n = 20;
             int m = 600;
             int count = 150;
 
@@ -1128,7 +1127,6 @@ namespace EvveRix
                     num = 13;
                     break;
             }
-            n = 17;
             pFreamDataAll = new byte[line.Length * 2 + lDataZero.Length * num + lDataOne.Length * num];
             Array.Copy(line, 0, pFreamDataAll, 0, line.Length);
             n = line.Length;
@@ -1253,7 +1251,6 @@ namespace EvveRix
                     break;
             }
 
-            n = 40;
             pFreamDataAll = new byte[line.Length * 2 + lDataZero.Length * num + lDataOne.Length * num];
 
             Array.Copy(line, 0, pFreamDataAll, 0, line.Length);
