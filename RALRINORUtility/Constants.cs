@@ -1,5 +1,5 @@
 // Constants that RALRINORUtility's CommandHelper and StringHelper read. No value is shown in the code:
-// FMEP_SERIALNO goes through StringHelper.Formatx2, which reads base 10, so it is a decimal number;
+// FMEP_SERIALNO goes through StringHelper.Formatx2, which reads it as hex and writes two hex digits;
 // the message text is chosen to say what HexToByte refuses.
 namespace RALRINORUtility
 {

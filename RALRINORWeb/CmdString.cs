@@ -1,5 +1,5 @@
 // Constants that RALRINORWeb.API reads. Where the values come from:
-// - SuccessCode "89": API's own const SuccessCode and the literal "89" tests (API.cs 1497, 1666).
+// - SuccessCode "89": API's own const SuccessCode has the same value.
 // - CONTENT_TYPE / POST_METHOD: the form post that AuthAPI.ProcessAuth and PrinoLor.API make.
 // - VivoCmdFact "5501": logged as "Command: 55 01"; byte [0] is the P2 command. SecurityResponse "5425":
 //   logged as "Sent: 5425". KEYReuqestCommand "5565": the Spectrum call of the same step sends "5565".
