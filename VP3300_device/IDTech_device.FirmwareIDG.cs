@@ -83,7 +83,7 @@ namespace VP3300_device
         {
             IDTechComm comm = IDTechComm.currentComm("");
 
-            string s = IDT_Device._ip;
+            string ip = IDT_Device._ip;
             int packetOffset = 0;
 
             //Split the string into lines
@@ -118,7 +118,7 @@ namespace VP3300_device
             {
                 if (comm != null)
                     comm.firmwareUpdate = false;
-                IDT_Device.sendFirmwareUpdateCallback(IDT_Device._deviceType, null, RETURN_CODE.RETURN_CODE_DO_FAIL, s);
+                IDT_Device.sendFirmwareUpdateCallback(IDT_Device._deviceType, null, RETURN_CODE.RETURN_CODE_DO_FAIL, ip);
                 return;
             }
 
@@ -135,35 +135,35 @@ namespace VP3300_device
             for (int x = 0; x < lines.Length; x++)
                 if (lines[x].StartsWith(":10") || lines[x].StartsWith(":20000000"))
                 {
-                    byte[] m = Common.getByteArray(lines[x].Substring(9));
-                    int nn = packetLength(m, 0 - swapOffset);
-                    if (nn < 0 || packetOffset >= packetArray.Length || !hasPacketData(m, positionSwap, 0, nn + 16))
+                    byte[] packetBytes = Common.getByteArray(lines[x].Substring(9));
+                    int packetLen = packetLength(packetBytes, 0 - swapOffset);
+                    if (packetLen < 0 || packetOffset >= packetArray.Length || !hasPacketData(packetBytes, positionSwap, 0, packetLen + 16))
                     {
                         wellFormed = false;
                         break;
                     }
-                    packetArray[packetOffset] = new byte[nn + 16];
+                    packetArray[packetOffset] = new byte[packetLen + 16];
 
                     if (positionSwap)
                     {
-                        int w = 0, v = 17;
-                        while (w < packetArray[packetOffset].Length)
+                        int written = 0, read = 17;
+                        while (written < packetArray[packetOffset].Length)
                         {
-                            if (v % 2 != 0)
-                                packetArray[packetOffset][w++] = m[v];
-                            v += 1;
+                            if (read % 2 != 0)
+                                packetArray[packetOffset][written++] = packetBytes[read];
+                            read += 1;
                         }
                     }
                     else
-                        Array.Copy(m, packetArray[packetOffset], packetArray[packetOffset].Length);
+                        Array.Copy(packetBytes, packetArray[packetOffset], packetArray[packetOffset].Length);
 
                     packetOffset++;
                 }
                 else if (lines[x].StartsWith(":08" + "8000"))
                 {
-                    byte[] a = Common.getByteArray(lines[x].Substring(9));
-                    int len = packetLength(a, 0 - swapOffset);
-                    if (len < 0 || !hasPacketData(a, positionSwap, 0, len + 8 * 2))
+                    byte[] lineBytes = Common.getByteArray(lines[x].Substring(9));
+                    int len = packetLength(lineBytes, 0 - swapOffset);
+                    if (len < 0 || !hasPacketData(lineBytes, positionSwap, 0, len + 8 * 2))
                     {
                         wellFormed = false;
                         break;
@@ -171,58 +171,57 @@ namespace VP3300_device
                     packet32768 = new byte[len + 8 * 2];
                     if (positionSwap)
                     {
-                        int w = 0, v = 17;
-                        while (w < packet32768.Length)
+                        int written = 0, read = 17;
+                        while (written < packet32768.Length)
                         {
-                            if (v % 2 != 0)
-                                packet32768[w++] = a[v];
-                            v += 1;
+                            if (read % 2 != 0)
+                                packet32768[written++] = lineBytes[read];
+                            read += 1;
                         }
                     }
                     else
-                        Array.Copy(a, packet32768, packet32768.Length);
+                        Array.Copy(lineBytes, packet32768, packet32768.Length);
                 }
                 else if (lines[x].StartsWith(":08" + "9C40"))
                 {
-                    byte[] a = Common.getByteArray(lines[x].Substring(9));
-                    int len = packetLength(a, 0 - swapOffset);
-                    if (len < 0 || !hasPacketData(a, false, 0 - swapOffset, len + 8 * 2))
+                    byte[] lineBytes = Common.getByteArray(lines[x].Substring(9));
+                    int len = packetLength(lineBytes, 0 - swapOffset);
+                    if (len < 0 || !hasPacketData(lineBytes, false, 0 - swapOffset, len + 8 * 2))
                     {
                         wellFormed = false;
                         break;
                     }
                     packet40000 = new byte[len + 8 * 2];
-                    Array.Copy(a, 0 - swapOffset, packet40000, 0, packet40000.Length);
+                    Array.Copy(lineBytes, 0 - swapOffset, packet40000, 0, packet40000.Length);
                 }
                 else if (lines[x].StartsWith(":18" + "C350") || lines[x].StartsWith(":080C35"))
                 {
-                    byte[] a = Common.getByteArray(lines[x].Substring(9));
-                    int len = packetLength(a, 0 - swapOffset);
-                    if (len < 0 || !hasPacketData(a, false, 4 - swapOffset, len + 4 + 12))
+                    byte[] lineBytes = Common.getByteArray(lines[x].Substring(9));
+                    int len = packetLength(lineBytes, 0 - swapOffset);
+                    if (len < 0 || !hasPacketData(lineBytes, false, 4 - swapOffset, len + 4 + 12))
                     {
                         wellFormed = false;
                         break;
                     }
                     packet50016 = new byte[len + 4 + 12];
-                    Array.Copy(a, 4 - swapOffset, packet50016, 0, packet50016.Length);
+                    Array.Copy(lineBytes, 4 - swapOffset, packet50016, 0, packet50016.Length);
                 }
 
             if (!wellFormed || packetOffset != packetArray.Length || packet32768 == null || packet40000 == null || packet50016 == null)
             {
                 if (comm != null)
                     comm.firmwareUpdate = false;
-                IDT_Device.sendFirmwareUpdateCallback(IDT_Device._deviceType, null, RETURN_CODE.RETURN_CODE_DO_FAIL, s);
+                IDT_Device.sendFirmwareUpdateCallback(IDT_Device._deviceType, null, RETURN_CODE.RETURN_CODE_DO_FAIL, ip);
                 return;
             }
 
-            int u = packetArray.Length;
+            int packetCount = packetArray.Length;
 
             byte[] data = new byte[5];
             //0x22  6   Update Start               3   0x0102 = appl, 0x03 = flash
-            data[1] = (byte)((u - 1) >> 8 & (0xff));
-            data[2] = (byte)((u - 1) & (0xff));
+            data[1] = (byte)((packetCount - 1) >> 8 & (0xff));
+            data[2] = (byte)((packetCount - 1) & (0xff));
 
-            byte[] data2 = data;
             RETURN_CODE tempReturn = RETURN_CODE.RETURN_CODE_DO_FAIL;
             IDT_DEVICE_Types deviceTypeSave = IDT_Device._deviceType;
             DEVICE_INTERFACE_Types connectionTypeSave = IDT_Device._connectionType;
@@ -231,13 +230,13 @@ namespace VP3300_device
             {
                 if (comm != null)
                     comm.firmwareUpdate = false;
-                IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data2, tempReturn, s);
+                IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data, tempReturn, ip);
                 return;
             }
 
             if (comm != null)
                 comm.firmwareUpdate = true;
-            IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data2, RETURN_CODE.RETURN_CODE_OK, s);
+            IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data, RETURN_CODE.RETURN_CODE_OK, ip);
 
             IDT_DEVICE_Types tempDeviceType = IDT_Device.getDeviceType();
             DEVICE_INTERFACE_Types tempInterfaceType = IDT_Device.getConnectionType();
@@ -253,7 +252,7 @@ namespace VP3300_device
                 {
                     if (comm != null)
                         comm.firmwareUpdate = false;
-                    IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data2, tempReturn, s);
+                    IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data, tempReturn, ip);
                     return;
                 }
                 Profile.closeAllDevices();
@@ -270,7 +269,7 @@ namespace VP3300_device
             {
                 if (comm != null)
                     comm.firmwareUpdate = false;
-                IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data2, tempReturn, s);
+                IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data, tempReturn, ip);
                 return;
             }
             Common.pause(300);
@@ -281,7 +280,7 @@ namespace VP3300_device
             {
                 if (comm != null)
                     comm.firmwareUpdate = false;
-                IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data2, tempReturn, s);
+                IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data, tempReturn, ip);
                 return;
             }
             Common.pause(300);
@@ -292,41 +291,41 @@ namespace VP3300_device
             {
                 if (comm != null)
                     comm.firmwareUpdate = false;
-                IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data2, tempReturn, s);
+                IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data, tempReturn, ip);
                 return;
             }
             Common.pause(300);
 
             // send actual lines with data
             //0x22  5   Load Data To Be Programmed 5   Encoded firmware
-            for (int w = 0; w < packetArray.Length; w ++)
+            for (int packetIndex = 0; packetIndex < packetArray.Length; packetIndex ++)
             {
-                data2[1] = (byte)(w >> 8 & (0xff));
-                data2[2] = (byte)(w & (0xff));
-                data2[3] = (byte)((u - 1) >> 8 & (0xff));
-                data2[4] = (byte)((u - 1) & (0xff));
-                tempReturn = device_sendDataCommand_ext(Common.getHexStringFromBytes(packetArray[w]), false, ref parsedResponse, 1500, true);
+                data[1] = (byte)(packetIndex >> 8 & (0xff));
+                data[2] = (byte)(packetIndex & (0xff));
+                data[3] = (byte)((packetCount - 1) >> 8 & (0xff));
+                data[4] = (byte)((packetCount - 1) & (0xff));
+                tempReturn = device_sendDataCommand_ext(Common.getHexStringFromBytes(packetArray[packetIndex]), false, ref parsedResponse, 1500, true);
                 if (tempReturn == RETURN_CODE.RETURN_CODE_RETRY)
                 {
                     //0x22  5   Load Data To Be Programmed 5   Encoded firmware
                     Common.pause(500);
-                    tempReturn = device_sendDataCommand_ext(Common.getHexStringFromBytes(packetArray[w]), false, ref parsedResponse, 1500, true);
+                    tempReturn = device_sendDataCommand_ext(Common.getHexStringFromBytes(packetArray[packetIndex]), false, ref parsedResponse, 1500, true);
                 }
                 if (tempReturn != RETURN_CODE.RETURN_CODE_OK)
                 {
                     Common.pause(300);
-                    tempReturn = device_sendDataCommand_ext(Common.getHexStringFromBytes(packetArray[w]), false, ref parsedResponse, 1500, true);
+                    tempReturn = device_sendDataCommand_ext(Common.getHexStringFromBytes(packetArray[packetIndex]), false, ref parsedResponse, 1500, true);
                     if (tempReturn == RETURN_CODE.RETURN_CODE_RETRY)
                     {
                         //0x22  5   Load Data To Be Programmed 5   Encoded firmware
                         Common.pause(500);
-                        tempReturn = device_sendDataCommand_ext(Common.getHexStringFromBytes(packetArray[w]), false, ref parsedResponse, 1500, true);
+                        tempReturn = device_sendDataCommand_ext(Common.getHexStringFromBytes(packetArray[packetIndex]), false, ref parsedResponse, 1500, true);
                     }
                     if (tempReturn != RETURN_CODE.RETURN_CODE_OK)
                     {
                         if (comm != null)
                             comm.firmwareUpdate = false;
-                        IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data2, tempReturn, s);
+                        IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data, tempReturn, ip);
                         Profile.closeAllDevices();
                         Common.pause(2000);
                         Profile.discoverDevice();
@@ -337,10 +336,10 @@ namespace VP3300_device
                 }
 
                 //send progress
-                IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data2, RETURN_CODE.RETURN_CODE_DO_CONTINUE, s);
+                IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data, RETURN_CODE.RETURN_CODE_DO_CONTINUE, ip);
             } // ends for loop
             //send final packet if did not fall out of for loop from error
-            IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data2, RETURN_CODE.RETURN_CODE_DO_NEXT, s);
+            IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data, RETURN_CODE.RETURN_CODE_DO_NEXT, ip);
 
             // send line 50016
             tempReturn = device_sendDataCommand_ext(Common.getHexStringFromBytes(packet50016), false, ref parsedResponse, 1500, true);
@@ -349,7 +348,7 @@ namespace VP3300_device
             {
                 if (comm != null)
                     comm.firmwareUpdate = false;
-                IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data2, tempReturn, s);
+                IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data, tempReturn, ip);
                 Profile.closeAllDevices();
                 Common.pause(2000);
                 Profile.discoverDevice();
@@ -369,26 +368,26 @@ namespace VP3300_device
             if (comm != null)
                 comm.firmwareUpdate = false;
 
-            IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data2, RETURN_CODE.RETURN_CODE_DO_COMPLETED, s);
+            IDT_Device.sendFirmwareUpdateCallback(deviceTypeSave, data, RETURN_CODE.RETURN_CODE_DO_COMPLETED, ip);
 
             return;
         }
 
-        private static int packetLength(byte[] a, int offset)
+        private static int packetLength(byte[] lineBytes, int offset)
         {
-            if (a == null || offset < 0 || offset > a.Length - 2)
+            if (lineBytes == null || offset < 0 || offset > lineBytes.Length - 2)
                 return -1;
-            return a[offset] * 256 + a[offset + 1];
+            return lineBytes[offset] * 256 + lineBytes[offset + 1];
         }
 
-        private static bool hasPacketData(byte[] a, bool swapped, int offset, int length)
+        private static bool hasPacketData(byte[] lineBytes, bool swapped, int offset, int length)
         {
             if (swapped)
             {
                 offset = 17;
                 length = 2 * length - 1;
             }
-            return a != null && offset >= 0 && length >= 0 && offset <= a.Length - length;
+            return lineBytes != null && offset >= 0 && length >= 0 && offset <= lineBytes.Length - length;
         }
 
         private static RETURN_CODE sendFWPacketIDG(IDTechComm comm, byte[] cmd, ref byte[] response, int timeout, DEVICE_INTERFACE_Types type)
