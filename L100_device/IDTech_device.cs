@@ -298,12 +298,12 @@ namespace L100_device
                     // CLOSE SOCKET
                     if (IDT_Device.getConnectionType() != IDT_CONNECTION_Types.IP)
                     {
-                        bool retVal = IDT_Device.ip_closeSocket(transferIP, IDT_DEVICE_Types.IDTECH_VENDUCR_36040, DEVICE_PROTOCOL_Types.NON_SECURE);
+                        IDT_Device.ip_closeSocket(transferIP, IDT_DEVICE_Types.IDTECH_VENDUCR_36040, DEVICE_PROTOCOL_Types.NON_SECURE);
 
                         Common.pause(200);
 
                         // REOPEN SOCKET
-                        bool retValc = IDT_Device.SharedController.ip_connectToSocket(transferIP, isSecure, 5000, IDT_DEVICE_Types.IDTECH_VENDUCR_36040, DEVICE_PROTOCOL_Types.NON_SECURE);
+                        IDT_Device.SharedController.ip_connectToSocket(transferIP, isSecure, 5000, IDT_DEVICE_Types.IDTECH_VENDUCR_36040, DEVICE_PROTOCOL_Types.NON_SECURE);
 
                         IDT_Device.setDeviceType(IDT_Device.getDeviceType(), IDT_Device.getConnectionType(), IDT_Device.getProtocolType(), transferIP);
                         Common.pause(1000);

@@ -272,7 +272,7 @@ namespace VP3300_device
                         string hexResponse = null;
                         if (dicDate.TryGetValue("Response", out hexResponse))
                         {
-                            bool b = dicDate.TryGetValue("Name", out hexbyte);
+                            dicDate.TryGetValue("Name", out hexbyte);
                             byte[] data = IDTechSDK.Common.getByteArray("9F0601" + hexbyte + "9F7C" + hexResponse);
                             data[4] = (byte)(hexResponse.Length / 2);
                             response[index++] = data;

@@ -360,7 +360,7 @@ namespace VP3300_device
 
             //send exit flash command
             //0x22  6   Update Start               3   0x0000 = exit flash
-            RETURN_CODE resultCode1 = device_sendVivoCommandP2(0x22, 0x06, null, ref parsedResponse);
+            device_sendVivoCommandP2(0x22, 0x06, null, ref parsedResponse);
             Common.pause(1000);
   
             IDT_Device.setDeviceType(deviceTypeSave, connectionTypeSave, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, ""); //Force IDG protocol instead of Vivo
@@ -394,7 +394,7 @@ namespace VP3300_device
             {
             if (type == DEVICE_INTERFACE_Types.INTERFACE_SERIAL_AUDIO_JACK)
             {
-                bool ret = comm.serial_Write(cmd, 11);
+                comm.serial_Write(cmd, 11);
                 comm.serial_Read(ref response, timeout);
                 if (response == null || response.Length == 0)
                     return RETURN_CODE.RETURN_CODE_EXCEPTION;
@@ -403,7 +403,7 @@ namespace VP3300_device
             else if (type == DEVICE_INTERFACE_Types.INTERFACE_USB_HID)
             {
                 comm.usb_Write(cmd);
-                UInt32 ret = comm.usb_GetResponseIDGParse(ref response, (UInt32)timeout);
+                comm.usb_GetResponseIDGParse(ref response, (UInt32)timeout);
                 if (response == null || response.Length == 0)
                     return RETURN_CODE.RETURN_CODE_EXCEPTION;
                 return (RETURN_CODE)response[0];

@@ -319,8 +319,8 @@ namespace VP3300_device
 					i++;
 				}
 
-				bool val1 = IDT_Device.ip_closeSocket(sRes, IDT_DEVICE_Types.IDT_DEVICE_UNKNOWN, DEVICE_PROTOCOL_Types.GRSI);
-				bool val2 = IDT_Device.SharedController.ip_connectToSocket(sRes, isSecure, 0, IDT_DEVICE_Types.IDT_DEVICE_UNKNOWN, DEVICE_PROTOCOL_Types.GRSI);
+				IDT_Device.ip_closeSocket(sRes, IDT_DEVICE_Types.IDT_DEVICE_UNKNOWN, DEVICE_PROTOCOL_Types.GRSI);
+				IDT_Device.SharedController.ip_connectToSocket(sRes, isSecure, 0, IDT_DEVICE_Types.IDT_DEVICE_UNKNOWN, DEVICE_PROTOCOL_Types.GRSI);
 				IDT_Device.setDeviceType(dType, cType, pType, sRes);
 				currentComm = Profile.getComm(dType, cType, sRes);
 			}

@@ -551,7 +551,7 @@ namespace VP3300_device
             IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(IDTechSDK.IDT_DEVICE_Types.DEVICE_VP8800, respbuffer, (IDTechSDK.RETURN_CODE)0, ip);
 
             byte[] resBuff = null; 
-            bool success = comm.usbDevice.ReadUSB(ref resBuff, 64);
+            comm.usbDevice.ReadUSB(ref resBuff, 64);
 
             IDTechSDK.RETURN_CODE ret = device_sendVivoCommandP2(0x00, 0x0B, null, ref responseBuffer);
 
@@ -559,7 +559,7 @@ namespace VP3300_device
 
 
 
-            IDTechSDK.RETURN_CODE retNGA = device_sendVivoCommandP2(0x00, 0xFC, null, ref responseBuffer);
+            device_sendVivoCommandP2(0x00, 0xFC, null, ref responseBuffer);
 
 
         }

@@ -317,7 +317,7 @@ namespace VP3300_device
             if (rt == RETURN_CODE.SUCCESS && response[8 + offset] == 0x02)
             {
                 cmd = Common.grsiP2Command(0x06, 0x30);
-                RETURN_CODE rt_2 = IDTechComm.sendCommand(cmd, ref response, false, string.Empty);
+                IDTechComm.sendCommand(cmd, ref response, false, string.Empty);
             }
 
             //ignore NACK that 88A1030008 responses before
@@ -747,7 +747,7 @@ namespace VP3300_device
             byte[] dest_grsiP2 = new byte[2500];
             bool needToPauseForPollMode = false;
             byte currentPollMode = 0x00; 
-            RETURN_CODE getRt = device_getPollMode(ref currentPollMode);
+            device_getPollMode(ref currentPollMode);
             if (mode < 0x02 && currentPollMode > 0x01)
             {
                 needToPauseForPollMode = true;

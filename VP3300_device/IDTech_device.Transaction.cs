@@ -36,7 +36,7 @@ namespace VP3300_device
                         }
                         if (comm != null)
                         {
-                            uint len = comm.usb_com_Write(IDTechSDK.Common.getByteArray("aaaa"));
+                            comm.usb_com_Write(IDTechSDK.Common.getByteArray("aaaa"));
                         }
                         IDTechSDK.RETURN_CODE returnCode = IDTechSDK.IDT_Device.sharedController.emv_startTransaction(_amount, _amtOther, _exponent, _type, _timeout, _tags, false, isFastEMV);
                         break;
@@ -485,8 +485,8 @@ namespace VP3300_device
             }
 
             comm.getDeviceType();
-            IDTechSDK.DEVICE_INTERFACE_Types connectType = comm.getDeviceConnection();
-            IDTechSDK.DEVICE_PROTOCOL_Types protocol = comm.getDeviceProtocol();
+            comm.getDeviceConnection();
+            comm.getDeviceProtocol();
 
             if (ip != null && ip.Length > 0)
             {
@@ -687,7 +687,7 @@ namespace VP3300_device
             if (comm != null)
             {
                 comm.processingEMV = false;
-                IDTechSDK.DEVICE_INTERFACE_Types ct = IDTechSDK.IDT_Device.getConnectionType();
+                IDTechSDK.IDT_Device.getConnectionType();
             }
 
             IDTechSDK.Profile.resumeListen(currComm);           
@@ -709,8 +709,6 @@ namespace VP3300_device
 
                 // aES RALRINOR command
                 byte[] response = new byte[1024];
-                byte[] dataSent = new byte[128];
-                byte[] deviceCert = new byte[512];
 
                 RALRINORUtility.RALRINOR shRALRINOR = new RALRINORUtility.RALRINOR();
                 string strCommand = "";

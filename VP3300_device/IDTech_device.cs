@@ -316,9 +316,9 @@ namespace VP3300_device
                 // Disconnect
                 if (IDT_Device.getConnectionType() != DEVICE_CONNECTION_Types.LAN)
                 {
-                    bool fOK = IDT_Device.ip_closeSocket(transferIP, IDT_DEVICE_Types.IDE_GEN11_PORT0, DEVICE_PROTOCOL_Types.PROTOCOL_SERIAL);
+                    IDT_Device.ip_closeSocket(transferIP, IDT_DEVICE_Types.IDE_GEN11_PORT0, DEVICE_PROTOCOL_Types.PROTOCOL_SERIAL);
                     Common.pause(500);
-                    bool fOK2 = IDT_Device.SharedController.ip_connectToSocket(transferIP, isSecure, 16, IDT_DEVICE_Types.IDE_GEN11_PORT0, DEVICE_PROTOCOL_Types.PROTOCOL_SERIAL);
+                    IDT_Device.SharedController.ip_connectToSocket(transferIP, isSecure, 16, IDT_DEVICE_Types.IDE_GEN11_PORT0, DEVICE_PROTOCOL_Types.PROTOCOL_SERIAL);
                     IDT_Device.setDeviceType(IDT_Device.getDeviceType(), IDT_Device.getConnectionType(), IDT_Device.getProtocolType(), transferIP);
                     Common.pause(2000);
                 }
