@@ -18,7 +18,7 @@ namespace VP3300_device
             IDTechSDK.DEVICE_INTERFACE_Types connectionType  = IDTechSDK.IDT_Device.getConnectionType();
             IDTechSDK.DEVICE_PROTOCOL_Types protocolType = IDTechSDK.IDT_Device.getProtocolType();
             if (comm != null) { comm.firmwareUpdate = true; }
-            int temp = IDTechSDK.IDTechComm.commandTimeoutValue;
+            int savedCommandTimeout = IDTechSDK.IDTechComm.commandTimeoutValue;
             IDTechComm.commandTimeoutValue = 120000;
 
             byte[] fileType = new byte[] { firmwareFile[1], firmwareFile[2] };
@@ -29,7 +29,7 @@ namespace VP3300_device
                 IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, ret, ip);
 
                 if (comm != null) { comm.firmwareUpdate = false; }
-                IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                 if (comm != null) { comm.resumeListen(); }
                 return;
             }
@@ -50,7 +50,7 @@ namespace VP3300_device
                         {
                             IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, (IDTechSDK.RETURN_CODE)1234, ip);
 
-                            IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                            IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                             return;
                         }
                         comm.pauseListen(true);
@@ -65,7 +65,7 @@ namespace VP3300_device
 
                     if (comm != null) { comm.firmwareUpdate = false; }
 
-                    IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                    IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
 
                     if (comm != null) { comm.resumeListen(); }
                     return;
@@ -78,7 +78,7 @@ namespace VP3300_device
             {
                 IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, ret, ip);
                 if (comm != null) { comm.firmwareUpdate = false; }
-                IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                 comm.resumeListen();
                 return;
             }
@@ -92,7 +92,7 @@ namespace VP3300_device
                     {
                         IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, ret, ip);
                         if (comm != null) { comm.firmwareUpdate = false; }
-                        IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                        IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                         comm.resumeListen();
                         return;
                     }
@@ -100,7 +100,7 @@ namespace VP3300_device
                     {
                         IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, (IDTechSDK.RETURN_CODE)((responseBuffer[5] * 256) + responseBuffer[6]), ip);
                         if (comm != null) { comm.firmwareUpdate = false; }
-                        IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                        IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                         comm.resumeListen();
                         return;
                     }
@@ -109,7 +109,7 @@ namespace VP3300_device
                 {
                     IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, (IDTechSDK.RETURN_CODE)((responseBuffer[5] * 256) + responseBuffer[6]), ip);
                     if (comm != null) { comm.firmwareUpdate = false; }
-                    IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                    IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                     comm.resumeListen();
                     return;
                 }
@@ -119,7 +119,7 @@ namespace VP3300_device
             {
                 IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, (IDTechSDK.RETURN_CODE)110, ip);
                 if (comm != null) { comm.firmwareUpdate = false; }
-                IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                 comm.resumeListen();
                 return;
             }
@@ -127,7 +127,7 @@ namespace VP3300_device
             {
                 IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, (IDTechSDK.RETURN_CODE)111, ip);
                 if (comm != null) { comm.firmwareUpdate = false; }
-                IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                 comm.resumeListen();
                 return;
             }
@@ -153,7 +153,7 @@ namespace VP3300_device
             {
                 IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, ret, ip);
                 if (comm != null) { comm.firmwareUpdate = false; }
-                IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                 comm.resumeListen();
                 return;
             }
@@ -168,7 +168,7 @@ namespace VP3300_device
                     {
                         IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, ret, ip);
                         if (comm != null) { comm.firmwareUpdate = false; }
-                        IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                        IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                         comm.resumeListen();
                         return;
                     }
@@ -176,7 +176,7 @@ namespace VP3300_device
                     {
                         IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, (IDTechSDK.RETURN_CODE)((responseBuffer[5] * 256) + responseBuffer[6]), "");
                         if (comm != null) { comm.firmwareUpdate = false; }
-                        IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                        IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                         comm.resumeListen();
                         return;
                     }
@@ -185,7 +185,7 @@ namespace VP3300_device
                 {
                     IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, (IDTechSDK.RETURN_CODE)((responseBuffer[5] * 256) + responseBuffer[6]), ip);
                     if (comm != null) { comm.firmwareUpdate = false; }
-                    IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                    IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                     comm.resumeListen();
                     return;
                 }
@@ -200,7 +200,7 @@ namespace VP3300_device
             {
                 IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, ret, ip);
                 if (comm != null) { comm.firmwareUpdate = false; }
-                IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                 comm.resumeListen();
                 return;
             }
@@ -215,7 +215,7 @@ namespace VP3300_device
                     {
                         IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, ret, ip);
                         if (comm != null) { comm.firmwareUpdate = false; }
-                        IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                        IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                         comm.resumeListen();
                         return;
                     }
@@ -223,7 +223,7 @@ namespace VP3300_device
                     {
                         IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, (IDTechSDK.RETURN_CODE)((responseBuffer[5] * 256) + responseBuffer[6]), ip);
                         if (comm != null) { comm.firmwareUpdate = false; }
-                        IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                        IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                         comm.resumeListen();
                         return;
                     }
@@ -232,7 +232,7 @@ namespace VP3300_device
                 {
                     IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, (IDTechSDK.RETURN_CODE)((responseBuffer[5] * 256) + responseBuffer[6]), ip);
                     if (comm != null) { comm.firmwareUpdate = false; }
-                    IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                    IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                     comm.resumeListen();
                     return;
                 }
@@ -281,7 +281,7 @@ namespace VP3300_device
                                 {
                                     IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, ret, ip);
                                     if (comm != null) { comm.firmwareUpdate = false; }
-                                    IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                                    IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                                     comm.resumeListen();
                                     return;
                                 }
@@ -289,7 +289,7 @@ namespace VP3300_device
                                 {
                                     IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, (IDTechSDK.RETURN_CODE)((responseBuffer[5] * 256) + responseBuffer[6]), ip);
                                     if (comm != null) { comm.firmwareUpdate = false; }
-                                    IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                                    IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                                     comm.resumeListen();
                                     return;
                                 }
@@ -298,7 +298,7 @@ namespace VP3300_device
                             {
                                 IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, (IDTechSDK.RETURN_CODE)((responseBuffer[5] * 256) + responseBuffer[6]), ip);
                                 if (comm != null) { comm.firmwareUpdate = false; }
-                                IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                                IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                                 comm.resumeListen();
                                 return;
                             }
@@ -308,7 +308,7 @@ namespace VP3300_device
                     {
                         IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, ret, ip);
                         if (comm != null) { comm.firmwareUpdate = false; }
-                        IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                        IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                         comm.resumeListen();
                         return;
                     }
@@ -323,7 +323,7 @@ namespace VP3300_device
                             {
                                 IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, ret, ip);
                                 if (comm != null) { comm.firmwareUpdate = false; }
-                                IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                                IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                                 comm.resumeListen();
                                 return;
                             }
@@ -331,7 +331,7 @@ namespace VP3300_device
                             {
                                 IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, (IDTechSDK.RETURN_CODE)((responseBuffer[5] * 256) + responseBuffer[6]), ip);
                                 if (comm != null) { comm.firmwareUpdate = false; }
-                                IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                                IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                                 comm.resumeListen();
                                 return;
                             }
@@ -340,7 +340,7 @@ namespace VP3300_device
                         {
                             IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, (IDTechSDK.RETURN_CODE)((responseBuffer[5] * 256) + responseBuffer[6]), ip);
                             if (comm != null) { comm.firmwareUpdate = false; }
-                            IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                            IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                             comm.resumeListen();
                             return;
                         }
@@ -371,7 +371,7 @@ namespace VP3300_device
             {
                 IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, ret, "");
                 if (comm != null) { comm.firmwareUpdate = false; }
-                IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                 comm.resumeListen();
                 return;
             }
@@ -386,7 +386,7 @@ namespace VP3300_device
                     {
                         IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, ret, "");
                         if (comm != null) { comm.firmwareUpdate = false; }
-                        IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                        IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                         comm.resumeListen();
                         return;
                     }
@@ -394,7 +394,7 @@ namespace VP3300_device
                     {
                         IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, (IDTechSDK.RETURN_CODE)((responseBuffer[5] * 256) + responseBuffer[6]), "");
                         if (comm != null) { comm.firmwareUpdate = false; }
-                        IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                        IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                         comm.resumeListen();
                         return;
                     }
@@ -403,7 +403,7 @@ namespace VP3300_device
                 {
                     IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(deviceType, fileType, (IDTechSDK.RETURN_CODE)((responseBuffer[5] * 256) + responseBuffer[6]), "");
                     if (comm != null) { comm.firmwareUpdate = false; }
-                    IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+                    IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
                     comm.resumeListen();
                     return;
                 }
@@ -426,7 +426,7 @@ namespace VP3300_device
 
 
             if (comm != null) { comm.firmwareUpdate = false; }
-            IDTechSDK.IDTechComm.commandTimeoutValue = temp;
+            IDTechSDK.IDTechComm.commandTimeoutValue = savedCommandTimeout;
             if (comm != null) { comm.resumeListen(); }
         }
 
