@@ -122,7 +122,7 @@ namespace VP3300_device
             firmwareFile = new byte[firmwareData.Length];
             Array.Copy(firmwareData, firmwareFile, firmwareFile.Length);
             fwComm = comm;
-            Task task = Task.Factory.StartNew(() => { updateFirmware(); }, System.Threading.CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Default);
+            Task.Factory.StartNew(() => { updateFirmware(); }, System.Threading.CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Default);
             return returnCode;
         }
 
@@ -813,7 +813,7 @@ namespace VP3300_device
             }
             while (IDT_Device._ledStatus == Common.LED_IDLE_READY)
             {
-                RETURN_CODE returnCode = IDT_Device.sharedController.icc_getICCReaderStatus(ref statusByte);
+                IDT_Device.sharedController.icc_getICCReaderStatus(ref statusByte);
                 if (statusByte == 0)
                 {
                     device_controlLED_ICC(Common.ICC_CMD_LEDCONTROL_CARDREMOVED, Common.LED_CARDREMOVED);

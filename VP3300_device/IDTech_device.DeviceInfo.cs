@@ -542,7 +542,7 @@ namespace VP3300_device
 
         public static IDTechSDK.RETURN_CODE device_getMsrSecurePar(bool b0, bool b1, bool b2, bool b3, ref byte[] tlv)
         {
-            IDTechSDK.IDTechComm comm = IDTechSDK.IDTechComm.currentComm();
+            IDTechSDK.IDTechComm.currentComm();
 
             byte[] Data = new byte[300];
 

@@ -432,7 +432,6 @@ namespace VP3300_device
 
         private void updateFirmware1050()
         {
-            IDTechComm comm = fwComm;
             updateFirmwareNEOII1050(fwComm); 
         }
 
@@ -553,7 +552,7 @@ namespace VP3300_device
             byte[] resBuff = null; 
             comm.usbDevice.ReadUSB(ref resBuff, 64);
 
-            IDTechSDK.RETURN_CODE ret = device_sendVivoCommandP2(0x00, 0x0B, null, ref responseBuffer);
+            device_sendVivoCommandP2(0x00, 0x0B, null, ref responseBuffer);
 
             IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(IDTechSDK.IDT_DEVICE_Types.DEVICE_VP8800, respbuffer, (IDTechSDK.RETURN_CODE)0, ip);
 
@@ -567,7 +566,6 @@ namespace VP3300_device
 
         private void updateFirmware()
         {
-            IDTechSDK.IDTechComm comm = fwComm;
             updateFirmwareIDG(); 
         }
 

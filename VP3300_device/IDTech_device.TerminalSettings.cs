@@ -123,7 +123,7 @@ namespace VP3300_device
                 }
             }
 
-            IDTechComm comm = Profile.getComm(IDT_Device.getDeviceType(), IDT_Device.getConnectionType(), string.Empty);
+            Profile.getComm(IDT_Device.getDeviceType(), IDT_Device.getConnectionType(), string.Empty);
 
             return rt;
         }

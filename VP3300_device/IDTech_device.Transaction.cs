@@ -38,7 +38,7 @@ namespace VP3300_device
                         {
                             comm.usb_com_Write(IDTechSDK.Common.getByteArray("aaaa"));
                         }
-                        IDTechSDK.RETURN_CODE returnCode = IDTechSDK.IDT_Device.sharedController.emv_startTransaction(_amount, _amtOther, _exponent, _type, _timeout, _tags, false, isFastEMV);
+                        IDTechSDK.IDT_Device.sharedController.emv_startTransaction(_amount, _amtOther, _exponent, _type, _timeout, _tags, false, isFastEMV);
                         break;
                     }
                 }
@@ -606,7 +606,7 @@ namespace VP3300_device
 
         public static IDTechSDK.RETURN_CODE device_cancelTransactionInCallback()
         {
-            IDTechSDK.IDTechComm comm = IDTechSDK.Profile.getComm(IDTechSDK.IDT_Device._deviceType, IDTechSDK.IDT_Device._connectionType, "");
+            IDTechSDK.Profile.getComm(IDTechSDK.IDT_Device._deviceType, IDTechSDK.IDT_Device._connectionType, "");
 
             byte[] byResponse = new byte[0];
             byte[] command = new byte[5];
@@ -620,7 +620,7 @@ namespace VP3300_device
 
             IDTechSDK.Common.pause(500);
 
-            IDTechSDK.RETURN_CODE returnCode = IDTechSDK.IDTechComm.sendCommand(command, ref byResponse);
+            IDTechSDK.IDTechComm.sendCommand(command, ref byResponse);
 
             return IDTechSDK.RETURN_CODE.ARUIDGSUCCESS;
         }
