@@ -468,7 +468,7 @@ namespace VP3300_device
                 int iLoop = 0;  //start number. 
                 while (iLoop < 5)
                 {
-                    bool ret2 = API.ProcessRKIPKI(IDT_Device.getProtocolType(), serial, devCert, ref webResponseBase64, ref webRequestBase64);
+                    bool rkiProcessed = API.ProcessRKIPKI(IDT_Device.getProtocolType(), serial, devCert, ref webResponseBase64, ref webRequestBase64);
                     if (webResponseBase64 == "-3")
                     {
                         IDT_Device.sendRALRINORCallback(IDT_Device._deviceType, Encoding.ASCII.GetBytes(firmware), RETURN_CODE.URL_CANT_REACH_TO_SERVER, ip);
@@ -481,7 +481,7 @@ namespace VP3300_device
                     }
                     iLoop = 99;
 
-                    IDT_Device.sendRALRINORCallback(IDT_Device._deviceType, Encoding.ASCII.GetBytes(webRequestBase64), ret2 ? RETURN_CODE.SUCCESS : RETURN_CODE.FAILED, ip);
+                    IDT_Device.sendRALRINORCallback(IDT_Device._deviceType, Encoding.ASCII.GetBytes(webRequestBase64), rkiProcessed ? RETURN_CODE.SUCCESS : RETURN_CODE.FAILED, ip);
                     break;
                 }
             }

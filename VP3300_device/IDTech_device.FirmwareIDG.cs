@@ -50,11 +50,11 @@ namespace VP3300_device
                 return RETURN_CODE.RETURN_CODE_DO_FAIL;
             }
 
-            byte[] b = new byte[responseBuffer.Length - 3];
+            byte[] versionBytes = new byte[responseBuffer.Length - 3];
             for (int x = 2; x < responseBuffer.Length - 1; x++)
-                b[x - 2] = responseBuffer[x + 1];
+                versionBytes[x - 2] = responseBuffer[x + 1];
 
-            response = Encoding.ASCII.GetString(b);
+            response = Encoding.ASCII.GetString(versionBytes);
             return ret;
         }
 

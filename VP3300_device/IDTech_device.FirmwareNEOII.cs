@@ -35,13 +35,13 @@ namespace VP3300_device
             info[1] = firmwareFile[3];
             byte[] header = null;
 
-            string _RALRINOR_validator = "";
+            string firmwareVersion = "";
             IDTechComm.commandTimeoutValue = 3000000; //timeout for firmware command to complete
-            RETURN_CODE returnCode = device_getFirmwareVersion(ref _RALRINOR_validator, "");
+            RETURN_CODE returnCode = device_getFirmwareVersion(ref firmwareVersion, "");
             if (returnCode != RETURN_CODE.SUCCESS)
             {
                 // some times get device version will return a stream cipher error because it is just out of sync, need to getversion once again
-                returnCode = device_getFirmwareVersion(ref _RALRINOR_validator, "");
+                returnCode = device_getFirmwareVersion(ref firmwareVersion, "");
             }
 
             if (currentComm != null)
@@ -51,7 +51,7 @@ namespace VP3300_device
             }
 
 
-            if (!_RALRINOR_validator.Contains("RALRINOR"))
+            if (!firmwareVersion.Contains("RALRINOR"))
             {
                 // there is no RALRINOR embedded so update without the extra commands
                 if (currentComm != null)

@@ -88,11 +88,11 @@ namespace VP3300_device
         {
             byte[] response = new byte[2500];
             byte[] dest_grsiP2 = new byte[2500];
-            byte[] r = new byte[1];
+            byte[] passThroughData = new byte[1];
             if (enablePassThrough)
-                r[0] = 0x01;
+                passThroughData[0] = 0x01;
 
-            dest_grsiP2 = Common.grsiP2Command(0x02, 0x17, r);
+            dest_grsiP2 = Common.grsiP2Command(0x02, 0x17, passThroughData);
             if (dest_grsiP2.Length < Common.grsiP2Min_Len)
             {
                 return RETURN_CODE.FAIL;
@@ -872,13 +872,13 @@ namespace VP3300_device
             {
                 return RETURN_CODE.INVALID_TLV_STRING;
             }
-            string m = tags[TLVTags.KDynamicPollingMode];
-            if (m.Length != 2)
+            string modeHex = tags[TLVTags.KDynamicPollingMode];
+            if (modeHex.Length != 2)
             {
                 return RETURN_CODE.INVALID_TLV_STRING;
             }
-            byte[] mm = Common.getByteArray(m);
-            mode = mm[0];
+            byte[] modeBytes = Common.getByteArray(modeHex);
+            mode = modeBytes[0];
             return rt;
         }
 

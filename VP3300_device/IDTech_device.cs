@@ -722,18 +722,18 @@ namespace VP3300_device
             if (bRecv.Length - (9 + iOffset) < dataLength)
                 return RETURN_CODE.NO_DATA;
 
-            byte[] arrayData = new byte[dataLength];
-            Array.Copy(bRecv, 9 + iOffset, arrayData, 0, arrayData.Length);
+            byte[] timeBytes = new byte[dataLength];
+            Array.Copy(bRecv, 9 + iOffset, timeBytes, 0, timeBytes.Length);
 
-            string str = Common.getHexStringFromBytes(arrayData);
-            if (string.IsNullOrEmpty(str))
+            string timeHex = Common.getHexStringFromBytes(timeBytes);
+            if (string.IsNullOrEmpty(timeHex))
             {
                 time = System.DateTime.MinValue;
                 return rt;
             }
             try
             {
-                time = DateTime.SpecifyKind(DateTime.ParseExact(str, "yyMMddHHmmssfff", System.Globalization.CultureInfo.InvariantCulture), DateTimeKind.Utc);
+                time = DateTime.SpecifyKind(DateTime.ParseExact(timeHex, "yyMMddHHmmssfff", System.Globalization.CultureInfo.InvariantCulture), DateTimeKind.Utc);
             }
             catch (FormatException)
             {
