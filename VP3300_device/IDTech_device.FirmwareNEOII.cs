@@ -72,7 +72,7 @@ namespace VP3300_device
                             iTimeOut = iTimeOut + 10;
                         }
                         IDT_Device.ip_closeSocket(currentIP, IDT_DEVICE_Types.IDTECH_VENDI, DEVICE_PROTOCOL_Types.P2);
-                        bool a = IDT_Device.SharedController.ip_connectToSocket(currentIP, isSecure, 1000, IDT_DEVICE_Types.IDTECH_VENDI, DEVICE_PROTOCOL_Types.P2);
+                        IDT_Device.SharedController.ip_connectToSocket(currentIP, isSecure, 1000, IDT_DEVICE_Types.IDTECH_VENDI, DEVICE_PROTOCOL_Types.P2);
                         IDT_Device.setDeviceType(deviceType, connectType, protocolType, currentIP);
                         currentComm = Profile.getComm(deviceType, connectType, currentIP);
                     }
@@ -279,7 +279,7 @@ namespace VP3300_device
                     iTimeOut = iTimeOut + 500;
                 }
                 IDT_Device.ip_closeSocket(currentIP, deviceType, DEVICE_PROTOCOL_Types.P2);
-                bool a = IDT_Device.SharedController.ip_connectToSocket(currentIP, isSecure, 1000, deviceType, DEVICE_PROTOCOL_Types.P2);
+                IDT_Device.SharedController.ip_connectToSocket(currentIP, isSecure, 1000, deviceType, DEVICE_PROTOCOL_Types.P2);
                 IDT_Device.setDeviceType(deviceType, connectType, protocolType, currentIP);
                 currentComm = Profile.getComm(deviceType, connectType, currentIP);
             }
