@@ -485,7 +485,7 @@ namespace VP3300_device
 
             if (ramainder == 0)
             {
-                ramainder = 64;
+                ramainder = CMD_LEN;
                 numOfPack = numOfPack - 1;
             }
 
@@ -529,12 +529,12 @@ namespace VP3300_device
                     i = i + 64;
                     k = k + 1; 
 
-                    if (k == 4)
+                    if (k == CONST_PUR)
                     {
-                        respbuffer[0] = (byte)((i / 64 >> 8) & 0xFF);
-                        respbuffer[1] = (byte)((i / 64) & 0xFF);
-                        respbuffer[2] = (byte)(((numOfPack - 1) / 4 >> 8) & 0xFF);
-                        respbuffer[3] = (byte)(((numOfPack - 1) / 4) & 0xFF);
+                        respbuffer[0] = (byte)((i / CMD_LEN >> 8) & 0xFF);
+                        respbuffer[1] = (byte)((i / CMD_LEN) & 0xFF);
+                        respbuffer[2] = (byte)(((numOfPack - 1) / CONST_PUR >> 8) & 0xFF);
+                        respbuffer[3] = (byte)(((numOfPack - 1) / CONST_PUR) & 0xFF);
                         k = 0;
                         IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(IDTechSDK.IDT_DEVICE_Types.DEVICE_VP8800, respbuffer, (IDTechSDK.RETURN_CODE)0, ip);
                     }
