@@ -804,10 +804,10 @@ namespace NEO2_config
             Array.Copy(recv, 15, s, 0, s.Length);
             for (int i = 0; i < s.Length; ++i)
                 if (s[i] == '\0') s[i] = (byte)' ';
-            string netoworkString = System.Text.Encoding.UTF8.GetString(s);
+            string networkString = System.Text.Encoding.UTF8.GetString(s);
 
             char[] commaDelimiter = { ',' };
-            string[] items = netoworkString.Split(commaDelimiter);
+            string[] items = networkString.Split(commaDelimiter);
 
             if (items.Length >= 5) address = items[0];
             if (items.Length >= 5) subnet = items[1];
@@ -1278,12 +1278,12 @@ namespace NEO2_config
 
             if (data.Length > 25)
             {
-                byte yrb = data[22];
-                byte ymb = data[23];
+                byte centuryb = data[22];
+                byte yearb = data[23];
                 byte monthb = data[24];
                 byte dayb = data[25];
 
-                year = Common.BcdToDec(yrb) * 100 + Common.BcdToDec(ymb);
+                year = Common.BcdToDec(centuryb) * 100 + Common.BcdToDec(yearb);
                 month = Common.BcdToDec(monthb);
                 day = Common.BcdToDec(dayb);
             }
@@ -1368,11 +1368,11 @@ namespace NEO2_config
 
             if (data.Length > 22)
             {
-                byte yrb = data[20];
-                byte ymb = data[21];
+                byte hourb = data[20];
+                byte minuteb = data[21];
 
-                hour = Common.BcdToDec(yrb);
-                minute = Common.BcdToDec(ymb);
+                hour = Common.BcdToDec(hourb);
+                minute = Common.BcdToDec(minuteb);
             }
 
             return rt;
