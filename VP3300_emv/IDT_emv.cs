@@ -1004,18 +1004,18 @@ namespace VP3300_emv
             int tmpIdx = 0;
             for (int i = 0; i < recv.Length; i += 5)
             {
-                byte[] g = { recv[i], recv[i + 1], recv[i + 2], recv[i + 3], recv[i + 4] };
+                byte[] rid = { recv[i], recv[i + 1], recv[i + 2], recv[i + 3], recv[i + 4] };
                 byte[] indexes = null;
                 Common.pause(1);
-                rc = ctls_retrieveCAPKRIDIndexes(g, ref indexes);
+                rc = ctls_retrieveCAPKRIDIndexes(rid, ref indexes);
                 if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS_NE) return rc;
                 for (int k = 0; k < indexes.Length; k += 3)
                 {
-                    tmp[tmpIdx++] = g[0];
-                    tmp[tmpIdx++] = g[1];
-                    tmp[tmpIdx++] = g[2];
-                    tmp[tmpIdx++] = g[3];
-                    tmp[tmpIdx++] = g[4];
+                    tmp[tmpIdx++] = rid[0];
+                    tmp[tmpIdx++] = rid[1];
+                    tmp[tmpIdx++] = rid[2];
+                    tmp[tmpIdx++] = rid[3];
+                    tmp[tmpIdx++] = rid[4];
                     tmp[tmpIdx++] = indexes[k];
                 }
             }
