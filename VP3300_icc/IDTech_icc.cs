@@ -26,9 +26,9 @@ namespace VP3300_icc {
             byte INS = 0x00;
 
             // Get our SP11, P2 Message
-            byte[] icc_storge = new byte[1];
-            icc_storge[0] = interfaces;
-            commandBuffer = Common.grsiP2Command(CLS, INS, icc_storge);
+            byte[] interfaceData = new byte[1];
+            interfaceData[0] = interfaces;
+            commandBuffer = Common.grsiP2Command(CLS, INS, interfaceData);
             if (commandBuffer.Length < 5) {
                 return RETURN_CODE.RETURN_CODE_FAIL_GENERATE_COMMAND_ERROR;
             }
