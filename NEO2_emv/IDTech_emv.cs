@@ -1845,12 +1845,12 @@ namespace NEO2_emv
                 string typeString = typeVal.ToString("D2");
 
                 // Select Type ( 0x01 or 0x02 )
-                if ((int)type == (int)EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_TEXT)
+                if (type == EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_TEXT)
                     cmdIn.Append("00" + typeString);
                 else
                     cmdIn.Append("01" + typeString + "00" + selString);
 
-                if ((int)type == (int)EMV_LCD_DISPLAY_MODE.EMV_LCD_CARD_TAP)
+                if (type == EMV_LCD_DISPLAY_MODE.EMV_LCD_CARD_TAP)
                     command = Common.grsiP2Command((byte)0xEF, (byte)0x11, Common.getByteArray(typeString));
                 else
                     command = Common.grsiP2Command((byte)0xEF, (byte)0x11, Common.getByteArray(typeString + "00" + selString));
@@ -1885,7 +1885,7 @@ namespace NEO2_emv
 			StringBuilder cmdIn = new StringBuilder();
 			int len = 0x02;
 			int pinMode = (int)type;
-			if ((int)type == (int)EMV_PIN_MODE.EMV_PIN_ONLINE_RESPONSE)
+			if (type == EMV_PIN_MODE.EMV_PIN_ONLINE_RESPONSE)
 				cmdIn.Append("01");
 			else if (type == EMV_PIN_MODE.EMV_PIN_OFFLINE_RESPONSE || type == EMV_PIN_MODE.EMV_PIN_ENCIPHERED_OFFLINE_RESPONSE)
 			{
