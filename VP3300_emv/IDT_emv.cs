@@ -1160,35 +1160,35 @@ namespace VP3300_emv
             string val;
             if (!dictionary.TryGetValue("9F02", out val))
             {
-                var parts1 = amount.ToString().Split(delimiter);
-                char[] firstPart = new char[] { };
-                if (parts1.Length == 2) firstPart = parts1[1].ToCharArray();
-                var fill2 = new char[exponent];
-                for (int i = 0; i < exponent; i += 1) fill2[i] = '0';
-                var secondPart = parts1[0].ToCharArray();
-                int numFill1 = fill2.Length < firstPart.Length ? fill2.Length : firstPart.Length;
-                for (int i = 0; i < numFill1; i += 1) fill2[i] = firstPart[i];
-                var beginning = new char[12];
-                for (int i = 0; i < beginning.Length; i += 1) beginning[i] = '0';
-                for (int i = 0; i < secondPart.Length; i += 1) beginning[12 - (secondPart.Length + fill2.Length) + i] = secondPart[i];
-                for (int i = 0; i < fill2.Length; i += 1) beginning[12 - (fill2.Length) + i] = fill2[i];
-                dictionary.Add("9F02", new String(beginning));
+                var amountParts = amount.ToString().Split(delimiter);
+                char[] fractionPart = new char[] { };
+                if (amountParts.Length == 2) fractionPart = amountParts[1].ToCharArray();
+                var fractionDigits = new char[exponent];
+                for (int i = 0; i < exponent; i += 1) fractionDigits[i] = '0';
+                var wholePart = amountParts[0].ToCharArray();
+                int fractionCount = fractionDigits.Length < fractionPart.Length ? fractionDigits.Length : fractionPart.Length;
+                for (int i = 0; i < fractionCount; i += 1) fractionDigits[i] = fractionPart[i];
+                var amountDigits = new char[12];
+                for (int i = 0; i < amountDigits.Length; i += 1) amountDigits[i] = '0';
+                for (int i = 0; i < wholePart.Length; i += 1) amountDigits[12 - (wholePart.Length + fractionDigits.Length) + i] = wholePart[i];
+                for (int i = 0; i < fractionDigits.Length; i += 1) amountDigits[12 - (fractionDigits.Length) + i] = fractionDigits[i];
+                dictionary.Add("9F02", new String(amountDigits));
             }
             if (!dictionary.TryGetValue("9F03", out val))
             {
-                var parts1 = amtOther.ToString().Split(delimiter);
-                char[] firstPart = new char[] { };
-                if (parts1.Length == 2) firstPart = parts1[1].ToCharArray();
-                var fill2 = new char[exponent];
-                for (int i = 0; i < exponent; i += 1) fill2[i] = '0';
-                var secondPart = parts1[0].ToCharArray();
-                int numFill1 = fill2.Length < firstPart.Length ? fill2.Length : firstPart.Length;
-                for (int i = 0; i < numFill1; i += 1) fill2[i] = firstPart[i];
-                var beginning = new char[12];
-                for (int i = 0; i < beginning.Length; i += 1) beginning[i] = '0';
-                for (int i = 0; i < secondPart.Length; i += 1) beginning[12 - (secondPart.Length + fill2.Length) + i] = secondPart[i];
-                for (int i = 0; i < fill2.Length; i += 1) beginning[12 - (fill2.Length) + i] = fill2[i];
-                dictionary.Add("9F03", new String(beginning));
+                var amountParts = amtOther.ToString().Split(delimiter);
+                char[] fractionPart = new char[] { };
+                if (amountParts.Length == 2) fractionPart = amountParts[1].ToCharArray();
+                var fractionDigits = new char[exponent];
+                for (int i = 0; i < exponent; i += 1) fractionDigits[i] = '0';
+                var wholePart = amountParts[0].ToCharArray();
+                int fractionCount = fractionDigits.Length < fractionPart.Length ? fractionDigits.Length : fractionPart.Length;
+                for (int i = 0; i < fractionCount; i += 1) fractionDigits[i] = fractionPart[i];
+                var amountDigits = new char[12];
+                for (int i = 0; i < amountDigits.Length; i += 1) amountDigits[i] = '0';
+                for (int i = 0; i < wholePart.Length; i += 1) amountDigits[12 - (wholePart.Length + fractionDigits.Length) + i] = wholePart[i];
+                for (int i = 0; i < fractionDigits.Length; i += 1) amountDigits[12 - (fractionDigits.Length) + i] = fractionDigits[i];
+                dictionary.Add("9F03", new String(amountDigits));
             }
             if (!dictionary.TryGetValue("9C", out val))
             {
