@@ -1440,7 +1440,7 @@ namespace VP3300_emv
             IDTechComm.waitForAdditionalData(true, "");
             String allowFallback = (IDT_Device._forceOnline ? "00" : "FF");
             String sTimeout = Common.getTimeout(IDT_Device._timeout);
-            byte[] x = Common.getByteArray(allowFallback + sTimeout + Common.getHexStringFromBytes(updatedTLV));
+            Common.getByteArray(allowFallback + sTimeout + Common.getHexStringFromBytes(updatedTLV));
             senddata = Common.grsiP2Command(0xDF, 0x56, Common.getByteArray(allowFallback + sTimeout + Common.getHexStringFromBytes(updatedTLV)));
             if (Profile.getComm(IDT_DEVICE_Types.UNIPAY_VP3300, DEVICE_INTERFACE_Types.IDT_DEVICE_USB_HID, "") != null)
                 if (Profile.getComm(IDT_DEVICE_Types.UNIPAY_VP3300, DEVICE_INTERFACE_Types.IDT_DEVICE_USB_HID, "").isAlternate == 1)
