@@ -2005,7 +2005,7 @@ namespace NEO2_emv
 
 			if (command.Length < 4) return RETURN_CODE.RETURN_CODE_INVALID_PARAMETER; // Check parameter
 
-            bool z = Profile.getComm(IDT_Device._deviceType, IDT_Device._connectionType).pauseEMVListen();
+            Profile.getComm(IDT_Device._deviceType, IDT_Device._connectionType).pauseEMVListen();
 
             IDTechComm.waitForAdditionalData(true);
 			RETURN_CODE rt = IDTechComm.sendCommand(command, ref cmdOut);
@@ -2064,8 +2064,7 @@ namespace NEO2_emv
 			string authCodeString = "";
             if (tlvScripts != null)
             {
-                int d = tlvScripts.Length;
-                if (d > 0)
+                if (tlvScripts.Length > 0)
                 {
                     authCodeString = Common.getHexStringFromBytes(tlvScripts);
                 }
