@@ -1829,7 +1829,6 @@ namespace VP3300_config
 
             var response = new byte[50];
 
-            Boolean encrypted = false;
             var command = new byte[0];
             command = Common.grsiP2Command(0xdf, 0xee);
 
