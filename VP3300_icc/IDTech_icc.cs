@@ -400,7 +400,6 @@ namespace VP3300_icc {
 
             } else {
 
-                byte[] buffer = response_buffer;
                 int length = response_buffer.Length;
 
                 ksn = new byte[10];
@@ -408,7 +407,7 @@ namespace VP3300_icc {
                     return RETURN_CODE.RETURN_CODE_DO_FAIL;
                 }
                 for (int i = 11; i < 11 + ksn.Length; i++) {
-                    ksn[i - 11] = buffer[i];
+                    ksn[i - 11] = response_buffer[i];
                 }
             }
 
