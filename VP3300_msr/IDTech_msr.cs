@@ -95,12 +95,11 @@ namespace VP3300_msr
             parameters[0] = (byte)(timeout & 0xFF);
 
             RETURN_CODE result;
-            byte[] data = parameters;
 
             comm._setListenTimeout(((timeout + IDTechComm.BUFFER_DLEAY) * 1000));
             comm.c_waitForAdditionalData(_forceWaitForNotification);
             comm.c_possibleResponse();
-            command = Common.grsiP2Command(GRSI_CONSTants.SERVICE_CODE_MSR, GRSI_CONSTants.CMD_SWIPE, data);
+            command = Common.grsiP2Command(GRSI_CONSTants.SERVICE_CODE_MSR, GRSI_CONSTants.CMD_SWIPE, parameters);
             if (command.Length < 5)
             {
                 return RETURN_CODE.FAIL_BOARD_BUSY;
