@@ -822,8 +822,6 @@ namespace L100_config
             byte[] statusCode = new byte[6];
             byte[] cmd = new byte[5];
 
-            string param = mode;
-
             if (cmd.Length < 1)
             {
                 return RETURN_CODE.PARAMETER_ERR;
