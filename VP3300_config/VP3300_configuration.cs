@@ -1082,13 +1082,13 @@ namespace VP3300_config
 
                 if (mask.Length == 10)
                 {
-                    var def = Common.getByteArray(mask);
+                    var maskBytes = Common.getByteArray(mask);
 
-                    prePAN = def[0];
-                    postPAN = def[1];
-                    asciiMask = def[2];
-                    hexMask = def[3];
-                    maskExp = def[4] == 0x01;
+                    prePAN = maskBytes[0];
+                    postPAN = maskBytes[1];
+                    asciiMask = maskBytes[2];
+                    hexMask = maskBytes[3];
+                    maskExp = maskBytes[4] == 0x01;
                 }
             }
             else
@@ -1235,9 +1235,9 @@ namespace VP3300_config
 
                 if (mask.Length == 2)
                 {
-                    var def = Common.getByteArray(mask);
+                    var maskBytes = Common.getByteArray(mask);
 
-                    option = def[0];
+                    option = maskBytes[0];
                 }
             }
             else
