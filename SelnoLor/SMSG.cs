@@ -334,8 +334,8 @@ namespace SelnoLor
                 return RETURN_CODE.RETURNCODE_DISCONNECT_ERROR;
             }
 
-            byte[] command = { 0x1C };
-            byte[] subcommand = { 0x34 };
+            byte[] command = { 0x51 };
+            byte[] subcommand = { 0x07 };
             result = SMSG_SendCommandNonce(command, subcommand, serialnum, fileContent, ref dataTosign, ref signdata, ref strResponse);
             return result;
         }
@@ -350,8 +350,8 @@ namespace SelnoLor
             {
                 return RETURN_CODE.RETURNCODE_DISCONNECT_ERROR;
             }
-            byte[] command = { 0x1C };
-            byte[] subcommand = { 0x34 };
+            byte[] command = { 0x44 };
+            byte[] subcommand = { 0x05 };
             result = SMSG_SendCommandNonce(command, subcommand, serialnum, fileContent, ref dataTosign, ref signdata, ref strResponse);
             return result;
         }
@@ -363,8 +363,8 @@ namespace SelnoLor
             {
                 return RETURN_CODE.RETURNCODE_DISCONNECT_ERROR;
             }
-            byte[] command = { 0x1C };
-            byte[] subcommand = { 0x34 };
+            byte[] command = { 0x51 };
+            byte[] subcommand = { 0x01 };
             result = SMSG_SendCommandNonce(command, subcommand, serialnum, fileContent, ref dataTosign, ref signdata, ref strResponse);
             return result;
         }
