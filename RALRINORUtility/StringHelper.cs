@@ -103,7 +103,7 @@ namespace RALRINORUtility
         public string ArrayToString(string[] arrayString)
         {
             string strHex = "";
-            for (int ctr = 0; ctr < arrayString.Count(); ctr+= 2)
+            for (int ctr = 0; ctr < arrayString.Count(); ctr++)
             {
                 strHex += arrayString[ctr].ToString();
             }
