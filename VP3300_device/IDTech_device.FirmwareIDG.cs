@@ -72,6 +72,7 @@ namespace VP3300_device
             data[0] = (byte)keyType;
             data[1] = (byte)(sessionTimeout & (0xff));
             data[2] = (byte)((sessionTimeout >> 8) & (0xff));
+            cmd = Common.getByteArray("5512" + UID + Common.getHexStringFromBytes(data));
 
             if (cmd.Length < 7)
                 return RETURN_CODE.RETURN_CODE_DO_FAIL;
