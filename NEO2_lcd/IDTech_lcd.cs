@@ -468,7 +468,7 @@ namespace NEO2_lcd
         private RETURN_CODE lcd_addButton(string screenName, string buttonName, byte type, byte alignment, UInt16 xCord, UInt16 yCord, string label, ref IDTechSDK.lcdItem returnItem, IDTechSDK.buttonCallback callback, string ip, IDTechSDK.IDTechComm comm)
         {
             //paramater check
-            if (type < 0 || type > 1)
+            if (type < 0x41 || type > 0x42)
             {
                 return RETURN_CODE.RETURN_CODE_PARAM_ERR;
             }
