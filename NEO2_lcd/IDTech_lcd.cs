@@ -1681,7 +1681,7 @@ namespace NEO2_lcd
 
             if (data[3] == 0xDF)
             {
-                if ((data.Length == 6 || data.Length == 7) && data[5] == 0x78)
+                if (data.Length > 7 && data[5] == 0x78)
                     return (RETURN_CODE)((data[6] << 8) + data[7]);
                 return RETURN_CODE.RETURN_CODE_NAK;
             }
@@ -1706,7 +1706,7 @@ namespace NEO2_lcd
 
             if (data[3] == 0xDF)
             {
-                if ((data.Length == 6 || data.Length == 7) && data[5] == 0x78)
+                if (data.Length > 7 && data[5] == 0x78)
                     return (RETURN_CODE)((data[6] << 8) + data[7]);
                 return RETURN_CODE.RETURN_CODE_NAK;
             }
@@ -1776,7 +1776,7 @@ namespace NEO2_lcd
 
             if (data[3] == 0xDF)
             {
-                if ((data.Length == 6 || data.Length == 7) && data[5] == 0x78)
+                if (data.Length > 7 && data[5] == 0x78)
                     return (RETURN_CODE)((data[6] << 8) + data[7]);
                 return RETURN_CODE.RETURN_CODE_NAK;
             }
@@ -1801,7 +1801,7 @@ namespace NEO2_lcd
 
             if (data[3] == 0xDF)
             {
-                if ((data.Length == 6 || data.Length == 7) && data[5] == 0x78)
+                if (data.Length > 7 && data[5] == 0x78)
                     return (RETURN_CODE)((data[6] << 8) + data[7]);
                 return RETURN_CODE.RETURN_CODE_NAK;
             }
