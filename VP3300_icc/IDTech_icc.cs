@@ -101,7 +101,7 @@ namespace VP3300_icc {
             }
 
             if (response_buffer[2] != SP11INS || response_buffer.Length < 15) {
-                if ((response_buffer.Length == 5 || response_buffer.Length == 9) && response_buffer[5] == 0xF2) {
+                if (response_buffer.Length > 9 && response_buffer[5] == 0xF2) {
                     return (RETURN_CODE)((response_buffer[7] << 8) + response_buffer[9]);
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
@@ -145,7 +145,7 @@ namespace VP3300_icc {
             }
 
             if (response_buffer[2] != INS) {
-                if ((response_buffer.Length == 5 || response_buffer.Length == 9) && response_buffer[5] == 0xF2) {
+                if (response_buffer.Length > 9 && response_buffer[5] == 0xF2) {
                     return (RETURN_CODE)((response_buffer[7] << 8) + response_buffer[9]);
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
@@ -240,7 +240,7 @@ namespace VP3300_icc {
             }
 
             if (response_buffer[2] != INS || response_buffer.Length < 10) {
-                if ((response_buffer.Length == 5 || response_buffer.Length == 9) && response_buffer[5] == 0xF2) {
+                if (response_buffer.Length > 9 && response_buffer[5] == 0xF2) {
                     return (RETURN_CODE)((response_buffer[7] << 8) + response_buffer[9]);
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
@@ -361,7 +361,7 @@ namespace VP3300_icc {
             }
 
             if (response_buffer[2] != INS) {
-                if ((response_buffer.Length == 5 || response_buffer.Length == 9) && response_buffer[5] == 0xF2) {
+                if (response_buffer.Length > 9 && response_buffer[5] == 0xF2) {
                     return (RETURN_CODE)((response_buffer[7] << 8) + response_buffer[9]);
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
@@ -393,7 +393,7 @@ namespace VP3300_icc {
             }
 
             if (response_buffer[2] != SP11INS || response_buffer.Length < 15) {
-                if ((response_buffer.Length == 5 || response_buffer.Length == 9) && response_buffer[5] == 0xF2) {
+                if (response_buffer.Length > 9 && response_buffer[5] == 0xF2) {
                     return (RETURN_CODE)((response_buffer[7] << 8) + response_buffer[9]);
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
@@ -435,7 +435,7 @@ namespace VP3300_icc {
             }
 
             if (response_buffer[2] != INS || response_buffer.Length < 7) {
-                if ((response_buffer.Length == 5 || response_buffer.Length == 9) && response_buffer[5] == 0xF2) {
+                if (response_buffer.Length > 9 && response_buffer[5] == 0xF2) {
                     return (RETURN_CODE)((response_buffer[7] << 8) + response_buffer[9]);
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
@@ -472,7 +472,7 @@ namespace VP3300_icc {
             }
 
             if (response_buffer[2] != INS) {
-                if ((response_buffer.Length == 5 || response_buffer.Length == 9) && response_buffer[5] == 0xF2) {
+                if (response_buffer.Length > 9 && response_buffer[5] == 0xF2) {
                     return (RETURN_CODE)((response_buffer[7] << 8) + response_buffer[9]);
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
@@ -503,7 +503,7 @@ namespace VP3300_icc {
             }
 
             if (response_buffer[2] != INS || response_buffer.Length < 12) {
-                if ((response_buffer.Length == 5 || response_buffer.Length == 9) && response_buffer[5] == 0xF2) {
+                if (response_buffer.Length > 9 && response_buffer[5] == 0xF2) {
                     return (RETURN_CODE)((response_buffer[7] << 8) + response_buffer[9]);
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
@@ -536,7 +536,7 @@ namespace VP3300_icc {
             }
 
             if (response_buffer[2] != INS || response_buffer.Length < 12) {
-                if ((response_buffer.Length == 5 || response_buffer.Length == 9) && response_buffer[5] == 0xF2) {
+                if (response_buffer.Length > 9 && response_buffer[5] == 0xF2) {
                     return (RETURN_CODE)((response_buffer[7] << 8) + response_buffer[9]);
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
@@ -573,7 +573,7 @@ namespace VP3300_icc {
             }
 
             if (response_buffer[2] != INS) {
-                if ((response_buffer.Length == 5 || response_buffer.Length == 9) && response_buffer[5] == 0xF2) {
+                if (response_buffer.Length > 9 && response_buffer[5] == 0xF2) {
                     return (RETURN_CODE)((response_buffer[7] << 8) + response_buffer[9]);
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
@@ -610,7 +610,7 @@ namespace VP3300_icc {
 
             }
             if (response_buffer[2] != INS) {
-                if ((response_buffer.Length == 5 || response_buffer.Length == 9) && response_buffer[5] == 0xF2) {
+                if (response_buffer.Length > 9 && response_buffer[5] == 0xF2) {
                     return (RETURN_CODE)((response_buffer[7] << 8) + response_buffer[9]);
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
@@ -642,7 +642,7 @@ namespace VP3300_icc {
                 return rtCode;
             }
             if (response_buffer[2] != INS || response_buffer.Length < 10) {
-                if ((response_buffer.Length == 5 || response_buffer.Length == 9) && response_buffer[5] == 0xF2) {
+                if (response_buffer.Length > 9 && response_buffer[5] == 0xF2) {
                     return (RETURN_CODE)((response_buffer[7] << 8) + response_buffer[9]);
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
@@ -678,7 +678,7 @@ namespace VP3300_icc {
             }
 
             if (response_buffer[2] != INS) {
-                if ((response_buffer.Length == 5 || response_buffer.Length == 9) && response_buffer[5] == 0xF2) {
+                if (response_buffer.Length > 9 && response_buffer[5] == 0xF2) {
                     return (RETURN_CODE)((response_buffer[7] << 8) + response_buffer[9]);
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
@@ -708,7 +708,7 @@ namespace VP3300_icc {
             }
 
             if (response_buffer[2] != 0x01) {
-                if ((response_buffer.Length == 5 || response_buffer.Length == 9) && response_buffer[5] == 0xF2) {
+                if (response_buffer.Length > 9 && response_buffer[5] == 0xF2) {
                     return (RETURN_CODE)((response_buffer[7] << 8) + response_buffer[9]);
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
@@ -738,7 +738,7 @@ namespace VP3300_icc {
             }
 
             if (response_buffer[2] != 0x01) {
-                if ((response_buffer.Length == 5 || response_buffer.Length == 9) && response_buffer[5] == 0xF2) {
+                if (response_buffer.Length > 9 && response_buffer[5] == 0xF2) {
                     return (RETURN_CODE)((response_buffer[7] << 8) + response_buffer[9]);
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
@@ -769,7 +769,7 @@ namespace VP3300_icc {
             }
 
             if (response_buffer[2] != 0x02 || response_buffer.Length < 7) {
-                if ((response_buffer.Length == 5 || response_buffer.Length == 9) && response_buffer[5] == 0xF2) {
+                if (response_buffer.Length > 9 && response_buffer[5] == 0xF2) {
                     return (RETURN_CODE)((response_buffer[7] << 8) + response_buffer[9]);
                 }
                 return RETURN_CODE.RETURN_CODE_DEVICE_RESPONSE_CHECKSUM_ERROR;
