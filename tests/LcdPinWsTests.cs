@@ -26,6 +26,8 @@ namespace IDTechSDK.Tests
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, NEO2_lcd.IDTech_lcd.lcd_createScreen("T10", ref id, ""));
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, NEO2_lcd.IDTech_lcd.lcd_addText("T10", "Amount", 0, 10, 30, 0, 0, 0, new byte[4], "Due 5.00", ref item, ""));
             Assert.Equal(new ushort[] { id, 10, 30, 10 + 8 * 8, 46 }, new[] { item.screenID, item.topLeftX, item.topLeftY, item.bottomRightX, item.bottomRightY });
+            Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, NEO2_lcd.IDTech_lcd.lcd_addButton("T10", "Ok", 0x42, 0, 10, 60, "OK", ref item, name => { }, ""));
+            Assert.Equal("OK", fx.Reader.ScreenItems["T10"].Find(o => o.Name == "Ok").Label);
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, NEO2_lcd.IDTech_lcd.lcd_showScreen("T10", ""));
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, NEO2_lcd.IDTech_lcd.lcd_displayMessage(2, "Thank you"));
             Assert.Equal("T10", fx.Reader.ActiveScreen);

@@ -83,6 +83,7 @@ namespace IDTechSDK.Tests
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, RALRINOR.Create_KeyVerificationCommandString("IDTECH_VIVOPAY", "0102030405", ref cmd));
             Assert.Equal("0102030x00040x0505", cmd);
             Assert.Equal((RETURN_CODE)2, RALRINOR.Create_SendCertificatesCommandString("IDTECH_VIVOPAY", "AA", "010203", ref cmd));
+            Assert.Equal("0A0B0C", new RALRINORUtility.StringHelper().ArrayToString(new[] { "0A", "0B", "0C" }));
         }
 
         [Fact]
