@@ -102,7 +102,7 @@ namespace IDTechSDK
         }
         static int serialPort;
         public static int getSerialPort() { return serialPort; }
-        /// <summary>Opens the device again on serial port `port` with baud setting `baud` (after a baud change).</summary>
+        /// <summary>Opens the device again on serial port `port` after a baud change. The connection is TCP (IDTechComm), which has no line speed, so `baud` is not applied.</summary>
         public static bool useSerialPort(IDT_DEVICE_Types type, DEVICE_PROTOCOL_Types protocol, int port, int baud)
         {
             serialPort = port;
